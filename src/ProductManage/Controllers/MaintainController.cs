@@ -1,0 +1,55 @@
+using AlviZo.Application.ProductManage;
+using AlviZo.Code;
+using AlviZo.Domain.Entity.ProductManage;
+using System.Linq;
+using System.Web.Mvc;
+using System.Web.Security;
+
+namespace AlviZo.Web.Areas.ProductManage.Controllers
+{
+    public class MaintainController : ControllerBase
+    {
+        private MaintainApp maintainAppApp = new MaintainApp();
+
+        [HttpGet]
+        [HandlerAjaxOnly]
+        public ActionResult GetGridJson(Pagination pagination, string queryJson)
+        {
+            var data = new
+            {
+                rows = maintainAppApp.GetList(pagination, queryJson).ToList(),
+                total = pagination.total,
+                page = pagination.page,
+                records = pagination.records,
+            };
+            return Content(data.ToJson());
+        }
+        [HttpGet]
+        [HandlerAjaxOnly]
+        public ActionResult GetFormJson(string keyValue)
+        {
+            var data = maintainAppApp.GetForm(keyValue);
+            return Content(data.ToJson());
+        }
+
+        [HttpPost]
+        [ValidateAntiForgeryToken]
+        [HandlerAjaxOnly]
+        public ActionResult SubmitForm(ICSProductEntity productEntity,string keyValue)
+        {
+            maintainAppApp.SubmitForm(productEntity, keyValue);
+
+            return Success("Successful operation.");
+        }
+
+        [HttpPost]
+        [HandlerAjaxOnly]
+        [HandlerAuthorize]
+        [ValidateAntiForgeryToken]
+        public ActionResult DeleteForm(string keyValue)
+        {
+            maintainAppApp.DeleteForm(keyValue);
+            return Success("Delete success.");
+        }
+    }
+}

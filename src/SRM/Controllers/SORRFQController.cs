@@ -1,0 +1,221 @@
+using AlviZo.Application.SRM;
+using AlviZo.Code;
+using System;
+using System.Web;
+using System.Web.Mvc;
+using System.Data;
+
+namespace AlviZo.Web.Areas.SRM.Controllers
+{
+    public class SORRFQController : Controller
+    {
+        //
+        // GET: /SRM/SORRFQ/
+        private RFQManagerApp app = new RFQManagerApp();
+
+        public ActionResult Index()
+        {
+            return View();
+        }
+
+        public ActionResult RFQProcessSearch()
+        {
+            return View();
+        }
+
+
+        public ActionResult RFQProcessSearchDetail()
+        {
+            return View();
+        }
+
+
+        public ActionResult SORRFQSearchItem()
+        {
+            return View();
+
+        }
+
+        #region 列表
+        /// <summary>
+        /// 加载表格
+        /// </summary>
+        /// <param name="pagination"></param>
+        /// <returns></returns>
+        public ActionResult GetGridJson(Pagination pagination, string JSON)
+        {
+            // GetGridJson fills pagination through ref, so it must run before the anonymous object
+            // below reads total, page and records.
+            var data = app.GetGridJson(JSON, ref pagination);
+            // Same four-field envelope as the other grid actions; renaming a field breaks the
+            // client grid.
+            var jsonData = new
+            {
+                total = pagination.total,
+                page = pagination.page,
+                records = pagination.records,
+                rows = data,
+            };
+            return Content(jsonData.ToJson());
+        }
+
+        #endregion
+        /// <summary>
+        /// The app's reply string goes back unchanged; no verb attribute is set, so any HTTP method
+        /// reaches Publish, Close and DELETE.
+        /// </summary>
+        public ActionResult Publish(string json)
+        {
+            return Content(app.Publish(json));
+        }
+        public ActionResult Close(string json)
+        {
+            return Content(app.Close(json));
+        }
+
+        public ActionResult DELETE(string json)
+        {
+            return Content(app.delete(json));
+        }
+
+        #region RFQ询价单
+
+        /// <summary>
+        /// 查询费率列
+        /// </summary>
+        public ActionResult SelectSORRFQColumnName(string rfqcode,string workpoint)
+        {
+            // The column set is looked up per request code and work point, so it is not fixed.
+            DataTable dtColumns = app.SelectSORRFQColumnName(rfqcode, workpoint);
+            return Content(dtColumns.ToJson());
+        }
+
+
+        /// <summary>
+        /// 在相应AS/400采购订单
+        /// </summary>
+        [HttpGet]
+        public ActionResult GetListSORRFQGridJsonTOZSUM(Pagination pagination, string rfqcode, string workpoint)
+        {
+            DataTable dtStock = app.GetListSORRFQGridJsonTOZSUM(rfqcode, workpoint, ref pagination);
+            var jsonData = new
+            {
+                total = pagination.total,
+                page = pagination.page,
+                records = pagination.records,
+                rows = dtStock
+            };
+            return Content(jsonData.ToJson());
+        }
+
+
+        ///  <summary>
+        /// 采购订单物料的历史价图形
+        /// </summary>
+        [HttpGet]
+        [HandlerAjaxOnly(false)]
+        public ActionResult GetSubGridJsonCourseInfoSORRFQ(Pagination pagination, string rfqcode, string workpoint, string ITEMCODE)
+        {
+
+            DataTable dtStock = app.GetSubGridJsonCourseInfoSORRFQ(rfqcode, workpoint, ITEMCODE, ref pagination);
+            var jsonData = new
+            {
+                total = pagination.total,
+                page = pagination.page,
+                records = pagination.records,
+                rows = dtStock
+            };
+            return Content(jsonData.ToJson());
+        }
+
+
+
+        ///  <summary>
+        /// 历史价格详细
+        /// </summary>
+        [HttpGet]
+        [HandlerAjaxOnly(false)]
+        public ActionResult SORRFQHistoryInfo(Pagination pagination, string rfqcode, string workpoint, string ITEMCODE, string VENDORCODE)
+        {
+
+            DataTable dtStock = app.SORRFQHistoryInfo(rfqcode, workpoint, ITEMCODE, VENDORCODE, ref pagination);
+            var jsonData = new
+            {
+                total = pagination.total,
+                page = pagination.page,
+                records = pagination.records,
+                rows = dtStock
+            };
+            return Content(jsonData.ToJson());
+        }
+
+
+
+        ///  <summary>
+        /// 历史价图形
+        /// </summary>
+        [HttpGet]
+        [HandlerAjaxOnly(false)]
+        public ActionResult SORRFQCourseHistoryInfoCahrs(string rfqcode, string workpoint, string ITEMCODE)
+        {
+
+            // No pagination here: the chart gets every row as a bare array, not the grid envelope.
+            DataTable dtStock = app.SORRFQCourseHistoryInfoCahrs(rfqcode, workpoint, ITEMCODE);
+            return Content(dtStock.ToJson());
+        }
+
+
+
+
+        #endregion
+
+
+        #region 导出SORRFQ询价单
+        /// <summary>
+        /// 导出
+
+        /// </summary>
+        [HttpPost]
+        public void Export(string rfqcode, string workpoint, Pagination pagination)
+        {
+            // The action returns void, so whatever the client receives comes from
+            // AsposeCell.Export.
+            DataTable dt = app.GetPOListExport(rfqcode, workpoint, ref pagination);
+            AsposeCell.Export(dt);
+        }
+
+        #endregion
+        [HttpGet]
+        [HandlerAjaxOnly(false)]
+        public ActionResult GettPerson(string rfqno, string workpoint)
+        {
+            // The request code arrives here as rfqno, not rfqcode as in the other actions.
+            DataTable dt = app.GettPerson(rfqno, workpoint);
+            return Content(dt.ToJson());
+        }
+
+
+        #region 询价单明细
+
+        /// <summary>
+        ///  RFQ查询价单
+        /// </summary>
+        [HttpGet]
+        [HandlerAjaxOnly(false)]
+        public ActionResult GetSubGridJson(string RFQCODE, Pagination pagination, string WorkPoint)
+        {
+            // Binding ignores case, so RFQCODE and WorkPoint match rfqcode and workpoint in the
+            // query string; the app takes pagination between the two.
+            DataTable dtStock = app.GetSubGridJson(RFQCODE, ref pagination, WorkPoint);
+            var jsonData = new
+            {
+                total = pagination.total,
+                page = pagination.page,
+                records = pagination.records,
+                rows = dtStock
+            };
+            return Content(jsonData.ToJson());
+        }
+        #endregion
+    }
+}
