@@ -1,0 +1,3 @@
+// Namespaces that the controllers import and that hold nothing yet.
+namespace AlviZo.Data { }
+namespace AlviZo.Data.Extension { }

@@ -1,0 +1,62 @@
+-- AlviZo SRM schema (T-SQL for SQL Server), grouped by module, then the rows the program needs to start.
+
+-- ===== 系统: 工作点、用户、数据字典 =====
+CREATE TABLE Sys_WorkPoint (
+    F_Id NVARCHAR(50) NOT NULL PRIMARY KEY,
+    WorkPointCode NVARCHAR(50) NOT NULL,
+    WorkPointName NVARCHAR(100) NULL,
+    F_EnabledMark BIT NULL
+)
+GO
+CREATE TABLE sys_SRM_User (
+    F_Id NVARCHAR(50) NOT NULL PRIMARY KEY,
+    F_Account NVARCHAR(50) NOT NULL,
+    F_RealName NVARCHAR(50) NULL,
+    F_Location NVARCHAR(50) NOT NULL,
+    F_VenCode NVARCHAR(50) NULL,
+    F_UserPassword NVARCHAR(100) NOT NULL,
+    F_UserSecretkey NVARCHAR(50) NOT NULL,
+    F_EnabledMark BIT NULL
+)
+GO
+CREATE TABLE Sys_SRM_Items (
+    F_Id NVARCHAR(50) NOT NULL PRIMARY KEY,
+    F_EnCode NVARCHAR(50) NOT NULL,
+    F_FullName NVARCHAR(100) NULL
+)
+GO
+CREATE TABLE Sys_SRM_ItemsDetail (
+    F_Id NVARCHAR(50) NOT NULL PRIMARY KEY,
+    F_ItemId NVARCHAR(50) NOT NULL,
+    F_ItemCode NVARCHAR(50) NULL,
+    F_ItemName NVARCHAR(100) NULL,
+    F_EnabledMark NVARCHAR(10) NULL
+)
+GO
+
+-- ===== 站内消息 =====
+CREATE TABLE ICSSrmMessage (
+    MESSAGEID NVARCHAR(50) NOT NULL PRIMARY KEY,
+    MESSAGETITLE NVARCHAR(200) NOT NULL,
+    MESSAGECONTENT NVARCHAR(2000) NULL,
+    MUSER NVARCHAR(50) NULL,
+    MTIME DATETIME NULL,
+    WorkPoint NVARCHAR(50) NOT NULL
+)
+GO
+
+-- ===== 初始数据 =====
+INSERT INTO Sys_WorkPoint (F_Id, WorkPointCode, WorkPointName, F_EnabledMark) VALUES ('wp-1001', '1001', N'总厂', 1)
+GO
+-- 登录: admin / admin123 (内部用户), V001 / vendor123 (供应商 V001 的用户); 密码存 SHA-256(密钥 + 密码).
+INSERT INTO sys_SRM_User (F_Id, F_Account, F_RealName, F_Location, F_VenCode, F_UserPassword, F_UserSecretkey, F_EnabledMark)
+VALUES ('user-admin', 'admin', N'管理员', '1001', NULL, '1d5294d2642580235c411d40646158c6a98e6af8de0a220909f405720a829569', 'a1f3c2d4', 1)
+GO
+INSERT INTO sys_SRM_User (F_Id, F_Account, F_RealName, F_Location, F_VenCode, F_UserPassword, F_UserSecretkey, F_EnabledMark)
+VALUES ('user-v001', 'V001', N'供应商V001', '1001', 'V001', 'f7059eae02ef4f5fe0b45694168be693517a254a0d2c1891180615afb79c3d2c', 'b7e9d1c0', 1)
+GO
+-- ERP001: 各工作点对应的 U8 数据库名
+INSERT INTO Sys_SRM_Items (F_Id, F_EnCode, F_FullName) VALUES ('item-erp001', 'ERP001', N'U8 数据库')
+GO
+INSERT INTO Sys_SRM_ItemsDetail (F_Id, F_ItemId, F_ItemCode, F_ItemName, F_EnabledMark) VALUES ('item-erp001-1001', 'item-erp001', '1001', 'UFDATA_001', '1')
+GO

@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="AlviZo.Web.MvcApplication" Language="C#" %>

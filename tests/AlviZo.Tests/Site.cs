@@ -1,0 +1,92 @@
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+
+namespace AlviZo.Tests
+{
+    /// <summary>
+    /// A browser session against the running program (./test starts it): cookies, the anti-forgery
+    /// token of the last page, and Ajax requests as site.js sends them.
+    /// </summary>
+    public class Site
+    {
+        public const string BaseUrl = "http://127.0.0.1:8080";
+        public const string ConnectionString = "Data Source=127.0.0.1,1433;Initial Catalog=AlviZo;User ID=sa;Password=sa;";
+        private readonly HttpClient client;
+        private string token;
+
+        public Site()
+        {
+            var handler = new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = true };
+            client = new HttpClient(handler) { BaseAddress = new Uri(BaseUrl), Timeout = TimeSpan.FromMinutes(2) };
+        }
+
+        public static Site LogIn(string account = "admin", string password = "admin123")
+        {
+            var site = new Site();
+            JObject result = site.LogInAs(account, password);
+            if ((string)result["state"] != "success")
+                throw new Exception("log-in failed: " + result);
+            return site;
+        }
+
+        public JObject LogInAs(string account, string password)
+        {
+            Page("/Login/Index");
+            return Post("/Login/CheckLogin", new Dictionary<string, string> { { "username", account }, { "password", password } });
+        }
+
+        /// <summary>Opens a page as a browser does and keeps its anti-forgery token.</summary>
+        public string Page(string path)
+        {
+            string html = client.GetStringAsync(path).Result;
+            Match m = Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"");
+            if (m.Success)
+                token = m.Groups[1].Value;
+            return html;
+        }
+
+        public JObject Get(string path, Dictionary<string, string> query = null)
+        {
+            return JObject.Parse(GetText(path, query));
+        }
+
+        public string GetText(string path, Dictionary<string, string> query = null)
+        {
+            if (query != null)
+                path += "?" + new FormUrlEncodedContent(query).ReadAsStringAsync().Result;
+            var request = new HttpRequestMessage(HttpMethod.Get, path);
+            request.Headers.Add("X-Requested-With", "XMLHttpRequest");
+            return client.SendAsync(request).Result.Content.ReadAsStringAsync().Result;
+        }
+
+        public JObject Post(string path, Dictionary<string, string> form)
+        {
+            var data = new Dictionary<string, string>(form) { { "__RequestVerificationToken", token } };
+            var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = new FormUrlEncodedContent(data) };
+            request.Headers.Add("X-Requested-With", "XMLHttpRequest");
+            return JObject.Parse(client.SendAsync(request).Result.Content.ReadAsStringAsync().Result);
+        }
+
+        /// <summary>Runs SQL on the program's database, e.g. to make the rows a test needs.</summary>
+        public static object Sql(string sql, params SqlParameter[] ps)
+        {
+            using (var conn = new SqlConnection(ConnectionString))
+            {
+                conn.Open();
+                var cmd = new SqlCommand(sql, conn);
+                cmd.Parameters.AddRange(ps);
+                return cmd.ExecuteScalar();
+            }
+        }
+
+        public static string Unique(string prefix)
+        {
+            return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
+        }
+    }
+}
