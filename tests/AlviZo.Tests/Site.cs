@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Net;
 using System.Net.Http;
+using System.Text;
 using System.Text.RegularExpressions;
 
 namespace AlviZo.Tests
@@ -50,9 +51,9 @@ namespace AlviZo.Tests
             return html;
         }
 
-        public JObject Get(string path, Dictionary<string, string> query = null)
+        public JToken Get(string path, Dictionary<string, string> query = null)
         {
-            return JObject.Parse(GetText(path, query));
+            return JToken.Parse(GetText(path, query));
         }
 
         public string GetText(string path, Dictionary<string, string> query = null)
@@ -66,10 +67,22 @@ namespace AlviZo.Tests
 
         public JObject Post(string path, Dictionary<string, string> form)
         {
+            return JObject.Parse(PostText(path, form));
+        }
+
+        public string PostText(string path, Dictionary<string, string> form)
+        {
+            return Encoding.UTF8.GetString(PostBytes(path, form, true));
+        }
+
+        /// <summary>Posts as the page does (ajax), or as a form post for a download.</summary>
+        public byte[] PostBytes(string path, Dictionary<string, string> form, bool ajax = false)
+        {
             var data = new Dictionary<string, string>(form) { { "__RequestVerificationToken", token } };
             var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = new FormUrlEncodedContent(data) };
-            request.Headers.Add("X-Requested-With", "XMLHttpRequest");
-            return JObject.Parse(client.SendAsync(request).Result.Content.ReadAsStringAsync().Result);
+            if (ajax)
+                request.Headers.Add("X-Requested-With", "XMLHttpRequest");
+            return client.SendAsync(request).Result.Content.ReadAsByteArrayAsync().Result;
         }
 
         /// <summary>Runs SQL on the program's database, e.g. to make the rows a test needs.</summary>

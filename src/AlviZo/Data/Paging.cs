@@ -13,7 +13,7 @@ namespace AlviZo.Data.Extensions
     /// </summary>
     public static class Paging
     {
-        public static DataTable GetPage(string sql, string defaultOrder, List<SqlParameter> ps, ref Pagination pagination)
+        public static DataTable GetPage(string sql, string defaultOrder, List<SqlParameter> ps, ref Pagination pagination, string connectionString = null)
         {
             string order = defaultOrder;
             // sidx names a column of the grid; only a plain name is taken, so it can't change the SQL.
@@ -21,7 +21,8 @@ namespace AlviZo.Data.Extensions
                 order = pagination.sidx + (string.Equals(pagination.sord, "asc", StringComparison.OrdinalIgnoreCase) ? " ASC" : " DESC");
             int rows = pagination.rows > 0 ? pagination.rows : 20;
             int page = pagination.page > 0 ? pagination.page : 1;
-            object count = SqlHelper.GetDataTableBySql("SELECT COUNT(*) FROM (" + sql + ") t", Clone(ps).ToArray()).Rows[0][0];
+            string conn = connectionString ?? DbHelper.ConnectionString;
+            object count = DbHelper.ExecuteTable(conn, CommandType.Text, "SELECT COUNT(*) FROM (" + sql + ") t", true, Clone(ps).ToArray()).Rows[0][0];
             pagination.records = Convert.ToInt32(count);
             pagination.total = (pagination.records + rows - 1) / rows;
             string pageSql = "SELECT * FROM (SELECT ROW_NUMBER() OVER (ORDER BY " + order + ") AS RowNumber, t.* FROM (" + sql + ") t) p"
@@ -29,7 +30,7 @@ namespace AlviZo.Data.Extensions
             var pagePs = Clone(ps);
             pagePs.Add(new SqlParameter("@PageStart", (page - 1) * rows + 1));
             pagePs.Add(new SqlParameter("@PageEnd", page * rows));
-            DataTable dt = SqlHelper.GetDataTableBySql(pageSql, pagePs.ToArray());
+            DataTable dt = DbHelper.ExecuteTable(conn, CommandType.Text, pageSql, true, pagePs.ToArray());
             dt.Columns.Remove("RowNumber");
             return dt;
         }

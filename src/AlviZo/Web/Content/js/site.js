@@ -19,7 +19,8 @@ var srm = {
         if (method == "POST") xhr.setRequestHeader("Content-Type", "application/x-www-form-urlencoded; charset=UTF-8");
         xhr.onload = function () {
             var result;
-            try { result = JSON.parse(xhr.responseText); } catch (e) { result = { state: "error", message: xhr.status + " " + xhr.statusText }; }
+            try { result = JSON.parse(xhr.responseText); }
+            catch (e) { result = xhr.status == 200 ? { state: "", message: xhr.responseText } : { state: "error", message: xhr.status + " " + xhr.statusText }; }
             if (callback) callback(result);
         };
         xhr.send(body);
