@@ -255,7 +255,7 @@ namespace AlviZo.Web.Areas.ALLARIX.Controllers
                               ,CONVERT(varchar(20), z.mtime , 23) mtime 
                             FROM dbo.ICSASN z
                             left join ICSVendor x on z.VenCode=x.VenCode and z.WorkPoint=x.WorkPoint
-                            WHERE z.AsnCode IN ({asnCodes}) and z.WorkPoint={workPoints}";
+                            WHERE z.AsnCode IN ({asnCodes}) and z.WorkPoint IN ({workPoints})";
             DataTable ICSASN = AlviZo.Data.Extensions.DbHelper.ExecuteTable(AlviZo.Data.Extensions.DbHelper.ConnectionString, System.Data.CommandType.Text, strSql, true, Params.ToArray());
             strSql = $@"SELECT Row_Number() OVER (partition by a.ASNCode ORDER BY a.MTIME desc) AS rowno,
                         aa.ASNCode, bb.InvCode,SUM(bb.Quantity)AS Quantity,cc.TransCode,b.InvName,b.InvStd,b.InvUnit,ee.BatchCode,ee.ProjectCode
@@ -264,12 +264,12 @@ namespace AlviZo.Web.Areas.ALLARIX.Controllers
                         FROM  ICSASNDETAIL aa
                         left join  dbo.ICSInventoryLot bb on aa.LOTNO=bb.lotno AND aa.WorkPoint=bb.WorkPoint
                         LEFT JOIN dbo.ICSInventoryLotDetail cc ON bb.LotNo=cc.LotNo AND bb.WorkPoint=cc.WorkPoint
-                        left join ICSASN a on aa.ASNCode=a.ASNCode and a.WorkPoint=a.WorkPoint
+                        left join ICSASN a on aa.ASNCode=a.ASNCode and a.WorkPoint=aa.WorkPoint
                         LEFT JOIN dbo.ICSINVENTORY b ON bb.InvCode=b.INVCODE AND b.WorkPoint=a.WorkPoint
                         LEFT JOIN dbo.ICSExtension ee ON bb.ExtensionID=ee.ID AND bb.WorkPoint=ee.WorkPoint
 						LEFT JOIN ICSPurchaseOrder ff on cc.TransCode=ff.POCode and cc.TransSequence=ff.Sequence and cc.WorkPoint=ff.WorkPoint
 	                   LEFT JOIN (SELECT TransCode,TransSequence,sum(Quantity) Quantity,WorkPoint FROM dbo.ICSWareHouseLotInfoLog WHERE BusinessCode='1' GROUP BY TransCode,TransSequence,WorkPoint) gg ON ff.POCode=gg.TransCode AND ff.Sequence=gg.TransSequence AND ff.WorkPoint=gg.WorkPoint
-                        WHERE aa.ASNCode IN ({asnCodes}) and aa.WorkPoint={workPoints}
+                        WHERE aa.ASNCode IN ({asnCodes}) and aa.WorkPoint IN ({workPoints})
                           GROUP BY aa.ASNCode,bb.InvCode,cc.TransCode,b.InvName,b.InvStd,b.InvUnit,ee.BatchCode,ee.ProjectCode,a.MTIME,a.ASNCode,ff.CreatePerson,ff.EATTRIBUTE3,ff.EATTRIBUTE4 
                              ,ff.EATTRIBUTE12,ff.Quantity,gg.Quantity,ff.EATTRIBUTE2";
             SqlParameter[] DetailParams = Params.Select(p => new SqlParameter(p.ParameterName, p.Value)).ToArray();
@@ -317,7 +317,7 @@ a.LotNO AS QRLotNo,CONVERT(varchar(100), a.ProductDate, 23) as PRODUCTDATE,CONVE
 FROM dbo.ICSInventoryLot a 
 left join ICSExtension g on a.ExtensionID=g.ID and a.WorkPoint=g.WorkPoint
 left join ICSInventoryLotDetail e on a.lotNo=e.LotNo and a.WorkPoint=e.WorkPoint
-LEFT JOIN dbo.ICSPurchaseOrder b ON b.POCode=e.TransCode AND b.Sequence=e.TransSequence AND a.WorkPoint=e.WorkPoint
+LEFT JOIN dbo.ICSPurchaseOrder b ON b.POCode=e.TransCode AND b.Sequence=e.TransSequence AND b.WorkPoint=e.WorkPoint
 LEFT JOIN dbo.ICSInventory c ON a.InvCode=c.InvCode AND a.WorkPoint=c.WorkPoint
 left join dbo.ICSInventoryBatchEnable d on c.InvCode=d.InvCode and c.WorkPoint=d.WorkPoint AND d.BatchEnable=1
 left join ICSWarehouse f on d.WHCode=f.WarehouseCode and d.WorkPoint=f.WorkPoint
@@ -397,7 +397,7 @@ CASE WHEN c.EATTRIBUTE19='1'THEN'食品级物料'WHEN  c.EATTRIBUTE19='0'THEN'�
 FROM dbo.ICSInventoryLot a 
 left join ICSExtension g on a.ExtensionID=g.ID and a.WorkPoint=g.WorkPoint
 left join ICSInventoryLotDetail e on a.lotNo=e.LotNo and a.WorkPoint=e.WorkPoint
-LEFT JOIN dbo.ICSPurchaseOrder b ON b.POCode=e.TransCode AND b.Sequence=e.TransSequence AND a.WorkPoint=e.WorkPoint
+LEFT JOIN dbo.ICSPurchaseOrder b ON b.POCode=e.TransCode AND b.Sequence=e.TransSequence AND b.WorkPoint=e.WorkPoint
 LEFT JOIN dbo.ICSInventory c ON a.InvCode=c.InvCode AND a.WorkPoint=c.WorkPoint
 left join dbo.ICSInventoryBatchEnable d on c.InvCode=d.InvCode and c.WorkPoint=d.WorkPoint AND d.BatchEnable=1
 left join ICSWarehouse f on d.WHCode=f.WarehouseCode and d.WorkPoint=f.WorkPoint
@@ -557,7 +557,7 @@ AND c1.WorkPoint = a.WorkPoint
             return null;
         }
 
-        [HttpGet]
+        [HttpPost]
         [HandlerAjaxOnly]
         public ActionResult IsCheckInstall()
         {

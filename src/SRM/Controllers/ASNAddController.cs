@@ -46,7 +46,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             return Content(jsonData.ToJson());
         }
 
-        [HttpGet]
+        [HttpPost]
         [HandlerAjaxOnly]
         public ActionResult GetSubGridJson(string queryJson, string CartonNo, Pagination pagination, string WorkPoint)
         {

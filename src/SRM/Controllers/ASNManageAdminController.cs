@@ -23,7 +23,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
 
 
-    public class ASNManageAdminController : ControllerBase
+    public class ASNManageAdminController : AlviZo.Web.ControllerBase
     {
         private ASNManageApp App = new ASNManageApp();
         /// <summary>
@@ -482,7 +482,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         }
 
         //检测打印控件Cookie
-        [HttpGet]
+        [HttpPost]
         [HandlerAjaxOnly(false)]
         public ActionResult IsCheckInstall()
         {
