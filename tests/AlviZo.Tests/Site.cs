@@ -85,6 +85,14 @@ namespace AlviZo.Tests
             return client.SendAsync(request).Result.Content.ReadAsByteArrayAsync().Result;
         }
 
+        /// <summary>Posts other content, e.g. a multipart file upload, as Ajax; returns the answer text.</summary>
+        public string PostContent(string path, HttpContent content)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = content };
+            request.Headers.Add("X-Requested-With", "XMLHttpRequest");
+            return client.SendAsync(request).Result.Content.ReadAsStringAsync().Result;
+        }
+
         /// <summary>Runs SQL on the program's database, e.g. to make the rows a test needs.</summary>
         public static object Sql(string sql, params SqlParameter[] ps)
         {

@@ -727,13 +727,13 @@ AND c1.WorkPoint = a.WorkPoint
                 var location = AlviZo.Code.OperatorProvider.Provider.GetCurrent().Location.TrimEnd(',');//当前登录用户所在的工作点
                 string FileNames = "";
                 var dir = STNO + InvCode + BatchCode;
-                var VendorRoot = System.Web.HttpContext.Current.Server.MapPath("~\\File\\VendorFile\\");//供应商文件根目录
+                var VendorRoot = System.Web.HttpContext.Current.Server.MapPath("~/File/VendorFile/");//供应商文件根目录
                 System.Web.HttpFileCollection files = System.Web.HttpContext.Current.Request.Files;
                 for (int i = 0; i < files.Count; i++)
                 {
                     OldFileName = System.IO.Path.GetFileNameWithoutExtension(files[i].FileName) + System.IO.Path.GetExtension(files[i].FileName);
 
-                    var FilesPath = System.Web.HttpContext.Current.Server.MapPath("~\\File\\VendorFile\\" + VenCode + "\\" + dir);//文件存储路径
+                    var FilesPath = System.Web.HttpContext.Current.Server.MapPath("~/File/VendorFile/" + VenCode + "/" + dir);//文件存储路径
                     if (!IsPathUnderFolder(VendorRoot, FilesPath))
                     {
                         return Error("文件路径无效！");
@@ -742,7 +742,7 @@ AND c1.WorkPoint = a.WorkPoint
                     {
                         System.IO.Directory.CreateDirectory(FilesPath);
                     }
-                    newFileName = System.Web.HttpContext.Current.Server.MapPath("~\\File\\VendorFile\\" + VenCode + "\\" + dir + "\\" + OldFileName);//文件名
+                    newFileName = System.Web.HttpContext.Current.Server.MapPath("~/File/VendorFile/" + VenCode + "/" + dir + "/" + OldFileName);//文件名
                     if (!IsPathUnderFolder(FilesPath, newFileName))
                     {
                         return Error("文件路径无效！");
