@@ -264,7 +264,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                              and a.ID IN (" + string.Join(",", parameterNames) + ")";
             DataTable dt = DbHelper.ExecuteTable(DbHelper.ConnectionString, CommandType.Text, sql, true, parameters.ToArray());
             string strPrintFileName = pJson.ShowReport(dt, null, null, null, null, null);
-            string strPrintTempPath = Server.MapPath("/PrintTemp/");
+            string strPrintTempPath = GetUrlPath() + "PrintTemp/";
             string strPrintTempFile = strPrintTempPath + strPrintFileName;
             strPrintData = PrintFunction.EnBase64(strPrintTempFile);
             var data = new
@@ -389,7 +389,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
         [HttpGet]
         [HandlerAjaxOnly(false)]
-        public ActionResult IsCheckInstall()
+        private ActionResult IsCheckInstall()
         {
             string strLog = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss 访问，");
             if (Request.QueryString["cookie"] != null)
@@ -1537,7 +1537,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             }
             else
             {
-                return Success("添加成功！");
+                return Success("修改成功！");
             }
         }
         [HttpPost]
@@ -1615,7 +1615,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             int 文件长度 = files[0].ContentLength;
             byte[] fileBytes = new byte[文件长度];
             files[0].InputStream.Read(fileBytes, 0, 文件长度);
-            FileStream fileStream = new FileStream(physicalPath, FileMode.OpenOrCreate);
+            FileStream fileStream = new FileStream(physicalPath, FileMode.Create);
             fileStream.Write(fileBytes, 0, fileBytes.Length);
             fileStream.Flush();
             fileStream.Close();
@@ -1646,7 +1646,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             int 文件长度 = files[0].ContentLength;
             byte[] fileBytes = new byte[文件长度];
             files[0].InputStream.Read(fileBytes, 0, 文件长度);
-            FileStream fileStream = new FileStream(physicalPath, FileMode.OpenOrCreate);
+            FileStream fileStream = new FileStream(physicalPath, FileMode.Create);
             fileStream.Write(fileBytes, 0, fileBytes.Length);
             fileStream.Flush();
             fileStream.Close();
@@ -2414,7 +2414,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             }
             else
             {
-                return Success("添加成功！");
+                return Success("删除成功！");
             }
         }
 
