@@ -20,7 +20,7 @@ namespace AlviZo.Application
 
         #region 报废代码 (BS-04, BS-08)
         private const string BadCodeSql = @"SELECT a.ID, a.BadCode, a.BadDesc, a.InvCode, a.BCGroupID, g.BCGCode, g.BCGDesc, a.MUSERName, a.MTIME
-            FROM ICSBadCode a INNER JOIN ICSBadCodeGroup g ON a.BCGroupID = g.ID WHERE a.WorkPoint = @WP AND (g.ID = @Key OR g.BCGCode = @Key OR a.ID = @Key)";
+            FROM ICSBadCode a INNER JOIN ICSBadCodeGroup g ON a.BCGroupID = g.ID WHERE a.WorkPoint = @WP AND (@Key = '' OR g.ID = @Key OR g.BCGCode = @Key OR a.ID = @Key)";
 
         public DataTable GetBCGroup() { return ById("SELECT ID, BCGCode, BCGDesc FROM ICSBadCodeGroup", "", "BCGCode"); }
 
@@ -64,7 +64,7 @@ namespace AlviZo.Application
 
         #region 报废原因 (BS-09): 大类(表头)与原因(表体)
         private const string BadReasonSql = @"SELECT a.ID, a.BadReasonCode, a.BadReasonDesc, a.BRGroupID, g.BRGCode, g.BRGDesc, a.MUSERName, a.MTIME
-            FROM ICSBadReason a INNER JOIN ICSBadReasonGroup g ON a.BRGroupID = g.ID WHERE a.WorkPoint = @WP AND (g.ID = @Key OR g.BRGCode = @Key)";
+            FROM ICSBadReason a INNER JOIN ICSBadReasonGroup g ON a.BRGroupID = g.ID WHERE a.WorkPoint = @WP AND (@Key = '' OR g.ID = @Key OR g.BRGCode = @Key)";
 
         public DataTable BRGroupID() { return ById("SELECT ID, BRGCode, BRGDesc FROM ICSBadReasonGroup", "", "BRGCode"); }
 
