@@ -244,6 +244,9 @@ sealed class Rewriter
 
     public static Rewritten Rewrite(List<Tok> toks, Dictionary<string, Param> ps, string currentDb)
     {
+        // a.Musername AS 'MUSER': a column alias written as a string is a quoted name.
+        for (int i = 1; i < toks.Count; i++)
+            if (toks[i].K == TK.Str && toks[i - 1].Is("AS")) toks[i] = new Tok(TK.QIdent, toks[i].T, toks[i].Space);
         var r = new Rewriter(toks, ps, currentDb);
         var first = toks[0];
         r.ddl = (first.Is("CREATE") || first.Is("ALTER")) && toks.Count > 1 && toks[1].Is("TABLE");

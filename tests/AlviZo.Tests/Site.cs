@@ -85,6 +85,19 @@ namespace AlviZo.Tests
             return client.SendAsync(request).Result.Content.ReadAsByteArrayAsync().Result;
         }
 
+        /// <summary>Posts a multipart form with one file (Files[0]) as a page's upload does; returns the answer's text.</summary>
+        public string PostFile(string path, Dictionary<string, string> form, string fileName, byte[] content)
+        {
+            var data = new MultipartFormDataContent();
+            foreach (var f in form)
+                data.Add(new StringContent(f.Value), f.Key);
+            data.Add(new StringContent(token ?? ""), "__RequestVerificationToken");
+            data.Add(new ByteArrayContent(content), "Files", fileName);
+            var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = data };
+            request.Headers.Add("X-Requested-With", "XMLHttpRequest");
+            return client.SendAsync(request).Result.Content.ReadAsStringAsync().Result;
+        }
+
         /// <summary>Runs SQL on the program's database, e.g. to make the rows a test needs.</summary>
         public static object Sql(string sql, params SqlParameter[] ps)
         {

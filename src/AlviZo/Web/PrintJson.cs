@@ -53,13 +53,13 @@ namespace AlviZo.Web
 
             //Print前端程序使用-中介档存放路径和打印格式文档名称
             strReportTempDirectory = _strReportTempDirectory;
-            // Appending the backslash lets CallPrint build the full path by plain concatenation
+            // Appending the slash lets CallPrint build the full path by plain concatenation
             // with the generated file name.
             if (strReportTempDirectory != "")
             {
-                if (strReportTempDirectory.Substring(strReportTempDirectory.Length - 1, 1) != "\\")
+                if (strReportTempDirectory.Substring(strReportTempDirectory.Length - 1, 1) != "/")
                 {
-                    strReportTempDirectory = strReportTempDirectory + "\\";
+                    strReportTempDirectory = strReportTempDirectory + "/";
                 }
             }
             // The directory is created here, before any data is added, so CallPrint can write its

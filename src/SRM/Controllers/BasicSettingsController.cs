@@ -1607,7 +1607,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             string ID = Request.Form["ID"].ToString();
             string LableName = Request.Form["LableName"].ToString();
             string FileName = Path.GetFileNameWithoutExtension(files[0].FileName) + "_" + LableName + Path.GetExtension(files[0].FileName);
-            string physicalPath = GetPathInFolder(System.Web.HttpContext.Current.Server.MapPath("~\\File\\LablesFile\\"), FileName);
+            string physicalPath = GetPathInFolder(System.Web.HttpContext.Current.Server.MapPath("~/File/LablesFile/"), FileName);
             if (physicalPath == null)
             {
                 return Error("上传失败");
@@ -1638,7 +1638,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             HttpFileCollection files = System.Web.HttpContext.Current.Request.Files;
             string LotNo = Request.Form["LotNo"].ToString();
             string FileName = Path.GetFileNameWithoutExtension(files[0].FileName) + Path.GetExtension(files[0].FileName);
-            string physicalPath = GetPathInFolder(System.Web.HttpContext.Current.Server.MapPath("~\\File\\UPLoadFile\\"), FileName);
+            string physicalPath = GetPathInFolder(System.Web.HttpContext.Current.Server.MapPath("~/File/UPLoadFile/"), FileName);
             if (physicalPath == null)
             {
                 return Error("上传失败");
@@ -2253,7 +2253,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                     }
                     //名称说明：在后面加上一个年月日时分秒防止取到重复的文件名
                     string strURL = DateTime.Now.ToString("yyyyMMddhhmmss") + Guid.NewGuid().ToString() + FileName;
-                    string physicalPath = System.Web.HttpContext.Current.Server.MapPath("~\\File\\UPLoadFile\\" + strURL);
+                    string physicalPath = System.Web.HttpContext.Current.Server.MapPath("~/File/UPLoadFile/" + strURL);
 
                     //计算文件长度
                     int 文件长度 = files[0].ContentLength;
@@ -2773,7 +2773,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                     }
                     //名称说明：在后面加上一个年月日时分秒防止取到重复的文件名
                     string strURL = DateTime.Now.ToString("yyyyMMddhhmmss") + Guid.NewGuid().ToString() + FileName;
-                    string physicalPath = System.Web.HttpContext.Current.Server.MapPath("~\\File\\UPLoadFile\\" + strURL);
+                    string physicalPath = System.Web.HttpContext.Current.Server.MapPath("~/File/UPLoadFile/" + strURL);
 
                     //计算文件长度
                     int 文件长度 = files[0].ContentLength;
