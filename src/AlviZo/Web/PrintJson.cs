@@ -53,7 +53,7 @@ namespace AlviZo.Web
 
             //Print前端程序使用-中介档存放路径和打印格式文档名称
             strReportTempDirectory = _strReportTempDirectory;
-            // Appending the separator lets CallPrint build the full path by plain concatenation
+            // Appending the slash lets CallPrint build the full path by plain concatenation
             // with the generated file name.
             if (strReportTempDirectory != "")
             {
