@@ -433,7 +433,7 @@ namespace AlviZo.Tests
         {
             var s = Open("ICSVenderAdd");
             string p = Site.Unique("V");
-            Ok(Post(s, "InsertICSVender", "keyValue", J("VenCode", p, "VenName", "华东五金", "VenPerson", "王")));
+            Ok(Post(s, "InsertICSVender", "keyValue", J("VenCode", p, "VenName", "华东五金", "cVenPerson", "王")));
             Ok(Post(s, "InsertICSVender", "keyValue", J("VenCode", p + "2", "VenName", "华南塑胶")));
             Fails(Post(s, "InsertICSVender", "keyValue", J("VenName", "无代码")), "供应商代码不能为空！");
             string id = (string)Row(Post(s, "GetVenderInputValue", "ID", ""), "VenCode", p)["ID"];

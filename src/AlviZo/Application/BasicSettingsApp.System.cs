@@ -134,7 +134,7 @@ namespace AlviZo.Application
         {
             new[] { "ICSWarehouse", "WarehouseCode", "WarehouseName, ApplyNeg" },
             new[] { "ICSInventory", "InvCode", "InvName, InvStd, InvUnit, ClassName, InvDesc, EffectiveDays, InvIQC, INVPARSETYPE, INVTYPE, INVUOM, INVMACHINETYPE" },
-            new[] { "ICSVendor", "VenCode", "VenName, cVenCode, cVCName, VenPerson, VenPhone" },
+            new[] { "ICSVendor", "VenCode", "VenName, cVenCode, cVCName, cVenPerson, cVenPhone" },
             new[] { "ICSDepartment", "DepCode", "DepName" },
             new[] { "ICSType", "TypeCode", "TypeName, TypeClass" },
             new[] { "ICSConfiguration", "Code", "Name, Value, Enable" },
