@@ -565,7 +565,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 int iLen = hfc[i].ContentLength;
                 byte[] bytes = new byte[iLen];
                 hfc[i].InputStream.Read(bytes, 0, iLen);
-                FileStream fileStream = new FileStream(filepath, FileMode.OpenOrCreate);
+                FileStream fileStream = new FileStream(filepath, FileMode.Create);
                 fileStream.Write(bytes, 0, bytes.Length);
                 fileStream.Flush();
                 fileStream.Close();
@@ -607,7 +607,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 int iLen = hfc[i].ContentLength;
                 byte[] bytes = new byte[iLen];
                 hfc[i].InputStream.Read(bytes, 0, iLen);
-                FileStream fileStream = new FileStream(filepath, FileMode.OpenOrCreate);
+                FileStream fileStream = new FileStream(filepath, FileMode.Create);
                 fileStream.Write(bytes, 0, bytes.Length);
                 fileStream.Flush();
                 fileStream.Close();
@@ -1015,7 +1015,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
                     fileStream.Close();
                     fileStream.Dispose();
-                    s = App.SetData_PR(path);
+                    if (s == "") s = App.SetData_PR(path);
                     //删除
                     if (System.IO.File.Exists(path))
                     {
@@ -1111,7 +1111,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                     int iLen = hfc[i].ContentLength;
                     byte[] bytes = new byte[iLen];
                     hfc[i].InputStream.Read(bytes, 0, iLen);
-                    FileStream fileStream = new FileStream(filepath, FileMode.OpenOrCreate);
+                    FileStream fileStream = new FileStream(filepath, FileMode.Create);
                     fileStream.Write(bytes, 0, bytes.Length);
                     fileStream.Flush();
                     fileStream.Close();

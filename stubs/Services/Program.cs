@@ -1,0 +1,79 @@
+// Stand-in for the outside web services the SRM calls (OA/BPM push and revoke, Qichacha company lookup); not part of the product.
+// Usage: Services <port> <folder>. Each handler checks what it is sent, keeps it in <folder>/received, and answers success or the error.
+using System.Net;
+using System.Text;
+using System.Text.Json.Nodes;
+
+int port = args.Length > 0 ? int.Parse(args[0]) : 8090;
+string folder = args.Length > 1 ? args[1] : Path.Combine(Path.GetTempPath(), "alvizo-services");
+string received = Path.Combine(folder, "received");
+Directory.CreateDirectory(received);
+string companies = Path.Combine(AppContext.BaseDirectory, "companies.json");
+int counter = 0;
+
+// One handler per path: (request body or query, answer).
+var handlers = new Dictionary<string, Func<HttpListenerRequest, string, JsonObject>>
+{
+    // OA/BPM: a push names its document and the record (code, name); answers the OA request id.
+    ["/oa/push"] = (req, body) =>
+    {
+        var o = JsonNode.Parse(body) as JsonObject;
+        if (o == null || string.IsNullOrWhiteSpace((string)o["document"]) || string.IsNullOrWhiteSpace((string)o["code"]))
+            return new JsonObject { ["success"] = false, ["message"] = "推送内容缺少单据类型或编号" };
+        if (string.IsNullOrWhiteSpace((string)o["name"]))
+            return new JsonObject { ["success"] = false, ["message"] = "推送内容缺少名称" };
+        return new JsonObject { ["success"] = true, ["requestid"] = "OA" + DateTime.Now.ToString("yyyyMMddHHmmss") + Interlocked.Increment(ref counter) };
+    },
+    // OA/BPM: a revoke names the document and the OA request id.
+    ["/oa/revoke"] = (req, body) =>
+    {
+        var o = JsonNode.Parse(body) as JsonObject;
+        if (o == null || string.IsNullOrWhiteSpace((string)o["document"]) || string.IsNullOrWhiteSpace((string)o["requestid"]))
+            return new JsonObject { ["success"] = false, ["message"] = "撤销内容缺少单据类型或OA流程号" };
+        return new JsonObject { ["success"] = true, ["message"] = "已撤销" };
+    },
+    // Qichacha: GET ?keyword=company name, answered from companies.json (Status 200 with Result, or 201 when not found).
+    ["/qcc"] = (req, body) =>
+    {
+        string name = req.QueryString["keyword"] ?? "";
+        foreach (var c in JsonNode.Parse(File.ReadAllText(companies)).AsArray())
+            if ((string)c["Name"] == name)
+                return new JsonObject { ["Status"] = "200", ["Message"] = "查询成功", ["Result"] = c.DeepClone() };
+        return new JsonObject { ["Status"] = "201", ["Message"] = "查询无结果" };
+    },
+};
+
+var listener = new HttpListener();
+listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+listener.Start();
+Console.WriteLine($"services stand-in on 127.0.0.1:{port}, keeping requests in {received}");
+while (true)
+{
+    var ctx = listener.GetContext();
+    JsonObject answer;
+    int status = 200;
+    try
+    {
+        string body = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd();
+        string path = ctx.Request.Url.AbsolutePath;
+        File.WriteAllText(Path.Combine(received, $"{DateTime.Now:yyyyMMddHHmmssfff}-{Interlocked.Increment(ref counter)}{path.Replace('/', '-')}.txt"),
+            ctx.Request.HttpMethod + " " + ctx.Request.Url.PathAndQuery + "\n" + body);
+        if (handlers.TryGetValue(path, out var handler))
+            answer = handler(ctx.Request, body);
+        else
+        {
+            status = 404;
+            answer = new JsonObject { ["success"] = false, ["message"] = "no handler for " + path };
+        }
+    }
+    catch (Exception ex)
+    {
+        status = 400;
+        answer = new JsonObject { ["success"] = false, ["message"] = ex.Message };
+    }
+    byte[] bytes = Encoding.UTF8.GetBytes(answer.ToJsonString(new System.Text.Json.JsonSerializerOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping }));
+    ctx.Response.StatusCode = status;
+    ctx.Response.ContentType = "application/json; charset=utf-8";
+    ctx.Response.OutputStream.Write(bytes);
+    ctx.Response.Close();
+}
