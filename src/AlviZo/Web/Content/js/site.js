@@ -94,6 +94,31 @@ var srm = {
         };
         return g;
     },
+    // Fills a select with the rows of a list action (value and text columns).
+    options: function (selectId, url, data, valueCol, textCol) {
+        srm.get(url, data, function (rows) {
+            var html = "<option value=''></option>";
+            for (var i = 0; i < (rows.length || 0); i++)
+                html += "<option value='" + rows[i][valueCol] + "'>" + rows[i][valueCol] + " " + (rows[i][textCol] || "") + "</option>";
+            document.getElementById(selectId).innerHTML = html;
+        });
+    },
+    // Posts the files of a file input with the data as multipart form data; the JSON answer goes to callback.
+    upload: function (url, data, fileInputId, callback) {
+        var form = new FormData(), files = document.getElementById(fileInputId).files;
+        for (var k in data) form.append(k, data[k]);
+        for (var i = 0; i < files.length; i++) form.append("file" + i, files[i]);
+        form.append("__RequestVerificationToken", srm.token());
+        var xhr = new XMLHttpRequest();
+        xhr.open("POST", url, true);
+        xhr.setRequestHeader("X-Requested-With", "XMLHttpRequest");
+        xhr.onload = function () {
+            var r;
+            try { r = JSON.parse(xhr.responseText); } catch (e) { r = { state: "error", message: xhr.status + " " + xhr.statusText }; }
+            (callback || srm.showMessage)(r);
+        };
+        xhr.send(form);
+    },
     // Posts a form to the url, so the answer (an Excel file) downloads.
     download: function (url, data) {
         var form = document.createElement("form");
