@@ -556,12 +556,12 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             for (int i = 0; i < hfc.Count; i++)
             {
                 string sFileNameF = Path.GetFileNameWithoutExtension(hfc[i].FileName) + Path.GetExtension(hfc[i].FileName);
-                string sFloder = Server.MapPath("~\\File\\VendorFile\\" + CurrentAccount + "");
+                string sFloder = Server.MapPath("~/File/VendorFile/" + CurrentAccount + "");
                 if (!Directory.Exists(sFloder))
                 {
                     Directory.CreateDirectory(sFloder);
                 }
-                string filepath = Server.MapPath("~\\File\\VendorFile\\" + CurrentAccount + "\\" + sFileNameF + "");
+                string filepath = Server.MapPath("~/File/VendorFile/" + CurrentAccount + "/" + sFileNameF + "");
                 int iLen = hfc[i].ContentLength;
                 byte[] bytes = new byte[iLen];
                 hfc[i].InputStream.Read(bytes, 0, iLen);
@@ -594,9 +594,9 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             for (int i = 0; i < hfc.Count; i++)
             {
                 string sFileNameF = Path.GetFileNameWithoutExtension(hfc[i].FileName) + Path.GetExtension(hfc[i].FileName);
-                string sFloder = Server.MapPath("~\\File\\VendorFile\\" + WorkPoint + "");
-                string filepath = Server.MapPath("~\\File\\VendorFile\\" + WorkPoint + "\\" + sFileNameF + "");
-                if (!IsInsideFolder(Server.MapPath("~\\File\\VendorFile\\"), filepath))
+                string sFloder = Server.MapPath("~/File/VendorFile/" + WorkPoint + "");
+                string filepath = Server.MapPath("~/File/VendorFile/" + WorkPoint + "/" + sFileNameF + "");
+                if (!IsInsideFolder(Server.MapPath("~/File/VendorFile/"), filepath))
                 {
                     return Error("上传失败");
                 }
@@ -1002,7 +1002,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                         s = "只可以选择Excel(.xls .xlsx)文件";
                     }
                     var fileName = DateTime.Now.ToString("yyyyMMddhhmmss") + Guid.NewGuid().ToString() + fileType;
-                    var path = Server.MapPath("~\\File\\CertifiCationFile\\" + fileName);
+                    var path = Server.MapPath("~/File/CertifiCationFile/" + fileName);
                     var fileSize = files[0].ContentLength;
                     if (Directory.Exists(path))
                         s = "文件已存在";
@@ -1098,9 +1098,9 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 for (int i = 0; i < hfc.Count; i++)
                 {
                     string sFileNameF = Path.GetFileNameWithoutExtension(hfc[i].FileName) + Path.GetExtension(hfc[i].FileName);
-                    string sFloder = Server.MapPath("~\\File\\VendorFile\\" + TEMPVENDORCODELS + "\\");
-                    string filepath = Server.MapPath("~\\File\\VendorFile\\" + TEMPVENDORCODELS + "\\" + sFileNameF + "");
-                    if (!IsInsideFolder(Server.MapPath("~\\File\\VendorFile\\"), filepath))
+                    string sFloder = Server.MapPath("~/File/VendorFile/" + TEMPVENDORCODELS + "/");
+                    string filepath = Server.MapPath("~/File/VendorFile/" + TEMPVENDORCODELS + "/" + sFileNameF + "");
+                    if (!IsInsideFolder(Server.MapPath("~/File/VendorFile/"), filepath))
                     {
                         return Error("上传失败");
                     }

@@ -717,12 +717,12 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 for (int i = 0; i < hfc.Count; i++)
                 {
                     string fname = Path.GetFileNameWithoutExtension(hfc[i].FileName) + CERTIFICATEITEMCODE + Path.GetExtension(hfc[i].FileName);
-                    string path = System.Web.HttpContext.Current.Server.MapPath(@"~\File\VendorFile\" + VenCode + @"\");//存储地址，可自定义
+                    string path = System.Web.HttpContext.Current.Server.MapPath(@"~/File/VendorFile/" + VenCode + @"/");//存储地址，可自定义
                     if (!Directory.Exists(path))
                     {
                         Directory.CreateDirectory(path);
                     }
-                    string localPath = System.Web.HttpContext.Current.Server.MapPath(@"~\File\VendorFile\" + VenCode + @"\" + fname);
+                    string localPath = System.Web.HttpContext.Current.Server.MapPath(@"~/File/VendorFile/" + VenCode + @"/" + fname);
                     if (!IsInFolder(path, localPath))
                     {
                         return Error("文件名无效！");
@@ -977,12 +977,12 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 string VenWorkCenter = OperatorProvider.Provider.GetCurrent().Location.TrimEnd(',');
                 System.Web.HttpFileCollection hfc = System.Web.HttpContext.Current.Request.Files;
                 string fname = Path.GetFileNameWithoutExtension(hfc[0].FileName) + Path.GetExtension(hfc[0].FileName);
-                string path = System.Web.HttpContext.Current.Server.MapPath(@"~\File\VendorFile\" + VenCode + @"\");//存储地址，可自定义
+                string path = System.Web.HttpContext.Current.Server.MapPath(@"~/File/VendorFile/" + VenCode + @"/");//存储地址，可自定义
                 if (!Directory.Exists(path))
                 {
                     Directory.CreateDirectory(path);
                 }
-                string localPath = System.Web.HttpContext.Current.Server.MapPath(@"~\File\VendorFile\" + VenCode + @"\" + fname);
+                string localPath = System.Web.HttpContext.Current.Server.MapPath(@"~/File/VendorFile/" + VenCode + @"/" + fname);
                 //将文件转为Byte[]存储
                 int iLen = hfc[0].ContentLength;
                 Byte[] fileb = new Byte[iLen];
