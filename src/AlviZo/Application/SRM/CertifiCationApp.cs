@@ -3,9 +3,11 @@ using Newtonsoft.Json.Linq;
 using NPOI.SS.UserModel;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Net.Configuration;
 using System.Net.Mail;
 using static AlviZo.Application.SRM.VendorDb;
 
@@ -368,6 +370,11 @@ namespace AlviZo.Application.SRM
                 using (var mail = new MailMessage { Subject = "供应商入驻通知 " + TEMPVENDORCODE, Body = name + "：您的供应商临时档案 " + TEMPVENDORCODE + " 已建立，请登录 SRM 完善认证资料。" })
                 using (var smtp = new SmtpClient())
                 {
+                    // Mono's SmtpClient doesn't take the delivery method and pickup folder from Web.config by itself
+                    var cfg = (SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp");
+                    smtp.DeliveryMethod = cfg.DeliveryMethod;
+                    smtp.PickupDirectoryLocation = cfg.SpecifiedPickupDirectory.PickupDirectoryLocation;
+                    mail.From = new MailAddress(cfg.From);
                     mail.To.Add(to);
                     smtp.Send(mail);
                 }
