@@ -44,7 +44,7 @@ namespace AlviZo.Tests
             return ven;
         }
 
-        static JObject Grid(Site site, string action, string queryJson) { return site.Get(U + action, Q("queryJson", queryJson, "rows", "20", "page", "1")); }
+        static JObject Grid(Site site, string action, string queryJson) { return (JObject)site.Get(U + action, Q("queryJson", queryJson, "rows", "20", "page", "1")); }
 
         [Fact]
         public void TypesAreAddedEditedListedAndDeleted()
@@ -115,7 +115,7 @@ namespace AlviZo.Tests
             Assert.Equal("结束日期不能早于开始日期！", (string)wrong["message"]);
             var saved = site.Post(U + "SubmitCertificateItemDetail", Q("keyValue", Json("CERTIFICATIONINSTITUTIONS", "SGS", "BEGINDATE", "2026-01-01", "ENDDATE", "2028-12-31", "CERTIFICATENO", "ISO-1"), "ItemID", item, "ID", ""));
             Assert.Equal("保存成功！", (string)saved["message"]);
-            Assert.Contains("上传成功！", site.Upload(U + "UpLoadFileImport", Q("ID", item), "iso.pdf", Encoding.UTF8.GetBytes("pdf")));
+            Assert.Contains("上传成功！", site.PostFile(U + "UpLoadFileImport", Q("ID", item), "iso.pdf", Encoding.UTF8.GetBytes("pdf")));
             Assert.Equal("iso.pdf;", (string)site.Get(U + "GetCertifiCateTpyeDetail", Q("ItemID", item))["CERTIFICATETYPENFileName"]);
             Assert.Equal(1, (int)Grid(site, "GetGridJson", Json("VENDORCODE", ven))["rows"][0]["FINISHCOUNT"]);
             Assert.Equal("ISO-1", (string)Grid(site, "GetICSCertifiiCateItemDetailSearch", Json("VENDORCODE", ven, "STATUS", "已完成"))["rows"].Single()["CERTIFICATENO"]);
@@ -133,8 +133,8 @@ namespace AlviZo.Tests
             Assert.Equal(1, (int)types.Single(t => (string)t["CERTIFICATETPYECODE"] == type)["CHECKED"]);
             var details = Grid(site, "GetICSCertifiiCateItemDetailSearchZL", Json("VENDORCODE", ven));
             Assert.Equal(2, (int)details["records"]);
-            Assert.Contains("上传成功！", site.Upload(U + "UpLoadFileImportXM", Q("ID", (string)details["rows"][0]["ID"], "WorkPoint", "1001"), "zl.pdf", Encoding.UTF8.GetBytes("pdf")));
-            Assert.Contains("上传失败", site.Upload(U + "UpLoadFileImportXM", Q("ID", "", "WorkPoint", "1001"), "zl.pdf", Encoding.UTF8.GetBytes("pdf")));
+            Assert.Contains("上传成功！", site.PostFile(U + "UpLoadFileImportXM", Q("ID", (string)details["rows"][0]["ID"], "WorkPoint", "1001"), "zl.pdf", Encoding.UTF8.GetBytes("pdf")));
+            Assert.Contains("上传失败", site.PostFile(U + "UpLoadFileImportXM", Q("ID", "", "WorkPoint", "1001"), "zl.pdf", Encoding.UTF8.GetBytes("pdf")));
             Assert.Equal("删除成功！", (string)site.Post(U + "DeleteCertiFicateiteRZ", Q("keyValue", List(type), "VENDORCODE", ven))["message"]);
             Assert.Equal(0, (int)Grid(site, "GetGridJsonICSCERTIFICATE2", Json("VENDORCODE", ven))["records"]);
             Assert.Equal(0, (int)Grid(site, "GetICSCertifiiCateItemDetailSearchZL", Json("VENDORCODE", ven))["records"]);
@@ -168,7 +168,7 @@ namespace AlviZo.Tests
             Assert.Equal("临时供应商甲", (string)vendor["cVenName"]);
             Assert.Equal("True", (string)vendor["bVenCargo"]);
             Assert.Equal("临时供应商甲", (string)Grid(site, "GetVendorTempByYL", Json("TEMPVENDORCODE", no))["rows"].Single()["cVenName"]);
-            Assert.Contains("上传成功！", site.Upload(U + "UpLoadFileImportBYPRVendor", Q("TEMPVENDORCODELS", no, "WorkPoint", "1001"), "agreement.pdf", Encoding.UTF8.GetBytes("pdf")));
+            Assert.Contains("上传成功！", site.PostFile(U + "UpLoadFileImportBYPRVendor", Q("TEMPVENDORCODELS", no, "WorkPoint", "1001"), "agreement.pdf", Encoding.UTF8.GetBytes("pdf")));
             Assert.Equal("agreement.pdf;", (string)Grid(site, "GetVendorTemp", Json("TEMPVENDORCODE", no))["rows"].Single()["FILENAME"]);
             Assert.Equal("临时编码和供应商名称不能为空！", (string)site.Post(U + "SubmitVendor", Q("keyValue", Json("TEMPVENDORCODE", no)))["message"]);
         }
@@ -213,12 +213,12 @@ namespace AlviZo.Tests
         {
             var site = Open("TemporaryVendor");
             string code = Archive(site, "");
-            var done = JObject.Parse(site.Upload(U + "UploadFile", Q(), "staff.xls", Excel(new[] { code, "张三", "质检员", "138", "", "内审员" }, new[] { code, "李四", "工程师", "139", "", "" })));
+            var done = JObject.Parse(site.PostFile(U + "UploadFile", Q(), "staff.xls", Excel(new[] { code, "张三", "质检员", "138", "", "内审员" }, new[] { code, "李四", "工程师", "139", "", "" })));
             Assert.Equal("导入成功2条！", (string)done["success"]);
             Assert.Equal(2, (int)Site.Sql("SELECT COUNT(*) FROM ICSPREVENDORDetail WHERE TEMPVENDORCODE = @c AND TABTYPE = 'PersonnelStatus'", new SqlParameter("@c", code)));
-            var unknown = JObject.Parse(site.Upload(U + "UploadFile", Q(), "staff.xls", Excel(new[] { code + "X", "王五", "", "", "", "" })));
+            var unknown = JObject.Parse(site.PostFile(U + "UploadFile", Q(), "staff.xls", Excel(new[] { code + "X", "王五", "", "", "", "" })));
             Assert.Equal("第2行：临时供应商编码" + code + "X不存在！", (string)unknown["success"]);
-            var text = JObject.Parse(site.Upload(U + "UploadFile", Q(), "staff.txt", Encoding.UTF8.GetBytes("张三")));
+            var text = JObject.Parse(site.PostFile(U + "UploadFile", Q(), "staff.txt", Encoding.UTF8.GetBytes("张三")));
             Assert.Equal("只可以选择Excel(.xls .xlsx)文件", (string)text["success"]);
         }
 
@@ -228,7 +228,7 @@ namespace AlviZo.Tests
             var site = Open("CeriIFicateItemDetailSearch");
             string type = TypeWithItems(site), ven = Vendor();
             site.Post(U + "SubmitCeriIFicate", Q("keyValue", List(ven), "keyValue2", List(type), "WorkPoint", "1001"));
-            byte[] xls = site.Download(U + "ExportAll", Q("WorkPoint", "1001", "VenCode", ven, "VenName", "", "CERTIFICATETPYECODE", type, "CERTIFICATETYPENAME", "",
+            byte[] xls = site.PostBytes(U + "ExportAll", Q("WorkPoint", "1001", "VenCode", ven, "VenName", "", "CERTIFICATETPYECODE", type, "CERTIFICATETYPENAME", "",
                 "CERTIFICATEITEMCODE", "", "CERTIFICATEITEMNAME", "", "status", "未完成"));
             ISheet sheet = new HSSFWorkbook(new MemoryStream(xls)).GetSheetAt(0);
             Assert.Equal(2, sheet.LastRowNum);

@@ -104,25 +104,6 @@ namespace AlviZo.Tests
             return client.SendAsync(request).Result.Content.ReadAsStringAsync().Result;
         }
 
-        /// <summary>Posts a form with one file as multipart form data, as site.js's srm.upload does; returns the answer's text.</summary>
-        public string Upload(string path, Dictionary<string, string> form, string fileName, byte[] content)
-        {
-            var data = new MultipartFormDataContent();
-            foreach (var pair in form)
-                data.Add(new StringContent(pair.Value), pair.Key);
-            data.Add(new ByteArrayContent(content), "file0", fileName);
-            var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = data };
-            request.Headers.Add("X-Requested-With", "XMLHttpRequest");
-            return client.SendAsync(request).Result.Content.ReadAsStringAsync().Result;
-        }
-
-        /// <summary>Posts a form as a browser does (no Ajax header) and returns the answer's bytes, e.g. an Excel download.</summary>
-        public byte[] Download(string path, Dictionary<string, string> form)
-        {
-            var data = new Dictionary<string, string>(form) { { "__RequestVerificationToken", token } };
-            return client.PostAsync(path, new FormUrlEncodedContent(data)).Result.Content.ReadAsByteArrayAsync().Result;
-        }
-
         /// <summary>Runs SQL on the program's database, e.g. to make the rows a test needs.</summary>
         public static object Sql(string sql, params SqlParameter[] ps)
         {

@@ -131,7 +131,7 @@ namespace AlviZo.Tests
         {
             string code, name;
             var site = Register(out code, out name);
-            string up = site.Upload(U + "UpLoadFileImport", Q("ENDDATE", "2027-12-31", "ID", code, "GGUID", "", "ADDITION1", "营业执照", "CERTIFICATEITEMCODE", "YYZZ"), "licence.pdf", Encoding.UTF8.GetBytes("pdf"));
+            string up = site.PostFile(U + "UpLoadFileImport", Q("ENDDATE", "2027-12-31", "ID", code, "GGUID", "", "ADDITION1", "营业执照", "CERTIFICATEITEMCODE", "YYZZ"), "licence.pdf", Encoding.UTF8.GetBytes("pdf"));
             Assert.Contains("上传成功！", up);
             var certs = site.Get(U + "GetVENDORCERTIFICATE", Q("TEMPVENDORCODE", code, "rows", "20", "page", "1"));
             Assert.Equal("licenceYYZZ.pdf;", (string)certs["rows"][0]["FILENAME"]);
@@ -139,7 +139,7 @@ namespace AlviZo.Tests
             Assert.Equal("删除成功！", (string)site.Get(U + "DeleteFileInfo", Q("ID", (string)certs["rows"][0]["ID"]))["message"]);
             Assert.Equal(0, (int)site.Get(U + "GetVENDORCERTIFICATE", Q("TEMPVENDORCODE", code, "rows", "20", "page", "1"))["records"]);
             string other = Site.Unique("f") + ".txt";
-            Assert.True((bool)JObject.Parse(site.Upload(U + "UpLoadFile", Q("Type", "其他"), other, Encoding.UTF8.GetBytes("x")))["sucess"]);
+            Assert.True((bool)JObject.Parse(site.PostFile(U + "UpLoadFile", Q("Type", "其他"), other, Encoding.UTF8.GetBytes("x")))["sucess"]);
             Assert.Equal(1, (int)Site.Sql("SELECT COUNT(*) FROM ICSVENDORCERTIFICATE WHERE FILENAME = @f AND TEMPVENDORCODE = 'admin'", new SqlParameter("@f", other)));
         }
 
