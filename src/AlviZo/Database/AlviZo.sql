@@ -476,6 +476,100 @@ CREATE TABLE sys_SRM_CheckInstall (
 )
 GO
 
+-- ===== 采购订单、委外订单、收货、采购组、公告 (PO-01 to PO-17) =====
+-- 订单行: 由 ERP 导入 (PO-17), Status 1 未发布 / 2 已发布; ArriveDate、VenRemark 由供应商维护.
+CREATE TABLE ICSPurchaseOrder (
+    ID NVARCHAR(50) NOT NULL PRIMARY KEY,
+    POCode NVARCHAR(50) NOT NULL,
+    Sequence NVARCHAR(10) NOT NULL,
+    VenCode NVARCHAR(50) NULL,
+    InvCode NVARCHAR(50) NULL,
+    Quantity DECIMAL(18,4) NULL,
+    UnitPrice DECIMAL(18,6) NULL,
+    PlanArriveDate DATETIME NULL,
+    ArriveDate DATETIME NULL,
+    Status NVARCHAR(10) NULL,
+    ReleaseDate DATETIME NULL,
+    Remark NVARCHAR(500) NULL,
+    VenRemark NVARCHAR(500) NULL,
+    PODetailID INT NULL,
+    ExtensionID NVARCHAR(50) NULL,
+    CreatePerson NVARCHAR(50) NULL,
+    CreateDateTime DATETIME NULL,
+    EATTRIBUTE2 NVARCHAR(200) NULL,
+    EATTRIBUTE3 NVARCHAR(200) NULL,
+    EATTRIBUTE4 NVARCHAR(200) NULL,
+    EATTRIBUTE12 NVARCHAR(200) NULL,
+    MUSER NVARCHAR(50) NULL,
+    MUSERName NVARCHAR(50) NULL,
+    MTIME DATETIME NULL,
+    WorkPoint NVARCHAR(50) NOT NULL
+)
+GO
+CREATE TABLE ICSOutsourcingOrder (
+    ID NVARCHAR(50) NOT NULL PRIMARY KEY,
+    OOCode NVARCHAR(50) NOT NULL,
+    Sequence NVARCHAR(10) NOT NULL,
+    VenCode NVARCHAR(50) NULL,
+    InvCode NVARCHAR(50) NULL,
+    Quantity DECIMAL(18,4) NULL,
+    UnitPrice DECIMAL(18,6) NULL,
+    PlanArriveDate DATETIME NULL,
+    ArriveDate DATETIME NULL,
+    Status NVARCHAR(10) NULL,
+    ReleaseDate DATETIME NULL,
+    Remark NVARCHAR(500) NULL,
+    VenRemark NVARCHAR(500) NULL,
+    OODetailID INT NULL,
+    ExtensionID NVARCHAR(50) NULL,
+    CreatePerson NVARCHAR(50) NULL,
+    CreateDateTime DATETIME NULL,
+    EATTRIBUTE2 NVARCHAR(200) NULL,
+    EATTRIBUTE3 NVARCHAR(200) NULL,
+    EATTRIBUTE4 NVARCHAR(200) NULL,
+    EATTRIBUTE12 NVARCHAR(200) NULL,
+    MUSER NVARCHAR(50) NULL,
+    MUSERName NVARCHAR(50) NULL,
+    MTIME DATETIME NULL,
+    WorkPoint NVARCHAR(50) NOT NULL
+)
+GO
+-- PO 行附件 (PO-11), 文件存于 File/CSFile/<POCode>/
+CREATE TABLE ICSPurchaseOrderFile (
+    ID NVARCHAR(50) NOT NULL PRIMARY KEY,
+    POCode NVARCHAR(50) NOT NULL,
+    Sequence NVARCHAR(10) NOT NULL,
+    FileName NVARCHAR(200) NOT NULL,
+    MUSER NVARCHAR(50) NULL,
+    MUSERName NVARCHAR(50) NULL,
+    MTIME DATETIME NULL,
+    WorkPoint NVARCHAR(50) NOT NULL
+)
+GO
+CREATE TABLE ICSPURCHUG (
+    ID NVARCHAR(50) NOT NULL PRIMARY KEY,
+    PURCHUGCODE NVARCHAR(50) NOT NULL,
+    PURCHUGNAME NVARCHAR(100) NULL,
+    PURCHUGCONECT NVARCHAR(200) NULL,
+    MUSER NVARCHAR(50) NULL,
+    MUSERName NVARCHAR(50) NULL,
+    MTIME DATETIME NULL,
+    WorkPoint NVARCHAR(50) NOT NULL
+)
+GO
+-- 门户公告 (PO-16); 公告类型在数据字典 NOTICETYPE 中
+CREATE TABLE ICSSrmportAlnotice (
+    NoticeID NVARCHAR(50) NOT NULL PRIMARY KEY,
+    NoticeTitle NVARCHAR(200) NOT NULL,
+    NoticeContent NVARCHAR(2000) NULL,
+    NoticeType NVARCHAR(50) NULL,
+    MUSER NVARCHAR(50) NULL,
+    MUSERName NVARCHAR(50) NULL,
+    MTIME DATETIME NULL,
+    WorkPoint NVARCHAR(50) NOT NULL
+)
+GO
+
 -- ===== 共用 (shared) =====
 CREATE TABLE ICSExtension (
     ID NVARCHAR(50) NOT NULL PRIMARY KEY,
@@ -506,6 +600,20 @@ CREATE TABLE ICSInventoryLot (
     WorkPoint NVARCHAR(50) NOT NULL
 )
 GO
+CREATE TABLE ICSInventoryLotDetail (
+    LotNo NVARCHAR(100) NOT NULL,
+    TransCode NVARCHAR(50) NULL,
+    TransSequence NVARCHAR(10) NULL,
+    WorkPoint NVARCHAR(50) NOT NULL
+)
+GO
+CREATE TABLE ICSASNDetail (
+    ID NVARCHAR(50) NOT NULL PRIMARY KEY,
+    ASNCode NVARCHAR(50) NOT NULL,
+    LotNo NVARCHAR(100) NULL,
+    WorkPoint NVARCHAR(50) NOT NULL
+)
+GO
 
 -- ===== 初始数据 =====
 INSERT INTO Sys_WorkPoint (F_Id, WorkPointCode, WorkPointName, F_EnabledMark) VALUES ('wp-1001', '1001', N'总厂', 1)
@@ -530,4 +638,11 @@ GO
 INSERT INTO Sys_ReportDataBase (DbId, DBName, DbDesc) VALUES ('db-srm', 'AlviZo', N'SRM 系统库')
 GO
 INSERT INTO Sys_ReportMenu (MenuID, MenuTag, MenuName) VALUES ('menu-report1', 'Report1', N'自定义报表1')
+GO
+-- 公告类型 (PO-16)
+INSERT INTO Sys_SRM_Items (F_Id, F_EnCode, F_FullName) VALUES ('item-noticetype', 'NOTICETYPE', N'公告类型')
+GO
+INSERT INTO Sys_SRM_ItemsDetail (F_Id, F_ItemId, F_ItemCode, F_ItemName, F_EnabledMark) VALUES ('item-noticetype-1', 'item-noticetype', '1', N'系统公告', '1')
+GO
+INSERT INTO Sys_SRM_ItemsDetail (F_Id, F_ItemId, F_ItemCode, F_ItemName, F_EnabledMark) VALUES ('item-noticetype-2', 'item-noticetype', '2', N'采购公告', '1')
 GO

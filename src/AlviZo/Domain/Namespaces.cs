@@ -6,3 +6,4 @@ namespace AlviZo.Domain.Entity.OrganizationManage { }
 namespace AlviZo.Domain.Entity.SRM { }
 namespace AlviZo.Domain.Entity.SrmManage { }
 namespace AlviZo.Domain.ViewModel { }
+namespace AlviZo.Domain._03_Entity.SRM { }

@@ -124,7 +124,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 return Success("成功");
             }
             catch(Exception ex){
-                return Success(ex.Message);
+                return Error(ex.Message);
             }
         }
     }

@@ -241,7 +241,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             }
             else
             {
-                return Error("发布失败！");
+                return Error("取消发布失败！");
             }
         }
         /// <summary>

@@ -28,7 +28,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [HandlerAjaxOnly]
         public ActionResult GetRcvLineSubGridJson(Pagination pagination, string queryJson)
         {
-            DataTable dt = App.GetRcvLineSubGridJson(queryJson, out pagination);
+            DataTable dt = App.GetRcvLineSubGridJson(queryJson, ref pagination);
             var JsonData = new
             {
                 total = pagination.total,
