@@ -74,7 +74,7 @@ namespace AlviZo.Application
                 new SqlParameter("@WorkPoint", (WorkPoint ?? "").TrimEnd(',')), new SqlParameter("@From", from), new SqlParameter("@To", to),
                 new SqlParameter("@MUSER", op.UserCode ?? ""), new SqlParameter("@MUSERName", op.UserName ?? "")
             };
-            string sql = "UPDATE " + table + " SET Status = @To, ReleaseDate = GETDATE(), MUSER = @MUSER, MUSERName = @MUSERName, MTIME = GETDATE() WHERE "
+            string sql = "UPDATE " + table + " SET Status = @To, ReleaseDate = CASE WHEN @To = '2' THEN GETDATE() END, MUSER = @MUSER, MUSERName = @MUSERName, MTIME = GETDATE() WHERE "
                 + OrderQuery.Code(table) + " IN (" + OrderQuery.InList(keyValue, "Code", ps) + ") AND WorkPoint = @WorkPoint AND ISNULL(Status, '1') = @From";
             return SqlHelper.ExecuteNonQuery(sql, ps.ToArray());
         }

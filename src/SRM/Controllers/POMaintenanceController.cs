@@ -258,12 +258,12 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             try
             {
                 HttpFileCollection uploadFiles = System.Web.HttpContext.Current.Request.Files;
-                string baseDir = System.Web.HttpContext.Current.Server.MapPath("~\\File\\CSFile\\");
+                string baseDir = System.Web.HttpContext.Current.Server.MapPath("~/File/CSFile/");
                 for (int i = 0; i < uploadFiles.Count; i++)
                 {
                     string file = System.IO.Path.GetFileNameWithoutExtension(uploadFiles[i].FileName) + pocode + sequence + System.IO.Path.GetExtension(uploadFiles[i].FileName);
-                    string dir = System.Web.HttpContext.Current.Server.MapPath("~\\File\\CSFile\\" + pocode + "\\");
-                    string targetPath = System.Web.HttpContext.Current.Server.MapPath("~\\File\\CSFile\\" + pocode + "\\" + file);
+                    string dir = System.Web.HttpContext.Current.Server.MapPath("~/File/CSFile/" + pocode + "/");
+                    string targetPath = System.Web.HttpContext.Current.Server.MapPath("~/File/CSFile/" + pocode + "/" + file);
                     if (!IsWithinFolder(baseDir, dir) || !IsWithinFolder(dir, targetPath))
                     {
                         return Error("文件路径无效！");
@@ -272,7 +272,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                     {
                         System.IO.Directory.CreateDirectory(dir);
                     }
-                    string filePath = System.Web.HttpContext.Current.Server.MapPath("~\\File\\CSFile\\" + pocode + "\\" + file);
+                    string filePath = System.Web.HttpContext.Current.Server.MapPath("~/File/CSFile/" + pocode + "/" + file);
                     int fileSize = uploadFiles[i].ContentLength;
                     byte[] fileInfo = new byte[fileSize];
                     uploadFiles[i].InputStream.Read(fileInfo, 0, fileSize);
@@ -314,8 +314,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             string ErrorInfo = string.Empty;
             keyValue = keyValue.Substring(1, keyValue.Length - 3);
             string filePath = string.Empty;
-            filePath = System.Web.HttpContext.Current.Server.MapPath("~\\File\\CSFile\\" + POCode);
-            if (!IsWithinFolder(System.Web.HttpContext.Current.Server.MapPath("~\\File\\CSFile\\"), filePath))
+            filePath = System.Web.HttpContext.Current.Server.MapPath("~/File/CSFile/" + POCode);
+            if (!IsWithinFolder(System.Web.HttpContext.Current.Server.MapPath("~/File/CSFile/"), filePath))
             {
                 return Error("文件路径无效！");
             }

@@ -1,0 +1,58 @@
+-- Stand-in for the U8 ERP database (UFDATA_001, work point 1001's ERP001): only the tables and columns the project reads; rows come from tests or the person trying a job.
+-- 采购订单 (PO-17 ImportOrder)
+CREATE TABLE UFDATA_001.dbo.PO_Pomain (
+    POID INT NOT NULL PRIMARY KEY,
+    cPOID NVARCHAR(30) NOT NULL,
+    dPODate DATETIME NULL,
+    cVenCode NVARCHAR(20) NULL,
+    cMaker NVARCHAR(20) NULL
+)
+GO
+CREATE TABLE UFDATA_001.dbo.PO_Podetails (
+    ID INT NOT NULL PRIMARY KEY,
+    POID INT NOT NULL,
+    ivouchrowno INT NULL,
+    cInvCode NVARCHAR(60) NULL,
+    iQuantity DECIMAL(20,6) NULL,
+    iUnitPrice DECIMAL(20,6) NULL,
+    dArriveDate DATETIME NULL
+)
+GO
+-- 委外订单 (PO-17 ImportOrder)
+CREATE TABLE UFDATA_001.dbo.OM_MOMain (
+    MOID INT NOT NULL PRIMARY KEY,
+    cCode NVARCHAR(30) NOT NULL,
+    dDate DATETIME NULL,
+    cVenCode NVARCHAR(20) NULL,
+    cMaker NVARCHAR(20) NULL
+)
+GO
+CREATE TABLE UFDATA_001.dbo.OM_MODetails (
+    MODetailsID INT NOT NULL PRIMARY KEY,
+    MOID INT NOT NULL,
+    ivouchrowno INT NULL,
+    cInvCode NVARCHAR(60) NULL,
+    iQuantity DECIMAL(20,6) NULL,
+    iUnitPrice DECIMAL(20,6) NULL,
+    dArriveDate DATETIME NULL
+)
+GO
+-- 采购入库单 (PO-12 RCVList)
+CREATE TABLE UFDATA_001.dbo.rdrecord01 (
+    ID INT NOT NULL PRIMARY KEY,
+    cCode NVARCHAR(30) NOT NULL,
+    dDate DATETIME NULL,
+    cVenCode NVARCHAR(20) NULL,
+    cPersonCode NVARCHAR(20) NULL,
+    cMaker NVARCHAR(20) NULL
+)
+GO
+CREATE TABLE UFDATA_001.dbo.rdrecords01 (
+    AutoID INT NOT NULL PRIMARY KEY,
+    ID INT NOT NULL,
+    cPOID NVARCHAR(30) NULL,
+    irowno INT NULL,
+    cInvCode NVARCHAR(60) NULL,
+    iQuantity DECIMAL(20,6) NULL
+)
+GO
