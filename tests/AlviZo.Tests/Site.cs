@@ -93,7 +93,13 @@ namespace AlviZo.Tests
                 data.Add(new StringContent(f.Value), f.Key);
             data.Add(new StringContent(token ?? ""), "__RequestVerificationToken");
             data.Add(new ByteArrayContent(content), "Files", fileName);
-            var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = data };
+            return PostContent(path, data);
+        }
+
+        /// <summary>Posts other content, e.g. a multipart file upload, as Ajax; returns the answer text.</summary>
+        public string PostContent(string path, HttpContent content)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = content };
             request.Headers.Add("X-Requested-With", "XMLHttpRequest");
             return client.SendAsync(request).Result.Content.ReadAsStringAsync().Result;
         }
