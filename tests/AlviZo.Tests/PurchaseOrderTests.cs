@@ -94,7 +94,7 @@ namespace AlviZo.Tests
             Assert.Equal("0", (string)Get(site, "/SRM/PORelease/CheckIsAgaion", "POCode", po + ",", "PORow", "1,")["result"]);
             string lot = Site.Unique("LOT");
             Site.Sql("INSERT INTO ICSInventoryLotDetail (LotNo, TransCode, TransSequence, WorkPoint) VALUES (@L, @C, '1', '1001')", new SqlParameter("@L", lot), new SqlParameter("@C", po));
-            Site.Sql("INSERT INTO ICSASNDetail (ID, ASNCode, LotNo, WorkPoint) VALUES (@I, @A, @L, '1001')", new SqlParameter("@I", lot), new SqlParameter("@A", Site.Unique("ASN")), new SqlParameter("@L", lot));
+            Site.Sql("INSERT INTO ICSASNDetail (ID, STNO, ASNCode, LotNo, WorkPoint) VALUES (@I, @A, @A, @L, '1001')", new SqlParameter("@I", lot), new SqlParameter("@A", Site.Unique("ASN")), new SqlParameter("@L", lot));
             Assert.Equal("1", (string)Get(site, "/SRM/PORelease/CheckIsAgaion", "POCode", po, "PORow", "1")["result"]);
 
             Assert.Equal("取消发布成功！", (string)Post(site, "/SRM/PORelease/CeanlSubmitForm", "keyValue", po, "WorkPoint", "1001")["message"]);
