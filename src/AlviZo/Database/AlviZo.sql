@@ -530,7 +530,15 @@ CREATE TABLE ICSPurchaseOrder (
     EATTRIBUTE3 NVARCHAR(100) NULL,
     EATTRIBUTE4 NVARCHAR(100) NULL,
     EATTRIBUTE12 NVARCHAR(100) NULL,
-    WorkPoint NVARCHAR(50) NOT NULL
+    WorkPoint NVARCHAR(50) NOT NULL,
+    ArriveDate DATETIME NULL,
+    Status NVARCHAR(10) NULL,
+    ReleaseDate DATETIME NULL,
+    Remark NVARCHAR(500) NULL,
+    VenRemark NVARCHAR(500) NULL,
+    MUSER NVARCHAR(50) NULL,
+    MUSERName NVARCHAR(50) NULL,
+    MTIME DATETIME NULL
 )
 GO
 
@@ -642,6 +650,73 @@ CREATE TABLE ICSASNVendorFile (
 )
 GO
 
+CREATE TABLE ICSOutsourcingOrder (
+    ID NVARCHAR(50) NOT NULL PRIMARY KEY,
+    OOCode NVARCHAR(50) NOT NULL,
+    Sequence NVARCHAR(10) NOT NULL,
+    VenCode NVARCHAR(50) NULL,
+    InvCode NVARCHAR(50) NULL,
+    Quantity DECIMAL(18,4) NULL,
+    UnitPrice DECIMAL(18,6) NULL,
+    PlanArriveDate DATETIME NULL,
+    ArriveDate DATETIME NULL,
+    Status NVARCHAR(10) NULL,
+    ReleaseDate DATETIME NULL,
+    Remark NVARCHAR(500) NULL,
+    VenRemark NVARCHAR(500) NULL,
+    OODetailID INT NULL,
+    ExtensionID NVARCHAR(50) NULL,
+    CreatePerson NVARCHAR(50) NULL,
+    CreateDateTime DATETIME NULL,
+    EATTRIBUTE2 NVARCHAR(200) NULL,
+    EATTRIBUTE3 NVARCHAR(200) NULL,
+    EATTRIBUTE4 NVARCHAR(200) NULL,
+    EATTRIBUTE12 NVARCHAR(200) NULL,
+    MUSER NVARCHAR(50) NULL,
+    MUSERName NVARCHAR(50) NULL,
+    MTIME DATETIME NULL,
+    WorkPoint NVARCHAR(50) NOT NULL
+)
+GO
+
+-- PO 行附件 (PO-11), 文件存于 File/CSFile/<POCode>/
+CREATE TABLE ICSPurchaseOrderFile (
+    ID NVARCHAR(50) NOT NULL PRIMARY KEY,
+    POCode NVARCHAR(50) NOT NULL,
+    Sequence NVARCHAR(10) NOT NULL,
+    FileName NVARCHAR(200) NOT NULL,
+    MUSER NVARCHAR(50) NULL,
+    MUSERName NVARCHAR(50) NULL,
+    MTIME DATETIME NULL,
+    WorkPoint NVARCHAR(50) NOT NULL
+)
+GO
+
+CREATE TABLE ICSPURCHUG (
+    ID NVARCHAR(50) NOT NULL PRIMARY KEY,
+    PURCHUGCODE NVARCHAR(50) NOT NULL,
+    PURCHUGNAME NVARCHAR(100) NULL,
+    PURCHUGCONECT NVARCHAR(200) NULL,
+    MUSER NVARCHAR(50) NULL,
+    MUSERName NVARCHAR(50) NULL,
+    MTIME DATETIME NULL,
+    WorkPoint NVARCHAR(50) NOT NULL
+)
+GO
+
+-- 门户公告 (PO-16); 公告类型在数据字典 NOTICETYPE 中
+CREATE TABLE ICSSrmportAlnotice (
+    NoticeID NVARCHAR(50) NOT NULL PRIMARY KEY,
+    NoticeTitle NVARCHAR(200) NOT NULL,
+    NoticeContent NVARCHAR(2000) NULL,
+    NoticeType NVARCHAR(50) NULL,
+    MUSER NVARCHAR(50) NULL,
+    MUSERName NVARCHAR(50) NULL,
+    MTIME DATETIME NULL,
+    WorkPoint NVARCHAR(50) NOT NULL
+)
+GO
+
 -- ===== 供应商注册与认证 =====
 -- 预备供应商: 注册(基本、银行信息)与临时档案(U8 供应商字段)
 CREATE TABLE ICSPREVENDOR (
@@ -693,6 +768,7 @@ CREATE TABLE ICSPREVENDOR (
     bVenOverseas BIT NULL
 )
 GO
+
 CREATE TABLE ICSPREVENDORRelatedPerson (
     ID NVARCHAR(50) NOT NULL PRIMARY KEY,
     TEMPVENDORCODE NVARCHAR(50) NOT NULL,
@@ -702,6 +778,7 @@ CREATE TABLE ICSPREVENDORRelatedPerson (
     PHONE NVARCHAR(50) NULL
 )
 GO
+
 CREATE TABLE ICSPREVENDORIntendedSupply (
     ID NVARCHAR(50) NOT NULL PRIMARY KEY,
     TEMPVENDORCODE NVARCHAR(50) NOT NULL,
@@ -711,6 +788,7 @@ CREATE TABLE ICSPREVENDORIntendedSupply (
     ENTERPRISE NVARCHAR(200) NULL
 )
 GO
+
 -- 其余页签的行, TABTYPE: Contact, BusinessUser, PersonnelStatus, Sales, ProductionInspection, ShipmentControl, Equipment, ChemicalSubstances, Product, CheckEquipment, MainProcess
 CREATE TABLE ICSPREVENDORDetail (
     ID NVARCHAR(50) NOT NULL PRIMARY KEY,
@@ -724,6 +802,7 @@ CREATE TABLE ICSPREVENDORDetail (
     REMARK NVARCHAR(500) NULL
 )
 GO
+
 -- 注册时上传的证件与附件
 CREATE TABLE ICSVENDORCERTIFICATE (
     ID NVARCHAR(50) NOT NULL PRIMARY KEY,
@@ -736,6 +815,7 @@ CREATE TABLE ICSVENDORCERTIFICATE (
     CREATETIME DATETIME NULL
 )
 GO
+
 CREATE TABLE ICSCERTIFICATETYPE (
     ID NVARCHAR(50) NOT NULL PRIMARY KEY,
     CERTIFICATETPYECODE NVARCHAR(50) NOT NULL,
@@ -745,6 +825,7 @@ CREATE TABLE ICSCERTIFICATETYPE (
     MTIME DATETIME NULL
 )
 GO
+
 CREATE TABLE ICSCERTIFICATEITEM (
     ID NVARCHAR(50) NOT NULL PRIMARY KEY,
     CERTIFICATETPYECODE NVARCHAR(50) NOT NULL,
@@ -756,6 +837,7 @@ CREATE TABLE ICSCERTIFICATEITEM (
     WorkPoint NVARCHAR(50) NOT NULL
 )
 GO
+
 -- 认证关系: 入驻 ICSCERTIFICATE, 质量 ICSCERTIFICATE2
 CREATE TABLE ICSCERTIFICATE (
     ID NVARCHAR(50) NOT NULL PRIMARY KEY,
@@ -766,6 +848,7 @@ CREATE TABLE ICSCERTIFICATE (
     MTIME DATETIME NULL
 )
 GO
+
 CREATE TABLE ICSCERTIFICATE2 (
     ID NVARCHAR(50) NOT NULL PRIMARY KEY,
     VENDORCODE NVARCHAR(50) NOT NULL,
@@ -775,6 +858,7 @@ CREATE TABLE ICSCERTIFICATE2 (
     MTIME DATETIME NULL
 )
 GO
+
 -- 供应商各认证项目的进度, KIND: 入驻/质量, STATUS: 未完成/已完成
 CREATE TABLE ICSCERTIFICATEITEMDETAIL (
     ID NVARCHAR(50) NOT NULL PRIMARY KEY,
@@ -833,16 +917,32 @@ GO
 
 INSERT INTO Sys_SRM_ItemsDetail (F_Id, F_ItemId, F_ItemCode, F_ItemName, F_EnabledMark) VALUES ('ct-2', '6230217e-4413-4427-9bec-c67ba789eca9', 'BOX', N'周转箱', '1')
 GO
+
+-- 公告类型 (PO-16)
+INSERT INTO Sys_SRM_Items (F_Id, F_EnCode, F_FullName) VALUES ('item-noticetype', 'NOTICETYPE', N'公告类型')
+GO
+
+INSERT INTO Sys_SRM_ItemsDetail (F_Id, F_ItemId, F_ItemCode, F_ItemName, F_EnabledMark) VALUES ('item-noticetype-1', 'item-noticetype', '1', N'系统公告', '1')
+GO
+
+INSERT INTO Sys_SRM_ItemsDetail (F_Id, F_ItemId, F_ItemCode, F_ItemName, F_EnabledMark) VALUES ('item-noticetype-2', 'item-noticetype', '2', N'采购公告', '1')
+GO
+
 -- 数据字典: 业务类型(Business)、职位(Position), 供应商注册页的下拉框
 INSERT INTO Sys_SRM_Items (F_Id, F_EnCode, F_FullName) VALUES ('item-business', 'Business', N'业务类型')
 GO
+
 INSERT INTO Sys_SRM_ItemsDetail (F_Id, F_ItemId, F_ItemCode, F_ItemName, F_EnabledMark) VALUES ('item-business-01', 'item-business', '01', N'生产物料', '1')
 GO
+
 INSERT INTO Sys_SRM_ItemsDetail (F_Id, F_ItemId, F_ItemCode, F_ItemName, F_EnabledMark) VALUES ('item-business-02', 'item-business', '02', N'非生产物料', '1')
 GO
+
 INSERT INTO Sys_SRM_Items (F_Id, F_EnCode, F_FullName) VALUES ('item-position', 'Position', N'职位')
 GO
+
 INSERT INTO Sys_SRM_ItemsDetail (F_Id, F_ItemId, F_ItemCode, F_ItemName, F_EnabledMark) VALUES ('item-position-01', 'item-position', '01', N'总经理', '1')
 GO
+
 INSERT INTO Sys_SRM_ItemsDetail (F_Id, F_ItemId, F_ItemCode, F_ItemName, F_EnabledMark) VALUES ('item-position-02', 'item-position', '02', N'质量经理', '1')
 GO
