@@ -81,12 +81,12 @@ namespace AlviZo.Web.Areas.KBSSRM.Controllers
                     // Timestamp plus a new GUID keeps stored names unique even when two uploads
                     // arrive within the same second.
                     string fileName = DateTime.Now.ToString("yyyyMMddhhmmss") + Guid.NewGuid().ToString() + FileEextension;
-                    string path = System.Web.HttpContext.Current.Server.MapPath("~\\File\\UPLoadFile");
+                    string path = System.Web.HttpContext.Current.Server.MapPath("~/File/UPLoadFile");
                     if (!System.IO.Directory.Exists(path))
                     {
                         System.IO.Directory.CreateDirectory(path);
                     }
-                    string physicalPath = System.Web.HttpContext.Current.Server.MapPath("~\\File\\UPLoadFile\\" + fileName);
+                    string physicalPath = System.Web.HttpContext.Current.Server.MapPath("~/File/UPLoadFile/" + fileName);
                     int fileLength = files[0].ContentLength;
 
                     // This checks for a directory at the file path, so it does not stop the write

@@ -60,12 +60,12 @@ namespace AlviZo.Web.Areas.KBSSRM.Controllers
                         return Content(new { rows = msg }.ToJson());
                     }
                     string fileName = DateTime.Now.ToString("yyyyMMddhhmmss") + Guid.NewGuid().ToString() + FileEextension;
-                    string path = System.Web.HttpContext.Current.Server.MapPath("~\\File\\UPLoadFile");
+                    string path = System.Web.HttpContext.Current.Server.MapPath("~/File/UPLoadFile");
                     if (!System.IO.Directory.Exists(path))
                     {
                         System.IO.Directory.CreateDirectory(path);
                     }
-                    string physicalPath = System.Web.HttpContext.Current.Server.MapPath("~\\File\\UPLoadFile\\" + fileName);
+                    string physicalPath = System.Web.HttpContext.Current.Server.MapPath("~/File/UPLoadFile/" + fileName);
                     int fileLength = files[0].ContentLength;
 
                     // This checks for a directory, not a file, and any message set here is

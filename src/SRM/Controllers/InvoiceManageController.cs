@@ -260,11 +260,11 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             // extension: DocNo "INV01" with "scan.pdf" gives "INV01.pdf".
             string fileName = docNo + System.IO.Path.GetExtension(files[0].FileName);
 
-            string baseDir = System.Web.HttpContext.Current.Server.MapPath("~\\File\\Invoice\\");
-            string par = System.Web.HttpContext.Current.Server.MapPath("~\\File\\Invoice\\" + docNo);
+            string baseDir = System.Web.HttpContext.Current.Server.MapPath("~/File/Invoice/");
+            string par = System.Web.HttpContext.Current.Server.MapPath("~/File/Invoice/" + docNo);
             // Both checks run before anything is created. A DocNo that resolves outside
             // File\Invoice, for example through "..", gets no folder and no file.
-            if (!IsInFolder(par, baseDir) || !IsInFolder(par + "\\" + fileName, par))
+            if (!IsInFolder(par, baseDir) || !IsInFolder(par + "/" + fileName, par))
             {
                 return Error("单号无效！");
             }
@@ -272,12 +272,12 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             {
                 System.IO.Directory.CreateDirectory(par);
             }
-            string path = System.Web.HttpContext.Current.Server.MapPath("~\\File\\Invoice\\" + docNo + "\\" + fileName);
+            string path = System.Web.HttpContext.Current.Server.MapPath("~/File/Invoice/" + docNo + "/" + fileName);
             // The whole upload is held in memory at its declared size before being written.
             int length = files[0].ContentLength;//获取上传文件的大小单位为字节byte
             byte[] imgByte = new byte[length];//创建一个长度为length的字节数组
             files[0].InputStream.Read(imgByte, 0, length);//读取上传文件
-            System.IO.FileStream fileStream = new System.IO.FileStream(path, System.IO.FileMode.OpenOrCreate);
+            System.IO.FileStream fileStream = new System.IO.FileStream(path, System.IO.FileMode.Create);
             fileStream.Write(imgByte, 0, imgByte.Length);
             fileStream.Flush();
             fileStream.Close();
@@ -638,7 +638,7 @@ left join dbo.icsstorage d on b.INVMACHINETYPE=d.StorageCode
         /// 查看是否安装控件
         /// </summary>
         /// <returns></returns>
-        [HttpGet]
+        [HttpPost]
         [HandlerAjaxOnly(false)]
         public ActionResult IsCheckInstall()
         {

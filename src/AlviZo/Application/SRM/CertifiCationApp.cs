@@ -3,12 +3,9 @@ using Newtonsoft.Json.Linq;
 using NPOI.SS.UserModel;
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Net.Configuration;
-using System.Net.Mail;
 using static AlviZo.Application.SRM.VendorDb;
 
 namespace AlviZo.Application.SRM
@@ -367,17 +364,7 @@ namespace AlviZo.Application.SRM
                 string to = r["cVenEmail"].ToString() != "" ? r["cVenEmail"].ToString() : r["CONTACTEMAIL"].ToString();
                 if (to == "") throw new Exception("供应商" + TEMPVENDORCODE + "没有邮箱！");
                 string name = string.IsNullOrEmpty(Vendor) ? r["cVenName"].ToString() : Vendor;
-                using (var mail = new MailMessage { Subject = "供应商入驻通知 " + TEMPVENDORCODE, Body = name + "：您的供应商临时档案 " + TEMPVENDORCODE + " 已建立，请登录 SRM 完善认证资料。" })
-                using (var smtp = new SmtpClient())
-                {
-                    // Mono's SmtpClient doesn't take the delivery method and pickup folder from Web.config by itself
-                    var cfg = (SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp");
-                    smtp.DeliveryMethod = cfg.DeliveryMethod;
-                    smtp.PickupDirectoryLocation = cfg.SpecifiedPickupDirectory.PickupDirectoryLocation;
-                    mail.From = new MailAddress(cfg.From);
-                    mail.To.Add(to);
-                    smtp.Send(mail);
-                }
+                Mail.Send(to, "供应商入驻通知 " + TEMPVENDORCODE, name + "：您的供应商临时档案 " + TEMPVENDORCODE + " 已建立，请登录 SRM 完善认证资料。");
             });
         }
 
