@@ -115,6 +115,59 @@ CREATE TABLE Sys_ReportColsVisible (
 )
 GO
 
+-- ===== 产品管理 (ProductManage) =====
+CREATE TABLE Sys_Customer (
+    F_Id NVARCHAR(50) NOT NULL PRIMARY KEY,
+    F_CusCode NVARCHAR(50) NOT NULL,
+    F_CusName NVARCHAR(100) NULL
+)
+GO
+CREATE TABLE ICSDiscountRate (
+    F_Id NVARCHAR(50) NOT NULL PRIMARY KEY,
+    CusCode NVARCHAR(50) NULL,
+    StartValue DECIMAL(18, 2) NULL,
+    EndValue DECIMAL(18, 2) NULL,
+    WHType NVARCHAR(20) NULL,
+    Discount DECIMAL(18, 4) NULL
+)
+GO
+CREATE TABLE ICSProduct (
+    F_Id NVARCHAR(50) NOT NULL PRIMARY KEY,
+    ProductSN NVARCHAR(50) NOT NULL,
+    ProductName NVARCHAR(100) NULL,
+    Spec NVARCHAR(100) NULL,
+    Amount DECIMAL(18, 2) NULL,
+    InvQty DECIMAL(18, 4) NULL,
+    IsLock BIT NULL,
+    F_Location NVARCHAR(50) NULL,
+    F_CreatorTime DATETIME NULL
+)
+GO
+CREATE TABLE ICSProductPreSell (
+    F_Id NVARCHAR(50) NOT NULL PRIMARY KEY,
+    PreSellNo NVARCHAR(50) NOT NULL,
+    CustomerId NVARCHAR(50) NULL,
+    CustomerName NVARCHAR(100) NULL,
+    IsConfirm BIT NULL,
+    ConfirmUserId NVARCHAR(50) NULL,
+    ConfirmTime DATETIME NULL,
+    F_CreatorUserId NVARCHAR(50) NULL,
+    F_CreatorTime DATETIME NULL,
+    F_Location NVARCHAR(50) NULL
+)
+GO
+CREATE TABLE ICSProductPreSellDetail (
+    F_Id NVARCHAR(50) NOT NULL PRIMARY KEY,
+    PreSell_Id NVARCHAR(50) NOT NULL,
+    Product_Id NVARCHAR(50) NULL,
+    Product_SN NVARCHAR(50) NULL,
+    PreSellTime DATETIME NULL,
+    Status INT NULL,
+    F_CreatorUserId NVARCHAR(50) NULL,
+    F_CreatorTime DATETIME NULL
+)
+GO
+
 -- ===== 初始数据 =====
 INSERT INTO Sys_WorkPoint (F_Id, WorkPointCode, WorkPointName, F_EnabledMark) VALUES ('wp-1001', '1001', N'总厂', 1)
 GO
@@ -138,4 +191,13 @@ GO
 INSERT INTO Sys_ReportDataBase (DbId, DBName, DbDesc) VALUES ('db-srm', 'AlviZo', N'SRM 系统库')
 GO
 INSERT INTO Sys_ReportMenu (MenuID, MenuTag, MenuName) VALUES ('menu-report1', 'Report1', N'自定义报表1')
+GO
+-- 产品管理: 客户, 以及预售单有效天数(ExpiredDays)
+INSERT INTO Sys_Customer (F_Id, F_CusCode, F_CusName) VALUES ('cus-c001', 'C001', N'华东珠宝')
+GO
+INSERT INTO Sys_Customer (F_Id, F_CusCode, F_CusName) VALUES ('cus-c002', 'C002', N'南方钻石')
+GO
+INSERT INTO Sys_SRM_Items (F_Id, F_EnCode, F_FullName) VALUES ('item-expireddays', 'ExpiredDays', N'预售单有效天数')
+GO
+INSERT INTO Sys_SRM_ItemsDetail (F_Id, F_ItemId, F_ItemCode, F_ItemName, F_EnabledMark) VALUES ('item-expireddays-1001', 'item-expireddays', '1001', '7', '1')
 GO

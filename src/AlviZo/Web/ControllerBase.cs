@@ -1,4 +1,5 @@
 using AlviZo.Code;
+using System;
 using System.Web.Mvc;
 
 namespace AlviZo.Web
@@ -18,6 +19,22 @@ namespace AlviZo.Web
                 else
                     filterContext.Result = new RedirectResult("~/Login/Index");
             }
+        }
+
+        /// <summary>
+        /// 没有自己的 Index/Form/Details 动作的控制器显示同名的默认视图
+        /// </summary>
+        protected override void HandleUnknownAction(string actionName)
+        {
+            foreach (string name in new[] { "Index", "Form", "Details" })
+            {
+                if (string.Equals(actionName, name, StringComparison.OrdinalIgnoreCase))
+                {
+                    View(name).ExecuteResult(ControllerContext);
+                    return;
+                }
+            }
+            base.HandleUnknownAction(actionName);
         }
 
         protected virtual ActionResult Success(string message)

@@ -216,12 +216,12 @@ namespace AlviZo.Web.Areas.ProductManage.Controllers
                 }
 
 
-                if (!File.Exists(Server.MapPath(FileName)))
+                if (!System.IO.File.Exists(Server.MapPath(FileName)))
                 {
                     return "";
                 }
 
-                HexTable = File.ReadAllBytes(Server.MapPath(FileName));
+                HexTable = System.IO.File.ReadAllBytes(Server.MapPath(FileName));
 
                 StringBuilder sb = new StringBuilder();
                 for (int i = 0; i <= HexTable.Length - 1; i++)

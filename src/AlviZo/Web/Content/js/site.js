@@ -67,7 +67,7 @@ var srm = {
             var q = queryFn ? queryFn() : {};
             q.rows = rowsPerPage || 20; q.page = g.page; q.sidx = cols[0]; q.sord = "desc";
             srm.get(url, q, function (r) {
-                g.rows = r.rows || [];
+                g.rows = Array.isArray(r) ? r : r.rows || [];
                 var html = "<tr><th></th><th>" + cols.join("</th><th>") + "</th></tr>";
                 for (var i = 0; i < g.rows.length; i++) {
                     html += "<tr><td><input type='checkbox' data-row='" + i + "'/></td>";
