@@ -152,6 +152,35 @@ namespace AlviZo.Tests
         }
 
         [Fact]
+        public void ConfirmedOrderGoesToU8AndCancelUnlocks()
+        {
+            string prefix = Site.Unique("CF");
+            List<string> ids;
+            string order = PreSell(prefix, out ids);
+            site.Page("/ProductManage/OrderManage/Index");
+            Assert.Equal("Pre sale order confirmed successfully.", (string)site.Post("/ProductManage/OrderManage/ConfirmOrders", Form("keyValue", order))["message"]);
+            var row = site.Get("/ProductManage/OrderManage/GetGridJson", Form("keyword", "", "keyword2", "测试客户", "rows", "200", "page", "1"))["rows"].Single(r => (string)r["F_Id"] == order);
+            Assert.True((bool)row["IsConfirm"]);
+            Assert.Equal(3, ((JArray)site.Get("/ProductManage/OrderManage/GetGridJsonMX", Form("keyValue", order, "keyword", ""))).Count);
+            Assert.Equal("Pre sale order cancel confirmed successfully.", (string)site.Post("/ProductManage/OrderManage/CancelConfirmOrders", Form("keyValue", order))["message"]);
+            Assert.Equal(false, (bool)site.Get("/ProductManage/OrderManage/GetFormJson", Form("keyValue", ids[0]))["IsLock"]);
+        }
+
+        [Fact]
+        public void OrderOfCustomerWithoutCodeIsRefusedByU8()
+        {
+            string cus = Site.Unique("cus");
+            Site.Sql("INSERT INTO Sys_Customer (F_Id, F_CusCode, F_CusName) VALUES (@id, '', N'无编码客户')", new SqlParameter("@id", cus));
+            string id = Products(Site.Unique("NC"), 1).Single();
+            site.Page("/ProductManage/PreSell/Index");
+            site.Post("/ProductManage/PreSell/SubmitForm", Form("newPreSellNo", Site.Unique("NO"), "oldPreSell", "", "IsUse", "false", "keyValue", id, "cusID", cus, "cusName", ""));
+            string order = (string)Site.Sql("SELECT PreSell_Id FROM ICSProductPreSellDetail WHERE Product_Id = @p", new SqlParameter("@p", id));
+            var refused = site.Post("/ProductManage/OrderManage/ConfirmOrders", Form("keyValue", order));
+            Assert.Equal("error", (string)refused["state"]);
+            Assert.Contains("没有客户", (string)refused["message"]);
+        }
+
+        [Fact]
         public void U8SalesOrdersAreShownWithTheirLines()
         {
             string so = Site.Unique("SO");

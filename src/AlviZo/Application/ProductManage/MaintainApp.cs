@@ -35,7 +35,7 @@ namespace AlviZo.Application.ProductManage
         /// </summary>
         public DataTable GetListPS(Pagination pagination, string queryJson)
         {
-            return List(pagination, queryJson, "ISNULL(IsLock, 0) = 0");
+            return List(pagination, queryJson, "(IsLock IS NULL OR IsLock = 0)");
         }
 
         public DataTable GetList2All()
