@@ -105,7 +105,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             if (string.IsNullOrWhiteSpace(strResult))
                 return Success("送签成功！");
             else
-                return Success("送签成功！");
+                return Error(strResult);
         }
         [HttpGet]
         [HandlerAjaxOnly(false)]
@@ -149,7 +149,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             if (string.IsNullOrWhiteSpace(strResult))
                 return Success("审核成功！");
             else
-                return Success("审核成功！");
+                return Error(strResult);
         }
         #endregion
     }

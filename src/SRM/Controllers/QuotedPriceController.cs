@@ -240,8 +240,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 {
                     fileNameList = Path.GetFileNameWithoutExtension(files[i].FileName) + Path.GetExtension(files[i].FileName);//文件原本的名字。不包含路径
                     //得到保存的文件夹
-                    string folder = System.Web.HttpContext.Current.Server.MapPath("~\\File\\VendorFile\\" + userCode + "\\" + QuotationNo);
-                    string baseFolder = System.Web.HttpContext.Current.Server.MapPath("~\\File\\VendorFile\\");
+                    string folder = System.Web.HttpContext.Current.Server.MapPath("~/File/VendorFile/" + userCode + "/" + QuotationNo);
+                    string baseFolder = System.Web.HttpContext.Current.Server.MapPath("~/File/VendorFile/");
                     if (!IsInFolder(folder + "\\", baseFolder))
                     {
                         return Error("文件路径无效！");
@@ -253,7 +253,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                         System.IO.Directory.CreateDirectory(folder);
                     }
 
-                    fullFileNameList = System.Web.HttpContext.Current.Server.MapPath("~\\File\\VendorFile\\" + userCode + "\\" + QuotationNo + "\\" + fileNameList);
+                    fullFileNameList = System.Web.HttpContext.Current.Server.MapPath("~/File/VendorFile/" + userCode + "/" + QuotationNo + "/" + fileNameList);
                     int fileSize = files[i].ContentLength;
                     byte[] imgContent = new byte[fileSize];
                     files[i].InputStream.Read(imgContent, 0, fileSize);
@@ -445,7 +445,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                         sErrorInfo = "只可以选择Excel(.xls .xlsx)文件";
                     }
                     string newFileName = DateTime.Now.ToString("yyyyMMddhhmmss") + Guid.NewGuid().ToString() + fileEx;
-                    string filePathName = System.Web.HttpContext.Current.Server.MapPath("~\\File\\UPLoadFile\\" + newFileName);
+                    string filePathName = System.Web.HttpContext.Current.Server.MapPath("~/File/UPLoadFile/" + newFileName);
                     int fileSize = files[0].ContentLength;
                     if (Directory.Exists(filePathName))
                         sErrorInfo = "文件已存在";
@@ -458,9 +458,9 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                     fs.Close();
                     fs.Dispose();
                     table = App.GetICSImport(filePathName);
-                    if (File.Exists(filePathName))
+                    if (System.IO.File.Exists(filePathName))
                     {
-                        File.Delete(filePathName);
+                        System.IO.File.Delete(filePathName);
                     }
                 }
                 else
@@ -472,7 +472,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             {
                 sErrorInfo = ex.Message;
             }
-            return Content(table.ToJson());
+            return sErrorInfo == "" ? Content(table.ToJson()) : Error(sErrorInfo);
         }
 
 

@@ -97,8 +97,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                     fileNameList = Path.GetFileNameWithoutExtension(files[i].FileName) + Path.GetExtension(files[i].FileName);
                     //文件原本的名字。不包含路径
                     //得到保存的文件夹                    
-                    string folder = System.Web.HttpContext.Current.Server.MapPath("~\\File\\SORRFQFile\\" + RFQNO + "\\");
-                    string baseFolder = System.Web.HttpContext.Current.Server.MapPath("~\\File\\SORRFQFile\\");
+                    string folder = System.Web.HttpContext.Current.Server.MapPath("~/File/SORRFQFile/" + RFQNO + "/");
+                    string baseFolder = System.Web.HttpContext.Current.Server.MapPath("~/File/SORRFQFile/");
                     if (!IsInFolder(folder, baseFolder))
                     {
                         return Error("文件路径无效！");
@@ -108,7 +108,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                     {
                         System.IO.Directory.CreateDirectory(folder);
                     }
-                    fullFileNameList = System.Web.HttpContext.Current.Server.MapPath("~\\File\\SORRFQFile\\" + RFQNO + "\\" + fileNameList);
+                    fullFileNameList = System.Web.HttpContext.Current.Server.MapPath("~/File/SORRFQFile/" + RFQNO + "/" + fileNameList);
                     int fileSize = files[i].ContentLength;
                     byte[] imgContent = new byte[fileSize];
                     files[i].InputStream.Read(imgContent, 0, fileSize);

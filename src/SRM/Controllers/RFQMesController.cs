@@ -133,7 +133,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             }
             catch (Exception ex)
             {
-                return Error("退回失败！失败原因：" + ex.Message);
+                return Error("OA推送失败！失败原因：" + ex.Message);
             }
         }
 
