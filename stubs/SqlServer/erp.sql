@@ -102,5 +102,16 @@ CREATE TABLE UFDATA_001.dbo.SO_SODetails (
     iQuantity DECIMAL(18, 4) NULL,
     iTaxUnitPrice DECIMAL(18, 4) NULL,
     iSum DECIMAL(18, 2) NULL
+-- 请购单 (RFQ-01 GetRFByPU)
+CREATE TABLE UFDATA_001.dbo.PU_AppVouch (
+    ID INT NOT NULL,
+    cCode NVARCHAR(30) NOT NULL
+)
+GO
+CREATE TABLE UFDATA_001.dbo.PU_AppVouchs (
+    AutoID INT NOT NULL,
+    ID INT NOT NULL,
+    cInvCode NVARCHAR(60) NULL,
+    fQuantity DECIMAL(28,6) NULL
 )
 GO
