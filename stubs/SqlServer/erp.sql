@@ -102,6 +102,8 @@ CREATE TABLE UFDATA_001.dbo.SO_SODetails (
     iQuantity DECIMAL(18, 4) NULL,
     iTaxUnitPrice DECIMAL(18, 4) NULL,
     iSum DECIMAL(18, 2) NULL
+)
+GO
 -- 请购单 (RFQ-01 GetRFByPU)
 CREATE TABLE UFDATA_001.dbo.PU_AppVouch (
     ID INT NOT NULL,
