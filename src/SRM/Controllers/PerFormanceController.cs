@@ -464,7 +464,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         {
             try
             {
-                App.SaveFormOK(json);
+                App.SaveFormNG(json);
                 return Success("保存成功");
             }
             catch (Exception ex)
@@ -514,16 +514,16 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             string ALLADDRESS = "";
             try
             {
-                HttpFileCollection files = HttpContext.Current.Request.Files;
+                HttpFileCollection files = System.Web.HttpContext.Current.Request.Files;
                 for (int i = 0; i < files.Count; i++)
                 {
 
 
                     string filename = Path.GetFileNameWithoutExtension(files[i].FileName) + CERTIFICATEITEMCODE + Path.GetExtension(files[i].FileName);
 
-                    string basePath = HttpContext.Current.Server.MapPath("~\\File\\PerFormanceFile\\");
-                    string filePath = HttpContext.Current.Server.MapPath("~\\File\\PerFormanceFile\\" + VENDORCODE + "\\");
-                    string AllAddress = HttpContext.Current.Server.MapPath("~\\File\\PerFormanceFile\\" + VENDORCODE + "\\" + filename);
+                    string basePath = System.Web.HttpContext.Current.Server.MapPath("~\\File\\PerFormanceFile\\");
+                    string filePath = System.Web.HttpContext.Current.Server.MapPath("~\\File\\PerFormanceFile\\" + VENDORCODE + "\\");
+                    string AllAddress = System.Web.HttpContext.Current.Server.MapPath("~\\File\\PerFormanceFile\\" + VENDORCODE + "\\" + filename);
                     if (!IsUnderFolder(filePath, basePath) || !IsUnderFolder(AllAddress, filePath))
                     {
                         return Error("文件路径无效");
@@ -568,7 +568,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             string s = "";
             try
             {
-                HttpFileCollection files = HttpContext.Current.Request.Files;
+                HttpFileCollection files = System.Web.HttpContext.Current.Request.Files;
                 if (files != null && files.Count > 0)
                 {
                     string extension = System.IO.Path.GetExtension(files[0].FileName).ToString().ToLower();
@@ -577,7 +577,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                         s = "只可以选择Excel(.xls .xlsx)文件";
                     }
                     string name = DateTime.Now.ToString("yyyyMMddhhmmss") + Guid.NewGuid().ToString() + extension;
-                    string filePath = HttpContext.Current.Server.MapPath("~\\File\\UPLoadFile\\" + name);
+                    string filePath = System.Web.HttpContext.Current.Server.MapPath("~\\File\\UPLoadFile\\" + name);
                     int length = files[0].ContentLength;
                     if (System.IO.Directory.Exists(filePath)) s = "文件已存在";
 
@@ -589,7 +589,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                     int len = files[0].ContentLength;
                     impFile.Close();
                     impFile.Dispose();
-                    s = App.SetData_PR(filePath);
+                    if (s == "") s = App.SetData_PR(filePath);
                     if (System.IO.File.Exists(filePath))
                     {
                         System.IO.File.Delete(filePath);
