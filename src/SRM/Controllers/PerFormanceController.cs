@@ -521,9 +521,9 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
                     string filename = Path.GetFileNameWithoutExtension(files[i].FileName) + CERTIFICATEITEMCODE + Path.GetExtension(files[i].FileName);
 
-                    string basePath = System.Web.HttpContext.Current.Server.MapPath("~\\File\\PerFormanceFile\\");
-                    string filePath = System.Web.HttpContext.Current.Server.MapPath("~\\File\\PerFormanceFile\\" + VENDORCODE + "\\");
-                    string AllAddress = System.Web.HttpContext.Current.Server.MapPath("~\\File\\PerFormanceFile\\" + VENDORCODE + "\\" + filename);
+                    string basePath = System.Web.HttpContext.Current.Server.MapPath("~/File/PerFormanceFile/");
+                    string filePath = System.Web.HttpContext.Current.Server.MapPath("~/File/PerFormanceFile/" + VENDORCODE + "/");
+                    string AllAddress = System.Web.HttpContext.Current.Server.MapPath("~/File/PerFormanceFile/" + VENDORCODE + "/" + filename);
                     if (!IsUnderFolder(filePath, basePath) || !IsUnderFolder(AllAddress, filePath))
                     {
                         return Error("文件路径无效");
