@@ -577,7 +577,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                         s = "只可以选择Excel(.xls .xlsx)文件";
                     }
                     string name = DateTime.Now.ToString("yyyyMMddhhmmss") + Guid.NewGuid().ToString() + extension;
-                    string filePath = System.Web.HttpContext.Current.Server.MapPath("~\\File\\UPLoadFile\\" + name);
+                    string filePath = System.Web.HttpContext.Current.Server.MapPath("~/File/UPLoadFile/" + name);
                     int length = files[0].ContentLength;
                     if (System.IO.Directory.Exists(filePath)) s = "文件已存在";
 
