@@ -84,3 +84,36 @@ CREATE TABLE UFDATA_001.dbo.Bank (
     cBName NVARCHAR(50) NULL
 )
 GO
+
+
+-- ===== 产品管理: U8 销售订单 =====
+CREATE TABLE UFDATA_001.dbo.SO_SOMain (
+    ID NVARCHAR(50) NOT NULL,
+    cSOCode NVARCHAR(30) NOT NULL,
+    dDate DATETIME NULL,
+    cCusCode NVARCHAR(20) NULL,
+    cMaker NVARCHAR(20) NULL
+)
+GO
+CREATE TABLE UFDATA_001.dbo.SO_SODetails (
+    ID NVARCHAR(50) NOT NULL,
+    cSOCode NVARCHAR(30) NOT NULL,
+    cInvCode NVARCHAR(60) NULL,
+    iQuantity DECIMAL(18, 4) NULL,
+    iTaxUnitPrice DECIMAL(18, 4) NULL,
+    iSum DECIMAL(18, 2) NULL
+)
+GO
+-- 请购单 (RFQ-01 GetRFByPU)
+CREATE TABLE UFDATA_001.dbo.PU_AppVouch (
+    ID INT NOT NULL,
+    cCode NVARCHAR(30) NOT NULL
+)
+GO
+CREATE TABLE UFDATA_001.dbo.PU_AppVouchs (
+    AutoID INT NOT NULL,
+    ID INT NOT NULL,
+    cInvCode NVARCHAR(60) NULL,
+    fQuantity DECIMAL(28,6) NULL
+)
+GO

@@ -27,7 +27,9 @@ namespace AlviZo.Application.SRM
         private const string WithFirstPrice = "(SELECT a.*, (SELECT TOP 1 b.UnitPrice FROM ICSPurchaseOrder b WHERE b.InvCode=a.InvCode AND b.WorkPoint=a.WorkPoint ORDER BY b.CreateDateTime) AS FirstPrice FROM ICSPurchaseOrder a)";
         private static readonly Src PO = new Src { From = Join("ICSPurchaseOrder", true), Date = "a.CreateDateTime", Dep = "a.DepCode", Inv = true };
         private static readonly Src JB = new Src { From = Join(WithFirstPrice, true), Date = "a.CreateDateTime", Dep = "a.DepCode", Inv = true };
-        private static readonly Src QT = new Src { From = Join("ICSSORQUOTATION", true), Date = "a.CreateDateTime", Inv = true };
+        // 报价(询报价模块的 ICSSORQuotation), 列名对齐为 VenCode/InvCode/UnitPrice/CreateDateTime
+        private const string Quotations = "(SELECT QUOTATIONCODE, VENDORCODE AS VenCode, ITEMCODE AS InvCode, PRICE AS UnitPrice, MTIME AS CreateDateTime, WorkPoint FROM ICSSORQuotation)";
+        private static readonly Src QT = new Src { From = Join(Quotations, true), Date = "a.CreateDateTime", Inv = true };
         private static readonly Src BID = new Src { From = Join("ICSBidInfoDetail", true), Date = "a.MTIME", Inv = true };
         private static readonly Src RES = new Src { From = Join("ICSPERFCHECKRESULT", false), Date = "a.MTIME" };
 
