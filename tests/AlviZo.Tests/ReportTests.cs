@@ -67,7 +67,7 @@ namespace AlviZo.Tests
             int year = 2500 + new Random().Next(400);
             string item, ven = Orders(year, out item);
             site.Page(E + "ReportCountSum");
-            Assert.Equal(35m, (decimal)Chart(site, "GetNCGJE").Single(y => (int)y["name"] == year)["value"]);
+            Assert.Equal(35m, (decimal)Chart(site, "GetNCGJE").Single(y => (int?)y["name"] == year)["value"]);
             var vendor = site.Get(E + "GetGridJson", D("queryJson", J(new { VenName = ven })))["rows"].Single();
             Assert.Equal("2 35", vendor["POCount"] + " " + (decimal)vendor["Amount"]);
             Assert.Contains(Chart(site, "GetInvCode"), i => (string)i["InvCode"] == item);
