@@ -390,8 +390,8 @@ namespace AlviZo.Web.Areas.ALLARIX.Controllers
             {
                 string fileName = Path.GetFileNameWithoutExtension(files[count].FileName) + Path.GetExtension(files[count].FileName);
 
-                string baseFolder = System.Web.HttpContext.Current.Server.MapPath("~\\File\\ZTBFile\\");
-                string uploadPath = System.Web.HttpContext.Current.Server.MapPath("~\\File\\ZTBFile\\" + BidCode);//上传路径
+                string baseFolder = System.Web.HttpContext.Current.Server.MapPath("~/File/ZTBFile/");
+                string uploadPath = System.Web.HttpContext.Current.Server.MapPath("~/File/ZTBFile/" + BidCode);//上传路径
                 if (!IsInsideFolder(baseFolder, uploadPath))
                 {
                     return Error("上传失败");
@@ -401,7 +401,7 @@ namespace AlviZo.Web.Areas.ALLARIX.Controllers
 
                     Directory.CreateDirectory(uploadPath);
                 }
-                string filePath = System.Web.HttpContext.Current.Server.MapPath("~\\File\\ZTBFile\\" + BidCode + "\\" + fileName);
+                string filePath = System.Web.HttpContext.Current.Server.MapPath("~/File/ZTBFile/" + BidCode + "/" + fileName);
                 if (!IsInsideFolder(uploadPath, filePath))
                 {
                     return Error("上传失败");
@@ -458,11 +458,11 @@ namespace AlviZo.Web.Areas.ALLARIX.Controllers
 
                     if (extension != ".xls" && extension != ".xlsx")
                     {
-                        result = "只可以选择Excel(.xls .xlsx)文件";
+                        throw new Exception("只可以选择Excel(.xls .xlsx)文件");
                     }
                     string fileName = DateTime.Now.ToString("yyyyMMddhhmmss") + Guid.NewGuid().ToString() + extension;//文件名
 
-                    string uploadPath = System.Web.HttpContext.Current.Server.MapPath("~\\File\\UPLoadFile\\" + fileName);//上传路径
+                    string uploadPath = System.Web.HttpContext.Current.Server.MapPath("~/File/UPLoadFile/" + fileName);//上传路径
 
                     Int32 fileLength = files[0].ContentLength;
 

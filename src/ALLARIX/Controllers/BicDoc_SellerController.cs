@@ -148,8 +148,8 @@ namespace AlviZo.Web.Areas.ALLARIX.Controllers
             {
                 
                 string fileName = User1.Substring(0, 4) +"_"+  Path.GetFileNameWithoutExtension(files[count].FileName) + Path.GetExtension(files[count].FileName);
-                string baseFolder = System.Web.HttpContext.Current.Server.MapPath("~\\File\\GYSZTBFile\\");
-                string uploadPath = System.Web.HttpContext.Current.Server.MapPath("~\\File\\GYSZTBFile\\" + BidCode);//上传路径
+                string baseFolder = System.Web.HttpContext.Current.Server.MapPath("~/File/GYSZTBFile/");
+                string uploadPath = System.Web.HttpContext.Current.Server.MapPath("~/File/GYSZTBFile/" + BidCode);//上传路径
                 if (!IsInsideFolder(baseFolder, uploadPath))
                 {
                     return Error("上传失败");
@@ -159,7 +159,7 @@ namespace AlviZo.Web.Areas.ALLARIX.Controllers
 
                     Directory.CreateDirectory(uploadPath);
                 }
-                string filePath = System.Web.HttpContext.Current.Server.MapPath("~\\File\\GYSZTBFile\\" + BidCode + "\\" + fileName);
+                string filePath = System.Web.HttpContext.Current.Server.MapPath("~/File/GYSZTBFile/" + BidCode + "/" + fileName);
                 if (!IsInsideFolder(uploadPath, filePath))
                 {
                     return Error("上传失败");

@@ -17,6 +17,7 @@ CREATE TABLE sys_SRM_User (
     F_UserPassword NVARCHAR(100) NOT NULL,
     F_UserSecretkey NVARCHAR(50) NOT NULL,
     F_RoleId NVARCHAR(50) NULL,
+    F_Email NVARCHAR(100) NULL,
     F_EnabledMark BIT NULL
 )
 GO
@@ -477,6 +478,70 @@ GO
 CREATE TABLE sys_SRM_CheckInstall (
     Cookie NVARCHAR(50) NOT NULL PRIMARY KEY,
     LastAccessTime DATETIME NULL
+)
+GO
+
+-- ===== 招标 (BicDoc) =====
+-- 招标书抬头: BidStatus 新建/发布/关闭; ZTBCount 为已发布的报价轮次; FileName/FilePath 为招标文件(";"分隔)
+CREATE TABLE ICSBidDoc (
+    ID NVARCHAR(50) NOT NULL PRIMARY KEY,
+    BidCode NVARCHAR(50) NOT NULL,
+    BidName NVARCHAR(200) NULL,
+    BidUser NVARCHAR(50) NULL,
+    StarTime DATETIME NULL,
+    EndTime DATETIME NULL,
+    BidStatus NVARCHAR(20) NOT NULL,
+    Remark NVARCHAR(500) NULL,
+    ZTBCount INT NOT NULL,
+    FileName NVARCHAR(2000) NULL,
+    FilePath NVARCHAR(4000) NULL,
+    MUSER NVARCHAR(50) NULL,
+    MTIME DATETIME NULL,
+    WorkPoint NVARCHAR(50) NOT NULL
+)
+GO
+-- 招标物料行(BD); 关闭招标时写入中标供应商与单价
+CREATE TABLE ICSBidDocBD (
+    ID NVARCHAR(50) NOT NULL PRIMARY KEY,
+    BidCode NVARCHAR(50) NOT NULL,
+    InvCode NVARCHAR(50) NOT NULL,
+    InvName NVARCHAR(200) NULL,
+    InvStd NVARCHAR(200) NULL,
+    InvUnit NVARCHAR(20) NULL,
+    Quantity DECIMAL(18, 4) NULL,
+    Remark NVARCHAR(500) NULL,
+    WinVenCode NVARCHAR(50) NULL,
+    WinPrice DECIMAL(18, 4) NULL,
+    WorkPoint NVARCHAR(50) NOT NULL
+)
+GO
+-- 受邀供应商(GYS): Status 未响应/已投标/拒绝投标; TBCount 投标次数; FileName/FilePath 应答文件
+CREATE TABLE ICSBidDocGYS (
+    ID NVARCHAR(50) NOT NULL PRIMARY KEY,
+    BidCode NVARCHAR(50) NOT NULL,
+    VenCode NVARCHAR(50) NOT NULL,
+    VenName NVARCHAR(200) NULL,
+    Status NVARCHAR(20) NOT NULL,
+    TBCount INT NOT NULL,
+    FileName NVARCHAR(2000) NULL,
+    FilePath NVARCHAR(4000) NULL,
+    MTIME DATETIME NULL,
+    WorkPoint NVARCHAR(50) NOT NULL
+)
+GO
+-- 供应商报价: 每轮(TBCount)每物料行(BDID)一行; Status 保存/提交
+CREATE TABLE ICSBidInfoDetail (
+    ID NVARCHAR(50) NOT NULL PRIMARY KEY,
+    BidCode NVARCHAR(50) NOT NULL,
+    BDID NVARCHAR(50) NOT NULL,
+    VenCode NVARCHAR(50) NOT NULL,
+    TBCount INT NOT NULL,
+    Price DECIMAL(18, 4) NOT NULL,
+    Remark NVARCHAR(500) NULL,
+    Status NVARCHAR(20) NOT NULL,
+    MUSER NVARCHAR(50) NULL,
+    MTIME DATETIME NULL,
+    WorkPoint NVARCHAR(50) NOT NULL
 )
 GO
 

@@ -249,7 +249,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
             string zipath = DateTime.Now.Ticks.ToString();
 
-            DownloadFile("文件.zip", Server.MapPath("~\\File\\ZTBFile\\"+ zipath + ".zip"));
+            System.IO.Compression.ZipFile.CreateFromDirectory(Server.MapPath("~/File/ZTBFile/" + Path.GetFileName(BidCode).Replace(".", "")), Server.MapPath("~/File/ZTBFile/"+ zipath + ".zip"));
+            DownloadFile("文件.zip", Server.MapPath("~/File/ZTBFile/"+ zipath + ".zip"));
 
 
 

@@ -418,7 +418,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         {
             string aa = "";
             string bb = "";
-            string baseDir = Path.GetFullPath(System.Web.HttpContext.Current.Server.MapPath("~\\File\\ZTBFile\\"));
+            string baseDir = Path.GetFullPath(System.Web.HttpContext.Current.Server.MapPath("~/File/ZTBFile/"));
             string savePath = Path.GetFullPath(Path.Combine(baseDir, BidCode ?? ""));
             if (!IsInFolder(baseDir, savePath))
             {
@@ -441,7 +441,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 int intence = uploadFiles[i].ContentLength;
                 byte[] buffer = new byte[intence];
                 uploadFiles[i].InputStream.Read(buffer, 0, intence);
-                FileStream fs = new FileStream(path, FileMode.OpenOrCreate);
+                FileStream fs = new FileStream(path, FileMode.Create);
                 fs.Write(buffer, 0, buffer.Length);
                 fs.Flush();
                 fs.Close();
@@ -490,10 +490,10 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                     string fileExtension = Path.GetExtension(files[0].FileName).ToString().ToLower();
                     if (fileExtension != ".xls" && fileExtension != ".xlsx")
                     {
-                        result = "只可以选择Excel(.xls .xlsx)文件";
+                        throw new Exception("只可以选择Excel(.xls .xlsx)文件");
                     }
                     string vpath = DateTime.Now.ToString("yyyyMMddhhmmss") + Guid.NewGuid().ToString() + fileExtension;
-                    string spPath = System.Web.HttpContext.Current.Server.MapPath("~\\File\\UPLoadFile\\" + vpath);
+                    string spPath = System.Web.HttpContext.Current.Server.MapPath("~/File/UPLoadFile/" + vpath);
 
                     int intence = files[0].ContentLength;
 

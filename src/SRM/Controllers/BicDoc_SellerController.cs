@@ -152,13 +152,13 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             string name = "";
             string path = "";
             string uname = OperatorProvider.Provider.GetCurrent().UserName;
-            HttpFileCollection files = HttpContext.Current.Request.Files;
+            HttpFileCollection files = System.Web.HttpContext.Current.Request.Files;
             for (int i = 0; i < files.Count; i++)
             {
                 string linshiName = uname.Substring(0,4)+"_" + Path.GetFileNameWithoutExtension(files[i].FileName)+ Path.GetExtension(files[i].FileName);
-                string baseDir = HttpContext.Current.Server.MapPath("~\\File\\GYSZTBFile\\");
-                string filePath = HttpContext.Current.Server.MapPath("~\\File\\GYSZTBFile\\" + BidCode);
-                string fileName = HttpContext.Current.Server.MapPath("~\\File\\GYSZTBFile\\" + BidCode + "\\" + linshiName);
+                string baseDir = System.Web.HttpContext.Current.Server.MapPath("~/File/GYSZTBFile/");
+                string filePath = System.Web.HttpContext.Current.Server.MapPath("~/File/GYSZTBFile/" + BidCode);
+                string fileName = System.Web.HttpContext.Current.Server.MapPath("~/File/GYSZTBFile/" + BidCode + "/" + linshiName);
                 if (!IsUnderFolder(baseDir, filePath) || !IsUnderFolder(baseDir, fileName))
                 {
                     return Error("上传失败");
