@@ -104,6 +104,19 @@ namespace AlviZo.Tests
             return client.SendAsync(request).Result.Content.ReadAsStringAsync().Result;
         }
 
+        /// <summary>Posts several files as multipart/form-data, as a page's multiple-file upload does.</summary>
+        public JObject Upload(string path, Dictionary<string, string> form, params KeyValuePair<string, byte[]>[] files)
+        {
+            var content = new MultipartFormDataContent();
+            foreach (var f in form)
+                content.Add(new StringContent(f.Value), f.Key);
+            for (int i = 0; i < files.Length; i++)
+                content.Add(new ByteArrayContent(files[i].Value), "file" + i, files[i].Key);
+            var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = content };
+            request.Headers.Add("X-Requested-With", "XMLHttpRequest");
+            return JObject.Parse(client.SendAsync(request).Result.Content.ReadAsStringAsync().Result);
+        }
+
         /// <summary>Runs SQL on the program's database, e.g. to make the rows a test needs.</summary>
         public static object Sql(string sql, params SqlParameter[] ps)
         {
