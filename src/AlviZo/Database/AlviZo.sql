@@ -529,12 +529,14 @@ CREATE TABLE ICSBidDocGYS (
     WorkPoint NVARCHAR(50) NOT NULL
 )
 GO
--- 供应商报价: 每轮(TBCount)每物料行(BDID)一行; Status 保存/提交
+-- 供应商报价(厂商投标): 每轮(TBCount)每物料行(BDID)一行; Status 保存/提交; InfoID 同 ID, InvCode 为该行物料(绩效图表读)
 CREATE TABLE ICSBidInfoDetail (
     ID NVARCHAR(50) NOT NULL PRIMARY KEY,
+    InfoID NVARCHAR(50) NULL,
     BidCode NVARCHAR(50) NOT NULL,
     BDID NVARCHAR(50) NOT NULL,
     VenCode NVARCHAR(50) NOT NULL,
+    InvCode NVARCHAR(50) NULL,
     TBCount INT NOT NULL,
     Price DECIMAL(18, 4) NOT NULL,
     Remark NVARCHAR(500) NULL,
@@ -1138,17 +1140,7 @@ CREATE TABLE ICSProductPreSellDetail (
 )
 GO
 
--- 厂商投标
-CREATE TABLE ICSBidInfoDetail (
-    InfoID NVARCHAR(50) NOT NULL PRIMARY KEY,
-    BidCode NVARCHAR(50) NOT NULL,
-    VenCode NVARCHAR(50) NULL,
-    InvCode NVARCHAR(50) NULL,
-    Price DECIMAL(18,4) NULL,
-    MTIME DATETIME NULL,
-    WorkPoint NVARCHAR(50) NOT NULL
-)
-GO
+-- 厂商投标: ICSBidInfoDetail, 见 "招标 (BicDoc)"
 
 -- ===== 供应商绩效 =====
 -- 考核模板

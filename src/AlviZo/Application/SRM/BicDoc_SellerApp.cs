@@ -67,8 +67,8 @@ namespace AlviZo.Application.SRM
             if (Table("SELECT ID FROM ICSBidInfoDetail WHERE BDID = @BDID AND VenCode = @VenCode AND TBCount = @TBCount AND Status = N'提交'", kv).Rows.Count > 0)
                 throw new Exception("已提交，请先取消提交");
             if (Exec("UPDATE ICSBidInfoDetail SET Price = @Price, Remark = @Remark, MUSER = @MUSER, MTIME = GETDATE() WHERE BDID = @BDID AND VenCode = @VenCode AND TBCount = @TBCount", kv) == 0)
-                Exec(@"INSERT INTO ICSBidInfoDetail (ID, BidCode, BDID, VenCode, TBCount, Price, Remark, Status, MUSER, MTIME, WorkPoint)
-                    VALUES (@ID, @BidCode, @BDID, @VenCode, @TBCount, @Price, @Remark, N'保存', @MUSER, GETDATE(), @WorkPoint)", kv);
+                Exec(@"INSERT INTO ICSBidInfoDetail (ID, InfoID, BidCode, BDID, VenCode, InvCode, TBCount, Price, Remark, Status, MUSER, MTIME, WorkPoint)
+                    VALUES (@ID, @ID, @BidCode, @BDID, @VenCode, (SELECT InvCode FROM ICSBidDocBD WHERE ID = @BDID), @TBCount, @Price, @Remark, N'保存', @MUSER, GETDATE(), @WorkPoint)", kv);
         }
 
         /// <summary>提交本轮报价(每行物料都要有报价), 投标次数为已提交的轮数; keyValue、TBCount 不用, 轮次取招标书当前轮</summary>
