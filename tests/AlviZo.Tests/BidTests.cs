@@ -42,7 +42,7 @@ namespace AlviZo.Tests
         private static string Vendor()
         {
             string c = Site.Unique("V");
-            Site.Sql("INSERT INTO ICSVendor (ID, VenCode, VenName, EMail, WorkPoint) VALUES (@c, @c, N'供应商' + @c, @c + '@test.local', '1001')", new SqlParameter("@c", c));
+            Site.Sql("INSERT INTO ICSVendor (ID, VenCode, VenName, cVenEmail, WorkPoint) VALUES (@c, @c, N'供应商' + @c, @c + '@test.local', '1001')", new SqlParameter("@c", c));
             Site.Sql(@"INSERT INTO sys_SRM_User (F_Id, F_Account, F_RealName, F_Location, F_VenCode, F_UserPassword, F_UserSecretkey, F_EnabledMark)
                 SELECT @c, @c, N'供应商' + @c, '1001', @c, F_UserPassword, F_UserSecretkey, 1 FROM sys_SRM_User WHERE F_Account = 'V001'", new SqlParameter("@c", c));
             return c;
