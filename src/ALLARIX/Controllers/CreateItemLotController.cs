@@ -362,9 +362,9 @@ namespace AlviZo.Web.Areas.ALLARIX.Controllers
                 base.Response.Cookies.Add(CookieInstallPrintControl);
             }
             //定义检测安装文件路径
-            string str_checkInstallPath = Server.MapPath("/PrintTemp/") + strFileName;
+            string str_checkInstallPath = GetUrlPath() + strFileName;
 
-            // The cookie and local check-file path are what let the control report back under the
+            // The cookie and check URL are what let the control report back under the
             // same identifier.
             pJson.SetCookieAndURL(strPrintControlCookie, str_checkInstallPath);
         }
@@ -452,7 +452,7 @@ left join ICSWarehouse f on d.WHCode=f.WarehouseCode and d.WorkPoint=f.WorkPoint
 left join ICSVendor h on b.VenCode=h.VenCode and b.WorkPoint=h.WorkPoint
 LEFT JOIN icsasndetail i ON a.lotNO=i.LotNO AND a.workPoint=i.workPoint
 LEFT JOIN dbo.ICSContainerLot j ON a. lotno=j.LotNo AND a. WorkPoint=j. WorkPoint
-LEFT JOIN dbo.IcSContainer k ON j.ContainerID=k.ID AND i. WorkPoint=k.WorkPoint
+LEFT JOIN dbo.IcSContainer k ON j.ContainerID=k.ID AND j. WorkPoint=k.WorkPoint
 LEFT JOIN (
 	SELECT
     InvCode,
@@ -533,7 +533,7 @@ left join ICSWarehouse f on d.WHCode=f.WarehouseCode and d.WorkPoint=f.WorkPoint
 left join ICSVendor h on b.VenCode=h.VenCode and b.WorkPoint=h.WorkPoint
 LEFT JOIN ICSOASNDetail i ON a.lotNO=i.LotNO AND a.workPoint=i.workPoint
 LEFT JOIN dbo.ICSContainerLot j ON a. lotno=j.LotNo AND a. WorkPoint=j. WorkPoint
-LEFT JOIN dbo.IcSContainer k ON j.ContainerID=k.ID AND i. WorkPoint=k.WorkPoint
+LEFT JOIN dbo.IcSContainer k ON j.ContainerID=k.ID AND j. WorkPoint=k.WorkPoint
 LEFT JOIN (
 	SELECT
     InvCode,
@@ -615,7 +615,7 @@ where  a.ID IN (" + BuildInClause(keyValue.TrimEnd(','), "ID", parameters) + ") 
             pJson.CheckRegister("Example Licensee Co.", "REGISTRATION_KEY_PLACEHOLDER");
             // Master and detail both expose a POCode column; the outsourcing queries alias OOCode
             // to POCode to keep that shared name.
-            pJson.MasterOptions(1, "POCode");
+            pJson.MasterOptions(1, "POCode", false);
             SetCookieAndURL(pJson);
 
             if (Type == "1")
@@ -793,7 +793,7 @@ where  a.ID IN (" + BuildInClause(keyValue.TrimEnd(','), "ID", parameters) + ") 
         /// 
         [HttpGet]
         [HandlerAjaxOnly]
-        public ActionResult IsCheckInstall(string checkInstall)
+        private ActionResult IsCheckInstall(string checkInstall)
         {
             // Two query keys are handled. "cookie" is the control reporting itself and refreshes
             // LastAccessTime. "checkInstall" asks whether that report is recent.
@@ -836,7 +836,7 @@ where  a.ID IN (" + BuildInClause(keyValue.TrimEnd(','), "ID", parameters) + ") 
         /// <returns></returns>
         /// 
         [HttpGet]
-        [HandlerAjaxOnly]
+        [HandlerAjaxOnly(false)]
         public ActionResult IsCheckInstall()
         {
             // Same logic as the overload above, but both keys are read from the query string.

@@ -11,7 +11,7 @@ namespace AlviZo.Web.Areas.KBSSRM.Controllers
     using System.Web.Mvc;
     using System.Web;
 
-    public class CreateItemLotController : ControllerBase
+    public class CreateItemLotController : AlviZo.Web.ControllerBase
     {
         
         // GET: KBSSRM/CreateItemLot
@@ -29,10 +29,10 @@ namespace AlviZo.Web.Areas.KBSSRM.Controllers
         {
             var data = new
             {
+                rows = App.GetGridJson(queryJson, ref pagination),
                 total = pagination.total,
                 page = pagination.page,
                 records = pagination.records,
-                rows = App.GetGridJson(queryJson, ref pagination)
             };
             return Content(data.ToJson());
         }
@@ -42,10 +42,10 @@ namespace AlviZo.Web.Areas.KBSSRM.Controllers
         {
             var data = new
             {
+                rows = App.GetGridJsonByBB(queryJson, ref pagination),
                 total = pagination.total,
                 page = pagination.page,
                 records = pagination.records,
-                rows = App.GetGridJsonByBB(queryJson, ref pagination)
             };
             return Content(data.ToJson());
         }
@@ -55,10 +55,10 @@ namespace AlviZo.Web.Areas.KBSSRM.Controllers
         {
             var data = new
             {
+                rows = App.GetGridJsonWeiWai(queryJson, ref pagination),
                 total = pagination.total,
                 page = pagination.page,
                 records = pagination.records,
-                rows = App.GetGridJsonWeiWai(queryJson, ref pagination)
             };
             return Content(data.ToJson());
         }
@@ -67,10 +67,10 @@ namespace AlviZo.Web.Areas.KBSSRM.Controllers
         {
             var data = new
             {
+                rows = App.GetGridJsonWeiWaiByBB(queryJson, ref pagination),
                 total = pagination.total,
                 page = pagination.page,
                 records = pagination.records,
-                rows = App.GetGridJsonWeiWaiByBB(queryJson, ref pagination)
             };
             return Content(data.ToJson());
         }
@@ -79,10 +79,10 @@ namespace AlviZo.Web.Areas.KBSSRM.Controllers
         {
             var data = new
             {
+                rows = App.GetSubGridJson(POCode, PORow, WorkPoint, ref pagination),
                 total = pagination.total,
                 page = pagination.page,
                 records = pagination.records,
-                rows = App.GetSubGridJson(POCode, PORow, WorkPoint, ref pagination)
             };
             return Content(data.ToJson());
         }
@@ -91,10 +91,10 @@ namespace AlviZo.Web.Areas.KBSSRM.Controllers
         {
             var data = new
             {
+                rows = App.GetSubGridJsonByWeiWai(POCode, PORow, WorkPoint, ref pagination),
                 total = pagination.total,
                 page = pagination.page,
                 records = pagination.records,
-                rows = App.GetSubGridJsonByWeiWai(POCode, PORow, WorkPoint, ref pagination)
             };
             return Content(data.ToJson());
         }
@@ -297,7 +297,7 @@ namespace AlviZo.Web.Areas.KBSSRM.Controllers
                 Response.Cookies.Add(cookie);
 
             }
-            string filePath = Server.MapPath("/PrintTemp/") + "IsCheckInstall";
+            string filePath = GetUrlPath() + "IsCheckInstall";
 
             pJson.SetCookieAndURL(strPrintControlCookie, filePath);
         }
@@ -328,12 +328,12 @@ namespace AlviZo.Web.Areas.KBSSRM.Controllers
             if (Type == "1")
             {
                 strSQL =
-            "SELECT distinct b.ExtensionID,a.InvCode,a.LotNo AS QRLotNo,b.POCode,CONVERT(varchar(100),b.CreateDateTime, 23) PODate,g.BatchCode,a.Quantity,c.InvName,\r\nc.InvStd,\r\nc.ClassName,c.InvDesc,\r\nb.VenCode,h.VenName,c.InvUnit,f.WarehouseName,\r\na.LotNO AS QRLotNo,CONVERT(varchar(100), a.ProductDate, 23) as PRODUCTDATE,CONVERT(varchar(100), b.PlanArriveDate, 23) as PreArriveDate\r\n,CAST(b.VenCode+'_'+a.InvCode+'_'+CAST(a.Quantity AS  NVARCHAR(20))+'_'+c.InvUnit+g.BatchCode+'_'+CONVERT(varchar(100), a.ProductDate, 23)+'_' +a.LotNo AS NVARCHAR(100)) AS erweima\r\n,a.EATTRIBUTE2,a.EATTRIBUTE3,CONVERT(varchar(100),dateadd(day,c.EffectiveDays,a.ProductDate), 23) AS exprdate,i.asnCode,b.EATTRIBUTE3 as DXEATTRIBUTE3\r\n,a.EATTRIBUTE4 as DXEATTRIBUTE4,b.EATTRIBUTE4 as PODXEATTRIBUTE4,c1.LocationCode\r\n,c.EATTRIBUTE11,c.EATTRIBUTE12,c.EATTRIBUTE13,c.EATTRIBUTE14,c.EATTRIBUTE15\r\n,c.EATTRIBUTE16,c.EATTRIBUTE17,c.EATTRIBUTE18, \r\nCASE WHEN c.EATTRIBUTE19='1'THEN'食品级物料'WHEN  c.EATTRIBUTE19='0'THEN'非食品级物料' END EATTRIBUTE19,ISNULL(a.EATTRIBUTE6,'') as isSJBGInvCode,a.EATTRIBUTE8, CASE WHEN  c.InvIQC='0' THEN '免'ELSE  '' END AS InvIQC,k.ContainerCode\r\nFROM dbo.ICSInventoryLot a \r\nleft join ICSExtension g on a.ExtensionID=g.ID and a.WorkPoint=g.WorkPoint\r\nleft join ICSInventoryLotDetail e on a.lotNo=e.LotNo and a.WorkPoint=e.WorkPoint\r\nLEFT JOIN dbo.ICSPurchaseOrder b ON b.POCode=e.TransCode AND b.Sequence=e.TransSequence AND a.WorkPoint=b.WorkPoint\r\nLEFT JOIN dbo.ICSInventory c ON a.InvCode=c.InvCode AND a.WorkPoint=c.WorkPoint\r\nleft join dbo.ICSInventoryBatchEnable d on c.InvCode=d.InvCode and c.WorkPoint=d.WorkPoint AND d.BatchEnable=1\r\nleft join ICSWarehouse f on d.WHCode=f.WarehouseCode and d.WorkPoint=f.WorkPoint\r\nleft join ICSVendor h on b.VenCode=h.VenCode and b.WorkPoint=h.WorkPoint\r\nLEFT JOIN icsasndetail i ON a.lotNO=i.LotNO AND a.workPoint=i.workPoint\r\nLEFT JOIN dbo.ICSContainerLot j ON a. lotno=j.LotNo AND a. WorkPoint=j. WorkPoint\r\nLEFT JOIN dbo.IcSContainer k ON j.ContainerID=k.ID AND i. WorkPoint=k.WorkPoint\r\nLEFT JOIN (\r\n\tSELECT\r\n    InvCode,\r\n    WarehouseCode,\r\n    LocationCode,\r\n    MTIME,\r\n    WorkPoint,\r\n    new_index\r\nFROM\r\n    (\r\n        SELECT\r\n            b.InvCode,\r\n            b.WarehouseCode,\r\n            b.LocationCode,\r\n            b.MTIME,\r\n            b.WorkPoint,\r\n            ROW_NUMBER() OVER (\r\n                PARTITION BY b.InvCode\r\n                ORDER BY b.MTIME ASC\r\n            ) AS new_index\r\n        FROM\r\n            ICSWareHouseLotInfo b WITH (NOLOCK)\r\n        WHERE\r\n            b.quantity > 0\r\n    ) AS subquery\r\nWHERE\r\n    new_index = 1\r\n) c1 ON c1.invcode = a.invcode AND c1.WorkPoint = a.WorkPoint\r\nLEFT JOIN (\r\n\tSELECT\r\n    InvCode,\r\n    WarehouseCode,\r\n    LocationCode,\r\n    MTIME,\r\n    WorkPoint\r\nFROM\r\n    (\r\n        SELECT\r\n            b.InvCode,\r\n            b.WarehouseCode,\r\n            b.LocationCode,\r\n            b.MTIME,\r\n            b.WorkPoint\r\n        FROM dbo.ICSWarehouse a\r\n\t    LEFT JOIN dbo.ICSWareHouseLotInfo b ON a.WarehouseCode=b.WarehouseCode AND a.WorkPoint=b.WorkPoint\r\n        WHERE\r\n            b.quantity > 0\r\n\t\t\tand a.WarehouseCode='YL020'\r\n    ) AS subquery\r\n) c2 ON c2.invcode = a.invcode AND c2.WorkPoint = a.WorkPoint\r\nwhere  a.ID IN (" + idList + ") and a.WorkPoint in (@WorkPoint)";
+            "SELECT distinct b.ExtensionID,a.InvCode,a.LotNo AS QRLotNo,b.POCode,CONVERT(varchar(100),b.CreateDateTime, 23) PODate,g.BatchCode,a.Quantity,c.InvName,\r\nc.InvStd,\r\nc.ClassName,c.InvDesc,\r\nb.VenCode,h.VenName,c.InvUnit,f.WarehouseName,\r\na.LotNO AS QRLotNo,CONVERT(varchar(100), a.ProductDate, 23) as PRODUCTDATE,CONVERT(varchar(100), b.PlanArriveDate, 23) as PreArriveDate\r\n,CAST(b.VenCode+'_'+a.InvCode+'_'+CAST(a.Quantity AS  NVARCHAR(20))+'_'+c.InvUnit+g.BatchCode+'_'+CONVERT(varchar(100), a.ProductDate, 23)+'_' +a.LotNo AS NVARCHAR(100)) AS erweima\r\n,a.EATTRIBUTE2,a.EATTRIBUTE3,CONVERT(varchar(100),dateadd(day,c.EffectiveDays,a.ProductDate), 23) AS exprdate,i.asnCode,b.EATTRIBUTE3 as DXEATTRIBUTE3\r\n,a.EATTRIBUTE4 as DXEATTRIBUTE4,b.EATTRIBUTE4 as PODXEATTRIBUTE4,c1.LocationCode\r\n,c.EATTRIBUTE11,c.EATTRIBUTE12,c.EATTRIBUTE13,c.EATTRIBUTE14,c.EATTRIBUTE15\r\n,c.EATTRIBUTE16,c.EATTRIBUTE17,c.EATTRIBUTE18, \r\nCASE WHEN c.EATTRIBUTE19='1'THEN'食品级物料'WHEN  c.EATTRIBUTE19='0'THEN'非食品级物料' END EATTRIBUTE19,ISNULL(a.EATTRIBUTE6,'') as isSJBGInvCode,a.EATTRIBUTE8, CASE WHEN  c.InvIQC='0' THEN '免'ELSE  '' END AS InvIQC,k.ContainerCode\r\nFROM dbo.ICSInventoryLot a \r\nleft join ICSExtension g on a.ExtensionID=g.ID and a.WorkPoint=g.WorkPoint\r\nleft join ICSInventoryLotDetail e on a.lotNo=e.LotNo and a.WorkPoint=e.WorkPoint\r\nLEFT JOIN dbo.ICSPurchaseOrder b ON b.POCode=e.TransCode AND b.Sequence=e.TransSequence AND a.WorkPoint=b.WorkPoint\r\nLEFT JOIN dbo.ICSInventory c ON a.InvCode=c.InvCode AND a.WorkPoint=c.WorkPoint\r\nleft join dbo.ICSInventoryBatchEnable d on c.InvCode=d.InvCode and c.WorkPoint=d.WorkPoint AND d.BatchEnable=1\r\nleft join ICSWarehouse f on d.WHCode=f.WarehouseCode and d.WorkPoint=f.WorkPoint\r\nleft join ICSVendor h on b.VenCode=h.VenCode and b.WorkPoint=h.WorkPoint\r\nLEFT JOIN icsasndetail i ON a.lotNO=i.LotNO AND a.workPoint=i.workPoint\r\nLEFT JOIN dbo.ICSContainerLot j ON a. lotno=j.LotNo AND a. WorkPoint=j. WorkPoint\r\nLEFT JOIN dbo.IcSContainer k ON j.ContainerID=k.ID AND j. WorkPoint=k.WorkPoint\r\nLEFT JOIN (\r\n\tSELECT\r\n    InvCode,\r\n    WarehouseCode,\r\n    LocationCode,\r\n    MTIME,\r\n    WorkPoint,\r\n    new_index\r\nFROM\r\n    (\r\n        SELECT\r\n            b.InvCode,\r\n            b.WarehouseCode,\r\n            b.LocationCode,\r\n            b.MTIME,\r\n            b.WorkPoint,\r\n            ROW_NUMBER() OVER (\r\n                PARTITION BY b.InvCode\r\n                ORDER BY b.MTIME ASC\r\n            ) AS new_index\r\n        FROM\r\n            ICSWareHouseLotInfo b WITH (NOLOCK)\r\n        WHERE\r\n            b.quantity > 0\r\n    ) AS subquery\r\nWHERE\r\n    new_index = 1\r\n) c1 ON c1.invcode = a.invcode AND c1.WorkPoint = a.WorkPoint\r\nLEFT JOIN (\r\n\tSELECT\r\n    InvCode,\r\n    WarehouseCode,\r\n    LocationCode,\r\n    MTIME,\r\n    WorkPoint\r\nFROM\r\n    (\r\n        SELECT\r\n            b.InvCode,\r\n            b.WarehouseCode,\r\n            b.LocationCode,\r\n            b.MTIME,\r\n            b.WorkPoint\r\n        FROM dbo.ICSWarehouse a\r\n\t    LEFT JOIN dbo.ICSWareHouseLotInfo b ON a.WarehouseCode=b.WarehouseCode AND a.WorkPoint=b.WorkPoint\r\n        WHERE\r\n            b.quantity > 0\r\n\t\t\tand a.WarehouseCode='YL020'\r\n    ) AS subquery\r\n) c2 ON c2.invcode = a.invcode AND c2.WorkPoint = a.WorkPoint\r\nwhere  a.ID IN (" + idList + ") and a.WorkPoint in (@WorkPoint)";
             }
             if (Type == "2")
             {
                 strSQL =
-            "SELECT distinct b.ExtensionID,a.InvCode,a.LotNo AS QRLotNo,b.OOCode as POCode,CONVERT(varchar(100),b.CreateDateTime, 23) PODate,g.BatchCode,a.Quantity,c.InvName,\r\nc.InvStd,\r\nc.ClassName,c.InvDesc,\r\nb.VenCode,h.VenName,c.InvUnit,f.WarehouseName,\r\na.LotNO AS QRLotNo,CONVERT(varchar(100), a.ProductDate, 23) as PRODUCTDATE,CONVERT(varchar(100), b.PlanArriveDate, 23) as PreArriveDate\r\n,CAST(b.VenCode+'_'+a.InvCode+'_'+CAST(a.Quantity AS  NVARCHAR(20))+'_'+c.InvUnit+g.BatchCode+'_'+CONVERT(varchar(100), a.ProductDate, 23)+'_' +a.LotNo AS NVARCHAR(100)) AS erweima\r\n,a.EATTRIBUTE3,CONVERT(varchar(100),dateadd(day,c.EffectiveDays,a.ProductDate), 23) AS exprdate,i.OASNCode as asnCode,b.EATTRIBUTE3 as DXEATTRIBUTE3\r\n,a.EATTRIBUTE4 as DXEATTRIBUTE4,b.EATTRIBUTE4 as PODXEATTRIBUTE4,c1.LocationCode,\r\nc.EATTRIBUTE11,c.EATTRIBUTE12,c.EATTRIBUTE13,c.EATTRIBUTE14,c.EATTRIBUTE15\r\n,c.EATTRIBUTE16,c.EATTRIBUTE17,c.EATTRIBUTE18, \r\nCASE WHEN c.EATTRIBUTE19='1'THEN'食品级物料'WHEN  c.EATTRIBUTE19='0'THEN'非食品级物料' END EATTRIBUTE19,ISNULL(a.EATTRIBUTE6,'') as isSJBGInvCode,a.EATTRIBUTE8, CASE WHEN  c.InvIQC='0' THEN '免'ELSE  '' END AS InvIQC\r\n,a.InvCode+'~'+' '+'~'+' '+'~'+b.OOCode+'~'+' '+'~'+h.VenName as NKSM,k.ContainerCode\r\nFROM dbo.ICSInventoryLot a \r\nleft join ICSExtension g on a.ExtensionID=g.ID and a.WorkPoint=g.WorkPoint\r\nleft join ICSInventoryLotDetail e on a.lotNo=e.LotNo and a.WorkPoint=e.WorkPoint\r\nLEFT JOIN dbo.ICSOutsourcingOrder b ON b.OOCode=e.TransCode AND b.Sequence=e.TransSequence AND a.WorkPoint=b.WorkPoint\r\nLEFT JOIN dbo.ICSInventory c ON a.InvCode=c.InvCode AND a.WorkPoint=c.WorkPoint\r\nleft join dbo.ICSInventoryBatchEnable d on c.InvCode=d.InvCode and c.WorkPoint=d.WorkPoint AND d.BatchEnable=1\r\nleft join ICSWarehouse f on d.WHCode=f.WarehouseCode and d.WorkPoint=f.WorkPoint\r\nleft join ICSVendor h on b.VenCode=h.VenCode and b.WorkPoint=h.WorkPoint\r\nLEFT JOIN ICSOASNDetail i ON a.lotNO=i.LotNO AND a.workPoint=i.workPoint\r\nLEFT JOIN dbo.ICSContainerLot j ON a. lotno=j.LotNo AND a. WorkPoint=j. WorkPoint\r\nLEFT JOIN dbo.IcSContainer k ON j.ContainerID=k.ID AND i. WorkPoint=k.WorkPoint\r\nLEFT JOIN (\r\n\tSELECT\r\n    InvCode,\r\n    WarehouseCode,\r\n    LocationCode,\r\n    MTIME,\r\n    WorkPoint,\r\n    new_index\r\nFROM\r\n    (\r\n        SELECT\r\n            b.InvCode,\r\n            b.WarehouseCode,\r\n            b.LocationCode,\r\n            b.MTIME,\r\n            b.WorkPoint,\r\n            ROW_NUMBER() OVER (\r\n                PARTITION BY b.InvCode\r\n                ORDER BY b.MTIME ASC\r\n            ) AS new_index\r\n        FROM\r\n            ICSWareHouseLotInfo b WITH (NOLOCK)\r\n        WHERE\r\n            b.quantity > 0\r\n    ) AS subquery\r\nWHERE\r\n    new_index = 1\r\n) c1 ON c1.invcode = a.invcode\r\nAND c1.WorkPoint = a.WorkPoint\r\nwhere  a.ID IN (" + idList + ") and a.WorkPoint in (@WorkPoint)";
+            "SELECT distinct b.ExtensionID,a.InvCode,a.LotNo AS QRLotNo,b.OOCode as POCode,CONVERT(varchar(100),b.CreateDateTime, 23) PODate,g.BatchCode,a.Quantity,c.InvName,\r\nc.InvStd,\r\nc.ClassName,c.InvDesc,\r\nb.VenCode,h.VenName,c.InvUnit,f.WarehouseName,\r\na.LotNO AS QRLotNo,CONVERT(varchar(100), a.ProductDate, 23) as PRODUCTDATE,CONVERT(varchar(100), b.PlanArriveDate, 23) as PreArriveDate\r\n,CAST(b.VenCode+'_'+a.InvCode+'_'+CAST(a.Quantity AS  NVARCHAR(20))+'_'+c.InvUnit+g.BatchCode+'_'+CONVERT(varchar(100), a.ProductDate, 23)+'_' +a.LotNo AS NVARCHAR(100)) AS erweima\r\n,a.EATTRIBUTE3,CONVERT(varchar(100),dateadd(day,c.EffectiveDays,a.ProductDate), 23) AS exprdate,i.OASNCode as asnCode,b.EATTRIBUTE3 as DXEATTRIBUTE3\r\n,a.EATTRIBUTE4 as DXEATTRIBUTE4,b.EATTRIBUTE4 as PODXEATTRIBUTE4,c1.LocationCode,\r\nc.EATTRIBUTE11,c.EATTRIBUTE12,c.EATTRIBUTE13,c.EATTRIBUTE14,c.EATTRIBUTE15\r\n,c.EATTRIBUTE16,c.EATTRIBUTE17,c.EATTRIBUTE18, \r\nCASE WHEN c.EATTRIBUTE19='1'THEN'食品级物料'WHEN  c.EATTRIBUTE19='0'THEN'非食品级物料' END EATTRIBUTE19,ISNULL(a.EATTRIBUTE6,'') as isSJBGInvCode,a.EATTRIBUTE8, CASE WHEN  c.InvIQC='0' THEN '免'ELSE  '' END AS InvIQC\r\n,a.InvCode+'~'+' '+'~'+' '+'~'+b.OOCode+'~'+' '+'~'+h.VenName as NKSM,k.ContainerCode\r\nFROM dbo.ICSInventoryLot a \r\nleft join ICSExtension g on a.ExtensionID=g.ID and a.WorkPoint=g.WorkPoint\r\nleft join ICSInventoryLotDetail e on a.lotNo=e.LotNo and a.WorkPoint=e.WorkPoint\r\nLEFT JOIN dbo.ICSOutsourcingOrder b ON b.OOCode=e.TransCode AND b.Sequence=e.TransSequence AND a.WorkPoint=b.WorkPoint\r\nLEFT JOIN dbo.ICSInventory c ON a.InvCode=c.InvCode AND a.WorkPoint=c.WorkPoint\r\nleft join dbo.ICSInventoryBatchEnable d on c.InvCode=d.InvCode and c.WorkPoint=d.WorkPoint AND d.BatchEnable=1\r\nleft join ICSWarehouse f on d.WHCode=f.WarehouseCode and d.WorkPoint=f.WorkPoint\r\nleft join ICSVendor h on b.VenCode=h.VenCode and b.WorkPoint=h.WorkPoint\r\nLEFT JOIN ICSOASNDetail i ON a.lotNO=i.LotNO AND a.workPoint=i.workPoint\r\nLEFT JOIN dbo.ICSContainerLot j ON a. lotno=j.LotNo AND a. WorkPoint=j. WorkPoint\r\nLEFT JOIN dbo.IcSContainer k ON j.ContainerID=k.ID AND j. WorkPoint=k.WorkPoint\r\nLEFT JOIN (\r\n\tSELECT\r\n    InvCode,\r\n    WarehouseCode,\r\n    LocationCode,\r\n    MTIME,\r\n    WorkPoint,\r\n    new_index\r\nFROM\r\n    (\r\n        SELECT\r\n            b.InvCode,\r\n            b.WarehouseCode,\r\n            b.LocationCode,\r\n            b.MTIME,\r\n            b.WorkPoint,\r\n            ROW_NUMBER() OVER (\r\n                PARTITION BY b.InvCode\r\n                ORDER BY b.MTIME ASC\r\n            ) AS new_index\r\n        FROM\r\n            ICSWareHouseLotInfo b WITH (NOLOCK)\r\n        WHERE\r\n            b.quantity > 0\r\n    ) AS subquery\r\nWHERE\r\n    new_index = 1\r\n) c1 ON c1.invcode = a.invcode\r\nAND c1.WorkPoint = a.WorkPoint\r\nwhere  a.ID IN (" + idList + ") and a.WorkPoint in (@WorkPoint)";
             }
             // The c1 subquery gives one location per item: the lot-info row with the earliest
             // MTIME among rows with positive quantity. The erweima text joins VenCode, InvCode,
@@ -558,7 +558,7 @@ namespace AlviZo.Web.Areas.KBSSRM.Controllers
         }
 
         [HttpGet, HandlerAjaxOnly(false)]
-        public ActionResult IsCheckInstall(string checkInstall)
+        private ActionResult IsCheckInstall(string checkInstall)
         {
             string strMsg = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss 访问，");
 

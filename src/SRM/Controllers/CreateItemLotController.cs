@@ -334,7 +334,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 cookie.Expires = DateTime.Now.AddYears(10);
                 Response.Cookies.Add(cookie);
             }
-            string strCookiePath = Server.MapPath("/PrintTemp/") + "IsCheckInstall";
+            string strCookiePath = GetUrlPath() + "IsCheckInstall";
             pJson.SetCookieAndURL(this.strPrintControlCookie, strCookiePath);
         }
 
@@ -379,7 +379,7 @@ left join ICSWarehouse f on d.WHCode=f.WarehouseCode and d.WorkPoint=f.WorkPoint
 left join ICSVendor h on b.VenCode=h.VenCode and b.WorkPoint=h.WorkPoint
 LEFT JOIN icsasndetail i ON a.lotNO=i.LotNO AND a.workPoint=i.workPoint
 LEFT JOIN dbo.ICSContainerLot j ON a. lotno=j.LotNo AND a. WorkPoint=j. WorkPoint
-LEFT JOIN dbo.IcSContainer k ON j.ContainerID=k.ID AND i. WorkPoint=k.WorkPoint
+LEFT JOIN dbo.IcSContainer k ON j.ContainerID=k.ID AND j. WorkPoint=k.WorkPoint
 LEFT JOIN (
 	SELECT
     InvCode,
@@ -456,7 +456,7 @@ left join ICSWarehouse f on d.WHCode=f.WarehouseCode and d.WorkPoint=f.WorkPoint
 left join ICSVendor h on b.VenCode=h.VenCode and b.WorkPoint=h.WorkPoint
 LEFT JOIN ICSOASNDetail i ON a.lotNO=i.LotNO AND a.workPoint=i.workPoint
 LEFT JOIN dbo.ICSContainerLot j ON a. lotno=j.LotNo AND a. WorkPoint=j. WorkPoint
-LEFT JOIN dbo.IcSContainer k ON j.ContainerID=k.ID AND i. WorkPoint=k.WorkPoint
+LEFT JOIN dbo.IcSContainer k ON j.ContainerID=k.ID AND j. WorkPoint=k.WorkPoint
 LEFT JOIN (
 	SELECT
     InvCode,
@@ -693,7 +693,7 @@ where  a.ID IN (" + keyValue.TrimEnd(',') + ") and a.WorkPoint in ('" + WorkPoin
 
         [HttpGet]
         [HandlerAjaxOnly]
-        public ActionResult IsCheckInstall(string checkInstall)
+        private ActionResult IsCheckInstall(string checkInstall)
         {
             string logString = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss 访问，");
             if (Request.QueryString["cookie"] != null)
@@ -721,7 +721,7 @@ where  a.ID IN (" + keyValue.TrimEnd(',') + ") and a.WorkPoint in ('" + WorkPoin
         }
 
         [HttpGet]
-        [HandlerAjaxOnly]
+        [HandlerAjaxOnly(false)]
         public ActionResult IsCheckInstall()
         {
             string logString = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss 访问，");

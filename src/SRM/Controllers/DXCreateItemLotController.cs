@@ -303,9 +303,9 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 myCookie.Expires = DateTime.Now.AddYears(10);
                 Response.Cookies.Add(myCookie);
             }
-            // The physical path passed to the print component is the PrintTemp folder at the site
-            // root followed by IsCheckInstall.
-            string strInstallPrintControlFilePath = Server.MapPath("/PrintTemp/") + "IsCheckInstall";
+            // The URL passed to the print component is this controller's address
+            // followed by IsCheckInstall.
+            string strInstallPrintControlFilePath = GetUrlPath() + "IsCheckInstall";
             pJson.SetCookieAndURL(strPrintControlCookie, strInstallPrintControlFilePath);
 
         }
@@ -378,7 +378,7 @@ a.LotNO AS QRLotNo,CONVERT(varchar(100), a.ProductDate, 23) as PRODUCTDATE,CONVE
 FROM dbo.ICSInventoryLot a 
 left join ICSExtension g on a.ExtensionID=g.ID and a.WorkPoint=g.WorkPoint
 left join ICSInventoryLotDetail e on a.lotNo=e.LotNo and a.WorkPoint=e.WorkPoint
-LEFT JOIN dbo.ICSPurchaseOrder b ON b.POCode=e.TransCode AND b.Sequence=e.TransSequence AND a.WorkPoint=e.WorkPoint
+LEFT JOIN dbo.ICSPurchaseOrder b ON b.POCode=e.TransCode AND b.Sequence=e.TransSequence AND a.WorkPoint=b.WorkPoint
 LEFT JOIN dbo.ICSInventory c ON a.InvCode=c.InvCode AND a.WorkPoint=c.WorkPoint
 left join dbo.ICSInventoryBatchEnable d on c.InvCode=d.InvCode and c.WorkPoint=d.WorkPoint AND d.BatchEnable=1
 left join ICSWarehouse f on d.WHCode=f.WarehouseCode and d.WorkPoint=f.WorkPoint
@@ -399,9 +399,9 @@ where  a.ID IN (" + idList + ") and a.WorkPoint in (" + workPointList + ")";
                             FROM dbo.ICSInventoryLot a 
                             left join ICSExtension g on a.ExtensionID=g.ID and a.WorkPoint=g.WorkPoint
                             left join ICSInventoryLotDetail e on a.lotNo=e.LotNo and a.WorkPoint=e.WorkPoint
-                            LEFT JOIN dbo.ICSOutsourcingOrder b ON b.OOCode=e.TransCode AND b.Sequence=e.TransSequence AND a.WorkPoint=e.WorkPoint
+                            LEFT JOIN dbo.ICSOutsourcingOrder b ON b.OOCode=e.TransCode AND b.Sequence=e.TransSequence AND a.WorkPoint=b.WorkPoint
                             LEFT JOIN dbo.ICSInventory c ON a.InvCode=c.InvCode AND a.WorkPoint=c.WorkPoint
-                            left join dbo.ICSInventoryBatchEnable d on c.InvCode=d.InvCode and c.WorkPoint=d.WorkPoint
+                            left join dbo.ICSInventoryBatchEnable d on c.InvCode=d.InvCode and c.WorkPoint=d.WorkPoint AND d.BatchEnable=1
                             left join ICSWarehouse f on d.WHCode=f.WarehouseCode and d.WorkPoint=f.WorkPoint
                             left join ICSVendor h on b.VenCode=h.VenCode and b.WorkPoint=h.WorkPoint
                             LEFT JOIN ICSOASNDetail i ON a.lotNO=i.LotNO AND a.workPoint=i.workPoint
@@ -615,7 +615,7 @@ where  a.ID IN (" + idList + ") and a.WorkPoint in (" + workPointList + ")";
         }
         [HttpGet]
         [HandlerAjaxOnly]
-        public ActionResult IsCheckInstall(string checkInstall)
+        private ActionResult IsCheckInstall(string checkInstall)
         {
             //default
             String strResult = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss 访问，");
@@ -651,7 +651,7 @@ where  a.ID IN (" + idList + ") and a.WorkPoint in (" + workPointList + ")";
             return null;
         }
         [HttpGet]
-        [HandlerAjaxOnly]
+        [HandlerAjaxOnly(false)]
         public ActionResult IsCheckInstall()
         {
             //default

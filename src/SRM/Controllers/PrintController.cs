@@ -641,7 +641,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 Response.Cookies.Add(aCookie);
             }
 
-            string strFilePath = Server.MapPath("/PrintTemp/") + "IsCheckInstall";
+            string strFilePath = GetUrlPath() + "IsCheckInstall";
             pJson.SetCookieAndURL(strPrintControlCookie, strFilePath);
         }
 
