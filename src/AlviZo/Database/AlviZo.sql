@@ -1144,6 +1144,53 @@ CREATE TABLE ICSPERFCHECKRESULT (
 )
 GO
 
+-- ===== 物料批次(条码)、标签打印 =====
+CREATE TABLE ICSFinishedProductShipment (
+    ID NVARCHAR(50) NOT NULL PRIMARY KEY,
+    InvCode NVARCHAR(50) NOT NULL,
+    LotNo NVARCHAR(100) NULL,
+    TransCode NVARCHAR(50) NULL,
+    TransSequence NVARCHAR(20) NULL,
+    Quantity DECIMAL(18,4) NULL,
+    ProductDate DATETIME NULL,
+    EATTRIBUTE8 NVARCHAR(200) NULL,
+    EATTRIBUTE9 NVARCHAR(200) NULL,
+    EATTRIBUTE10 NVARCHAR(200) NULL,
+    WorkPoint NVARCHAR(50) NOT NULL
+)
+GO
+CREATE TABLE Sys_LableTask (
+    ID UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
+    LableCode NVARCHAR(50) NULL,
+    LableName NVARCHAR(100) NULL,
+    PrintTableID NVARCHAR(50) NULL,
+    PrintTableName NVARCHAR(100) NULL,
+    PrintKey NVARCHAR(500) NULL,
+    ValueParameters NVARCHAR(200) NULL,
+    PrintDate DATETIME NULL,
+    PrintUserCode NVARCHAR(50) NULL,
+    WorkPoint NVARCHAR(50) NULL
+)
+GO
+
+-- ===== 供应商证书审核 =====
+CREATE TABLE ICSCertificateVerification (
+    ID NVARCHAR(50) NOT NULL PRIMARY KEY,
+    CERTIFICATETYPENAME NVARCHAR(100) NULL,
+    CERTIFICATEITEMNAME NVARCHAR(100) NULL,
+    VENDORCODE NVARCHAR(50) NOT NULL,
+    VENDORNAME NVARCHAR(200) NULL,
+    CERTIFICATENO NVARCHAR(100) NULL,
+    ENDDATE DATETIME NULL,
+    STATUS NVARCHAR(10) NOT NULL,
+    AUDITUSER NVARCHAR(50) NULL,
+    AUDITTIME DATETIME NULL,
+    REMARK NVARCHAR(500) NULL,
+    CREATETIME DATETIME NULL,
+    WorkPoint NVARCHAR(50) NOT NULL
+)
+GO
+
 -- ===== 初始数据 =====
 INSERT INTO Sys_WorkPoint (F_Id, WorkPointCode, WorkPointName, F_EnabledMark) VALUES ('wp-1001', '1001', N'总厂', 1)
 GO
@@ -1222,4 +1269,15 @@ INSERT INTO Sys_SRM_Items (F_Id, F_EnCode, F_FullName) VALUES ('item-expireddays
 GO
 
 INSERT INTO Sys_SRM_ItemsDetail (F_Id, F_ItemId, F_ItemCode, F_ItemName, F_EnabledMark) VALUES ('item-expireddays-1001', 'item-expireddays', '1001', '7', '1')
+GO
+-- 标签: 物料条码(打印所选条码), 发料条码(按单号与条码号)
+INSERT INTO Sys_LableDataSource (ID, SqlTxt, SourceName, Paras, LinkCols, CreateDate)
+VALUES ('lds-lot', N'SELECT a.LotNo, a.InvCode, c.InvName, a.Quantity, CONVERT(varchar(10), a.ProductDate, 23) AS ProductDate FROM ICSInventoryLot a LEFT JOIN ICSInventory c ON c.InvCode = a.InvCode AND c.WorkPoint = a.WorkPoint WHERE a.ID IN ([LotIDs]) AND a.WorkPoint = [WorkPoint] ORDER BY a.LotNo', N'物料条码', '[LotIDs]', '', GETDATE())
+GO
+INSERT INTO Sys_LableDataSource (ID, SqlTxt, SourceName, Paras, LinkCols, CreateDate)
+VALUES ('lds-apply', N'SELECT e.TransCode AS ApplyCode, a.LotNo, a.InvCode, a.Quantity FROM ICSInventoryLot a INNER JOIN ICSInventoryLotDetail e ON e.LotNo = a.LotNo AND e.WorkPoint = a.WorkPoint WHERE e.TransCode IN ([ApplyCodes]) AND a.LotNo IN ([LotNos]) AND a.WorkPoint = [WorkPoint] ORDER BY a.LotNo', N'发料条码', '[ApplyCodes],[LotNos]', '', GETDATE())
+GO
+INSERT INTO Sys_Lables (ID, LableSourceID, FileAddress, LableCode, LableName, LableType) VALUES ('lable-lot', 'lds-lot', 'LotLabel.fr3', 'LOT', N'物料条码', N'条码')
+GO
+INSERT INTO Sys_Lables (ID, LableSourceID, FileAddress, LableCode, LableName, LableType) VALUES ('lable-apply', 'lds-apply', 'ApplyLabel.fr3', 'APPLY', N'发料条码', N'发料')
 GO
