@@ -137,8 +137,8 @@ namespace AlviZo.Application
                 string extId = batch == "" ? null : Guid.NewGuid().ToString();
                 string date = (string)lot["ProductDate"];
                 if (extId != null)
-                    SqlHelper.ExecuteNonQuery("INSERT INTO ICSExtension (ID, BatchCode, MUSER, MTIME, WorkPoint) VALUES (@ID, @BatchCode, @MUSER, GETDATE(), @WorkPoint)",
-                        new SqlParameter("@ID", extId), new SqlParameter("@BatchCode", batch), new SqlParameter("@MUSER", user), new SqlParameter("@WorkPoint", workPoint));
+                    SqlHelper.ExecuteNonQuery("INSERT INTO ICSExtension (ID, BatchCode, WorkPoint) VALUES (@ID, @BatchCode, @WorkPoint)",
+                        new SqlParameter("@ID", extId), new SqlParameter("@BatchCode", batch), new SqlParameter("@WorkPoint", workPoint));
                 SqlHelper.ExecuteNonQuery(@"INSERT INTO ICSInventoryLot (ID, LotNo, InvCode, Quantity, ProductDate, ExtensionID, PrintTimes, MUSER, MTIME, WorkPoint)
                     VALUES (@ID, @LotNo, @InvCode, @Quantity, @ProductDate, @ExtensionID, 0, @MUSER, GETDATE(), @WorkPoint)",
                     new SqlParameter("@ID", Guid.NewGuid().ToString()), new SqlParameter("@LotNo", lotNo), new SqlParameter("@InvCode", line["InvCode"]),
@@ -205,12 +205,11 @@ namespace AlviZo.Application
         }
         public DataTable GetVendorBatchBYInvCodeZZ(string InvCode, string WorkPoint) { return GetVendorLotNo(InvCode, WorkPoint); }
 
-        /// <summary>在期间内生效的物料批次扩展设置</summary>
+        /// <summary>物料批次扩展设置中生效日起(BeginTime)、生效日止(EndTime)两列的设置</summary>
         public DataTable SelectICSExtensionEnable(string BeginTime, string EndTime)
         {
-            return SqlHelper.GetDataTableBySql(@"SELECT ColCode, ColName, EnableFlag, BeginTime, EndTime FROM ICSExtensionEnable
-                WHERE WorkPoint = @WorkPoint AND EnableFlag = '1' AND (BeginTime IS NULL OR BeginTime <= @EndTime) AND (EndTime IS NULL OR EndTime >= @BeginTime)",
-                new SqlParameter("@WorkPoint", Location), Date("@BeginTime", BeginTime, DateTime.Today), Date("@EndTime", EndTime, DateTime.Today));
+            return SqlHelper.GetDataTableBySql("SELECT ColCode, ColName, Enable FROM ICSExtensionEnable WHERE WorkPoint = @WorkPoint AND ColCode IN (@BeginTime, @EndTime)",
+                new SqlParameter("@WorkPoint", Location), new SqlParameter("@BeginTime", BeginTime ?? ""), new SqlParameter("@EndTime", EndTime ?? ""));
         }
 
         protected static SqlParameter Date(string name, string value, DateTime otherwise)
@@ -233,7 +232,7 @@ namespace AlviZo.Application
 
         private static DataTable Columns(string workPoint, string enable)
         {
-            return SqlHelper.GetDataTableBySql("SELECT Code, Name FROM ICSColumnEnable WHERE TableCode = 'ICSInventoryLot' AND Enable = @Enable AND WorkPoint = @WorkPoint ORDER BY Code",
+            return SqlHelper.GetDataTableBySql("SELECT ColCode, ColName FROM ICSColumnEnable WHERE TableCode = 'ICSInventoryLot' AND Enable = @Enable AND WorkPoint = @WorkPoint ORDER BY ColCode",
                 new SqlParameter("@Enable", enable), new SqlParameter("@WorkPoint", string.IsNullOrEmpty(workPoint) ? Location : workPoint.Trim(',', '\'', '"')));
         }
 

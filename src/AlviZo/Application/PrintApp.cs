@@ -32,21 +32,21 @@ namespace AlviZo.Application
         /// <summary>条码表(ICSInventoryLot)的列名及中文名</summary>
         public DataTable SelectColumnName(string BeginTime, string EndTime)
         {
-            return SqlHelper.GetDataTableBySql("SELECT Code, Name FROM ICSColumnEnable WHERE TableCode = 'ICSInventoryLot' AND WorkPoint = @WorkPoint ORDER BY Code",
+            return SqlHelper.GetDataTableBySql("SELECT ColCode, ColName FROM ICSColumnEnable WHERE TableCode = 'ICSInventoryLot' AND WorkPoint = @WorkPoint ORDER BY ColCode",
                 new SqlParameter("@WorkPoint", Location));
         }
 
         /// <summary>各表的列名及中文名</summary>
         public DataTable SelectTableColumnName(string BeginTime, string EndTime)
         {
-            return SqlHelper.GetDataTableBySql("SELECT TableCode, Code, Name FROM ICSColumnEnable WHERE WorkPoint = @WorkPoint ORDER BY TableCode, Code",
+            return SqlHelper.GetDataTableBySql("SELECT TableCode, ColCode, ColName FROM ICSColumnEnable WHERE WorkPoint = @WorkPoint ORDER BY TableCode, ColCode",
                 new SqlParameter("@WorkPoint", Location));
         }
 
         /// <summary>列编号对应的中文描述; 编号不存在时抛出异常</summary>
         public string GetCnValue(string Code)
         {
-            DataRow dr = "SELECT TOP 1 Name FROM ICSColumnEnable WHERE Code = @Code AND WorkPoint = @WorkPoint".GetDataRowBySql(
+            DataRow dr = "SELECT TOP 1 ColName FROM ICSColumnEnable WHERE ColCode = @Code AND WorkPoint = @WorkPoint".GetDataRowBySql(
                 new SqlParameter("@Code", Code ?? ""), new SqlParameter("@WorkPoint", Location));
             if (dr == null)
                 throw new Exception("编号" + Code + "不存在！");
