@@ -17,8 +17,8 @@ namespace AlviZo.Tests
             string code = Site.Unique(oo ? "OO" : "PO");
             Site.Sql("INSERT INTO ICSInventory (ID, InvCode, InvName, InvUnit, EffectiveDays, InvIQC, MTIME, WorkPoint) VALUES (@Inv, @Inv, N'螺丝', 'PCS', 30, '0', GETDATE(), '1001')", new SqlParameter("@Inv", inv));
             for (int i = 0; i < qtys.Length; i++)
-                Site.Sql("INSERT INTO " + (oo ? "ICSOutsourcingOrder (OOCode" : "ICSPurchaseOrder (POCode") + @", Sequence, InvCode, Quantity, UnitPrice, PlanArriveDate, CreateDateTime, VenCode, CreatePerson, WorkPoint)
-                    VALUES (@Code, @Seq, @Inv, @Qty, 2.5, DATEADD(day, 7, GETDATE()), GETDATE(), 'V001', 'admin', '1001')",
+                Site.Sql("INSERT INTO " + (oo ? "ICSOutsourcingOrder (ID, OOCode" : "ICSPurchaseOrder (ID, POCode") + @", Sequence, InvCode, Quantity, UnitPrice, PlanArriveDate, CreateDateTime, VenCode, CreatePerson, WorkPoint)
+                    VALUES (@Code + '-' + @Seq, @Code, @Seq, @Inv, @Qty, 2.5, DATEADD(year, 1, GETDATE()), GETDATE(), 'V001', 'admin', '1001')",
                     new SqlParameter("@Code", code), new SqlParameter("@Seq", (i + 1).ToString()), new SqlParameter("@Inv", inv), new SqlParameter("@Qty", qtys[i]));
             return code;
         }

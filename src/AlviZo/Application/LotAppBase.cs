@@ -112,7 +112,7 @@ namespace AlviZo.Application
         /// 数量须大于 0 且合计不超过订单行未生成数量; IsEable 为 "1" 时批次号必填; noBatch 时不建批次(无固扩批次).
         /// 返回生成的条码数, 0 = 失败.
         /// </summary>
-        protected int Create(bool oo, string code, string row, string keyValue, string workPoint, string IsEable, bool noBatch, string asnCode = null, string asnRow = null)
+        protected int Create(bool oo, string code, string row, string keyValue, string workPoint, string IsEable, bool noBatch, string asnCode = null)
         {
             workPoint = (workPoint ?? "").TrimEnd(',');
             DataRow line = Line(oo, code, row, workPoint);
@@ -148,9 +148,10 @@ namespace AlviZo.Application
                 SqlHelper.ExecuteNonQuery("INSERT INTO ICSInventoryLotDetail (LotNo, TransCode, TransSequence, WorkPoint) VALUES (@LotNo, @Code, @Row, @WorkPoint)",
                     new SqlParameter("@LotNo", lotNo), new SqlParameter("@Code", code), new SqlParameter("@Row", row), new SqlParameter("@WorkPoint", workPoint));
                 if (!string.IsNullOrEmpty(asnCode))
-                    SqlHelper.ExecuteNonQuery("INSERT INTO ICSASNDetail (ID, ASNCode, Sequence, LotNo, Quantity, WorkPoint) VALUES (@ID, @ASNCode, @Sequence, @LotNo, @Quantity, @WorkPoint)",
-                        new SqlParameter("@ID", Guid.NewGuid().ToString()), new SqlParameter("@ASNCode", asnCode), new SqlParameter("@Sequence", asnRow ?? ""),
-                        new SqlParameter("@LotNo", lotNo), new SqlParameter("@Quantity", lot.Value<decimal>("Quantity")), new SqlParameter("@WorkPoint", workPoint));
+                    SqlHelper.ExecuteNonQuery(@"INSERT INTO ICSASNDETAIL (ID, STNO, ASNCode, ITEMCODE, LOTNO, PLANQTY, MUSER, MTIME, WorkPoint)
+                        VALUES (@ID, @STNO, @STNO, @ITEMCODE, @LOTNO, @PLANQTY, @MUSER, GETDATE(), @WorkPoint)",
+                        new SqlParameter("@ID", Guid.NewGuid().ToString()), new SqlParameter("@STNO", asnCode), new SqlParameter("@ITEMCODE", line["InvCode"]),
+                        new SqlParameter("@LOTNO", lotNo), new SqlParameter("@PLANQTY", lot.Value<decimal>("Quantity")), new SqlParameter("@MUSER", user), new SqlParameter("@WorkPoint", workPoint));
             }
             return lots.Count;
         }
