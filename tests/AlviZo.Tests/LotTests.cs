@@ -245,11 +245,15 @@ namespace AlviZo.Tests
                 Site.Sql(@"INSERT INTO ICSFinishedProductShipment (ID, InvCode, LotNo, TransCode, TransSequence, Quantity, ProductDate, EATTRIBUTE9, EATTRIBUTE10, WorkPoint)
                     SELECT @ID, InvCode, @ID, POCode, Sequence, 2, GETDATE(), 'LP1', 'E10', WorkPoint FROM ICSPurchaseOrder WHERE POCode = @Code", new SqlParameter("@ID", ids[i]), new SqlParameter("@Code", po));
             }
-            var r = site.Post("/SRM/DHCreateItemLot/PrintItemLot", new Dictionary<string, string>
-                { { "keyValue", "\"" + string.Join(",", ids.Select(i => "'" + i + "'")) + ",\"" }, { "WorkPoint", "\"1001\"" }, { "Type", "3" } });
-            string data = (string)PrintFile(site, r, "strData")["PrintData"][0];
-            Assert.Contains("QRLotNo2", data);
-            Assert.Contains(ids[2], data);
+            string keys = "\"" + string.Join(",", ids.Select(i => "'" + i + "'")) + ",\"";
+            foreach (string ctl in new[] { "DX", "DH" })
+                foreach (string type in new[] { "3", "4" })
+                {
+                    var r = site.Post("/SRM/" + ctl + "CreateItemLot/PrintItemLot", new Dictionary<string, string> { { "keyValue", keys }, { "WorkPoint", "\"1001\"" }, { "Type", type } });
+                    string data = (string)PrintFile(site, r, ctl == "DH" ? "strData" : "strPrintData")["PrintData"][0];
+                    Assert.Contains("QRLotNo2", data);
+                    Assert.Contains(ids[2], data);
+                }
         }
 
         [Fact]

@@ -61,6 +61,8 @@ namespace AlviZo.Tests
             r = site.Post("/SRM/Print/PrintByLot", new Dictionary<string, string> { { "keyValue", Lable }, { "Parameter", "{" + ids + "}}" } });
             Assert.Contains(po + "0001001", Data(site, r));
             Assert.Equal("admin", (string)Site.Sql("SELECT LastPrintUser FROM ICSInventoryLot WHERE ID = @ID AND PrintTimes = 1", new SqlParameter("@ID", (string)lots[0]["ID"])));
+            foreach (var action in new[] { new[] { "PrintItemLotTwoPrint", "{", "}}" }, new[] { "BQPrintItemLot", "{{", "}" }, new[] { "PrintByStatements", "{{", "}" } })
+                Assert.Contains(po + "0001002", Data(site, site.Post("/SRM/Print/" + action[0], new Dictionary<string, string> { { "keyValue", Lable }, { "Parameter", action[1] + ids + action[2] } })));
             var apply = new JArray(new JObject { { "ApplyCode", po }, { "LotNO", lots[1]["LotNo"] } });
             r = site.Post("/SRM/Print/DHPrintItemLot", new Dictionary<string, string> { { "keyValue", new JObject { { "Sys_LablesID", "lable-apply" } }.ToString() }, { "Parameter", apply.ToString() } });
             string data = Data(site, r);
@@ -77,6 +79,7 @@ namespace AlviZo.Tests
             string data = Data(site, site.Post("/SRM/Print/YLPrintItemLot", new Dictionary<string, string> { { "keyValue", Lable }, { "Parameter", rows.ToString() } }));
             Assert.Contains("L-A", data);
             Assert.Contains("L-B", data);
+            Assert.Contains("L-B", Data(site, site.Post("/SRM/Print/BasePrintItemLot", new Dictionary<string, string> { { "keyValue", Lable }, { "Parameter", rows.ToString() } })));
             data = Data(site, site.Post("/SRM/Print/PNPrintItemLot", new Dictionary<string, string> { { "keyValue", Lable }, { "Parameter", rows.ToString() } }));
             Assert.DoesNotContain("L-B", data);
         }
