@@ -37,7 +37,7 @@ CREATE TABLE UFDATA_001.dbo.OM_MODetails (
     dArriveDate DATETIME NULL
 )
 GO
--- 采购入库单 (PO-12 RCVList)
+-- 采购入库单 (PO-12 RCVList; 对账单 CA 读 iPOsID 与税率、金额)
 CREATE TABLE UFDATA_001.dbo.rdrecord01 (
     ID INT NOT NULL PRIMARY KEY,
     cCode NVARCHAR(30) NOT NULL,
@@ -53,7 +53,12 @@ CREATE TABLE UFDATA_001.dbo.rdrecords01 (
     cPOID NVARCHAR(30) NULL,
     irowno INT NULL,
     cInvCode NVARCHAR(60) NULL,
-    iQuantity DECIMAL(20,6) NULL
+    iQuantity DECIMAL(20,6) NULL,
+    iPOsID INT NULL,
+    iTaxRate DECIMAL(20,6) NULL,
+    iOriTaxPrice DECIMAL(20,6) NULL,
+    iOriMoney DECIMAL(20,6) NULL,
+    iOriSum DECIMAL(20,6) NULL
 )
 GO
 

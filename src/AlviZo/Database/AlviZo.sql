@@ -717,6 +717,36 @@ CREATE TABLE ICSSrmportAlnotice (
 )
 GO
 
+-- ===== 对账单 (CA) =====
+-- 供应商按供应商+税率把 U8 采购入库行(EATTRIBUTE1 = rdrecords01.AutoID)汇成对账单; Status: 0 新建, 1 已发送, 2 已确认, 3 退回
+CREATE TABLE ICSCANew (
+    ID NVARCHAR(50) NOT NULL PRIMARY KEY,
+    DocNo NVARCHAR(50) NOT NULL,
+    VenCode NVARCHAR(50) NULL,
+    Tax DECIMAL(18,2) NULL,
+    Status NVARCHAR(10) NULL,
+    MUSER NVARCHAR(50) NULL,
+    MUSERName NVARCHAR(50) NULL,
+    MTIME DATETIME NULL,
+    WorkPoint NVARCHAR(50) NOT NULL
+)
+GO
+
+CREATE TABLE ICSCANewDetail (
+    ID NVARCHAR(50) NOT NULL PRIMARY KEY,
+    DocNo NVARCHAR(50) NOT NULL,
+    DocLineNo INT NULL,
+    POCode NVARCHAR(50) NULL,
+    PORow NVARCHAR(20) NULL,
+    Qty DECIMAL(18,4) NULL,
+    Remark NVARCHAR(500) NULL,
+    EATTRIBUTE1 INT NULL,
+    MUSER NVARCHAR(50) NULL,
+    MTIME DATETIME NULL,
+    WorkPoint NVARCHAR(50) NOT NULL
+)
+GO
+
 -- ===== 供应商注册与认证 =====
 -- 预备供应商: 注册(基本、银行信息)与临时档案(U8 供应商字段)
 CREATE TABLE ICSPREVENDOR (

@@ -19,7 +19,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
     using log4net;
 
 
-    public class CAAddController : ControllerBase
+    public class CAAddController : AlviZo.Web.ControllerBase
     {
         private CAManageApp App = new CAManageApp();
 
@@ -108,7 +108,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             var jsonData = new
             {
                 records = DocNo,
-                VenCode = OperatorProvider.Provider.GetCurrent().VenCode
+                VenCode = SupplierCode
             };
             return Content(AlviZo.Code.Json.ToJson(jsonData));
         }
@@ -203,6 +203,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             if (DeleteFlag == "1")
             {
                 string result = App.DeleteDocNo(keyValue, WorkPoint);//直接删除送货单
+                if (!string.IsNullOrEmpty(result)) return Error(result);
 
             }
             return Success("操作成功！");

@@ -358,10 +358,9 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         public ActionResult PrintItemLot(string keyValue, string WorkPoint)
         {
             //获取有那些test库和工厂
-            string databases = SqlHelper.GetItemsDetails("ERP001", WorkPoint);
+            string databases = SqlHelper.GetItemsDetails("ERP001", WorkPoint.Substring(1, WorkPoint.Length - 2));
             // Drops the first and last character of each value, and a value shorter than two
-            // characters throws. The database lookup above received WorkPoint before this
-            // trimming.
+            // characters throws.
             keyValue = keyValue.Substring(1, keyValue.Length - 2);
             WorkPoint = WorkPoint.Substring(1, WorkPoint.Length - 2);
             //报表名称
@@ -400,7 +399,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                             LEFT JOIN {databases}.dbo.PO_Podetails  pomain on pomain.ID=rd01.iPOsID
                            ) rd  ON d.PODetailID =rd.iPOsID  and a.EATTRIBUTE1=rd.AutoID
 						   LEFT JOIN ICSINVENTORY c ON d.InvCode=c.invCode AND a.WorkPoint=c.WorkPoint
-                           WHERE 1=1 AND a.DocNo = {keyList} AND a.WorkPoint = @WorkPoint";
+                           WHERE 1=1 AND a.DocNo IN ({keyList}) AND a.WorkPoint = @WorkPoint";
 
             DataTable detailDataTable = DbHelper.ExecuteTable(DbHelper.ConnectionString, CommandType.Text, printDetailSql, true, GetKeyParameters(keyValue, WorkPoint));
 
@@ -576,7 +575,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         /// 查看是否安装控件
         /// </summary>
         /// <returns></returns>
-        [HttpGet]
+        [HttpPost]
         [HandlerAjaxOnly(false)]
         public ActionResult IsCheckInstall()
         {

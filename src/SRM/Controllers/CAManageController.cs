@@ -47,7 +47,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 records = pagination.records,
                 rows = list,
             };
-            return Content(Json.ToJson(JsonData));
+            return Content(AlviZo.Code.Json.ToJson(JsonData));
         }
 
         /// <summary>
@@ -70,7 +70,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 records = pagination.records,
                 rows = list,
             };
-            return Content(Json.ToJson(JsonData));
+            return Content(AlviZo.Code.Json.ToJson(JsonData));
         }
 
         /// <summary>
@@ -85,7 +85,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             {
                 rows = data,
             };
-            return Content(Json.ToJson(JsonData));
+            return Content(AlviZo.Code.Json.ToJson(JsonData));
         }
         /// <summary>
         /// 获取铝厂厂商批号子列表数据
@@ -107,7 +107,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 records = pagination.records,
                 rows = list,
             };
-            return Content(Json.ToJson(JsonData));
+            return Content(AlviZo.Code.Json.ToJson(JsonData));
         }
 
         #endregion
@@ -152,7 +152,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             {
                 rows = list,
             };
-            return Content(Json.ToJson(JsonData));
+            return Content(AlviZo.Code.Json.ToJson(JsonData));
         }
 
         /// <summary>
@@ -168,7 +168,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             var JsonData = new {
                 rows = list.Rows[0][0].ToString()
             };            
-            return Content(Json.ToJson(JsonData));
+            return Content(AlviZo.Code.Json.ToJson(JsonData));
         }
         
         /// <summary>
@@ -231,7 +231,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             {
                 success = str
             };
-            return Content(Json.ToJson(JsonData));
+            return Content(AlviZo.Code.Json.ToJson(JsonData));
         }
         #endregion
 
@@ -436,7 +436,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         /// 检测import.js文件是否已经安装
         /// </summary>      
         [HttpGet]
-        [HandlerAjaxOnly]
+        [HandlerAjaxOnly(false)]
         public ActionResult IsCheckInstall(string  checkInstall)
         {
             string strLog = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss 访问，");
@@ -482,7 +482,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         /// <summary>
         /// 检测import.js文件是否已经安装
         /// </summary>
-        [HttpGet]
+        [HttpPost]
         [HandlerAjaxOnly]
         public ActionResult IsCheckInstall()
         {
@@ -565,7 +565,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             //注册FastReport_密钥
             _printJson.CheckRegister("Example Software Co., Ltd.", "YOUR_FASTREPORT_REGISTRATION_KEY");
 
-            _printJson.MasterOptions(1, "STNO", false);
+            _printJson.MasterOptions(1, "DocNO", false);
 
             // 设置cookie 与 cookieExpiresYear 相关内容
             SetCookieAndURL(_printJson);
@@ -612,7 +612,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             SqlHelper.ExecuteNonQuery(strSql1, updateParameters.ToArray());
 
 
-            return Content(Json.ToJson(JsonData));
+            return Content(AlviZo.Code.Json.ToJson(JsonData));
         }
         #endregion
     }

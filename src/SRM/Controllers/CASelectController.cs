@@ -20,7 +20,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
 
 
-    public class CASelectController : ControllerBase
+    public class CASelectController : AlviZo.Web.ControllerBase
     {
         private CAManageApp App = new CAManageApp();
 
