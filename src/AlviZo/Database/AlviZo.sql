@@ -165,7 +165,9 @@ CREATE TABLE ICSInventory (
     MUSER NVARCHAR(50) NULL,
     MUSERName NVARCHAR(50) NULL,
     MTIME DATETIME NULL,
-    WorkPoint NVARCHAR(50) NOT NULL
+    WorkPoint NVARCHAR(50) NOT NULL,
+    SupplierCode NVARCHAR(50) NULL,
+    MinPackQty DECIMAL(18,4) NULL
 )
 GO
 -- ICSVendor: ALLARIX's SQL reads VenCode/VenName, SRM's cVenCode/cVCName; both pairs are kept equal.
@@ -180,7 +182,8 @@ CREATE TABLE ICSVendor (
     MUSER NVARCHAR(50) NULL,
     MUSERName NVARCHAR(50) NULL,
     MTIME DATETIME NULL,
-    WorkPoint NVARCHAR(50) NOT NULL
+    WorkPoint NVARCHAR(50) NOT NULL,
+    cVenEmail NVARCHAR(100) NULL
 )
 GO
 CREATE TABLE ICSDepartment (
@@ -721,6 +724,36 @@ CREATE TABLE ICSSrmportAlnotice (
 )
 GO
 
+-- ===== 对账单 (CA) =====
+-- 供应商按供应商+税率把 U8 采购入库行(EATTRIBUTE1 = rdrecords01.AutoID)汇成对账单; Status: 0 新建, 1 已发送, 2 已确认, 3 退回
+CREATE TABLE ICSCANew (
+    ID NVARCHAR(50) NOT NULL PRIMARY KEY,
+    DocNo NVARCHAR(50) NOT NULL,
+    VenCode NVARCHAR(50) NULL,
+    Tax DECIMAL(18,2) NULL,
+    Status NVARCHAR(10) NULL,
+    MUSER NVARCHAR(50) NULL,
+    MUSERName NVARCHAR(50) NULL,
+    MTIME DATETIME NULL,
+    WorkPoint NVARCHAR(50) NOT NULL
+)
+GO
+
+CREATE TABLE ICSCANewDetail (
+    ID NVARCHAR(50) NOT NULL PRIMARY KEY,
+    DocNo NVARCHAR(50) NOT NULL,
+    DocLineNo INT NULL,
+    POCode NVARCHAR(50) NULL,
+    PORow NVARCHAR(20) NULL,
+    Qty DECIMAL(18,4) NULL,
+    Remark NVARCHAR(500) NULL,
+    EATTRIBUTE1 INT NULL,
+    MUSER NVARCHAR(50) NULL,
+    MTIME DATETIME NULL,
+    WorkPoint NVARCHAR(50) NOT NULL
+)
+GO
+
 -- ===== 供应商注册与认证 =====
 -- 预备供应商: 注册(基本、银行信息)与临时档案(U8 供应商字段)
 CREATE TABLE ICSPREVENDOR (
@@ -1144,6 +1177,51 @@ CREATE TABLE ICSPERFCHECKRESULT (
 )
 GO
 
+-- ===== 发票、看板物料 (IV-01 to IV-10) =====
+-- 发票: 供应商按订单行开票, STNO 为所开票的送货单; Status: 0 新建, 1 已确认, 2 退回
+CREATE TABLE ICSInvoice (
+    ID NVARCHAR(50) NOT NULL PRIMARY KEY,
+    DocNo NVARCHAR(50) NOT NULL,
+    STNO NVARCHAR(50) NULL,
+    VenCode NVARCHAR(50) NULL,
+    Status NVARCHAR(10) NULL,
+    FileName NVARCHAR(260) NULL,
+    FilePath NVARCHAR(500) NULL,
+    MUSER NVARCHAR(50) NULL,
+    MTIME DATETIME NULL,
+    WorkPoint NVARCHAR(50) NOT NULL
+)
+GO
+
+CREATE TABLE ICSInvoiceDetail (
+    ID NVARCHAR(50) NOT NULL PRIMARY KEY,
+    DocNo NVARCHAR(50) NOT NULL,
+    POCode NVARCHAR(50) NOT NULL,
+    PORow NVARCHAR(20) NOT NULL,
+    InvCode NVARCHAR(50) NULL,
+    Quantity DECIMAL(18,4) NULL,
+    UnitPrice DECIMAL(18,6) NULL,
+    Amount DECIMAL(18,4) NULL,
+    MUSER NVARCHAR(50) NULL,
+    MTIME DATETIME NULL,
+    WorkPoint NVARCHAR(50) NOT NULL
+)
+GO
+
+-- 物料月计划导入(KBSSRM): PlanMonth yyyy-MM; Status: 0 新建, 1 已看板通知(供应商可见)
+CREATE TABLE ICSInvImport (
+    ID NVARCHAR(50) NOT NULL PRIMARY KEY,
+    InvCode NVARCHAR(50) NOT NULL,
+    VenCode NVARCHAR(50) NOT NULL,
+    PlanMonth NVARCHAR(7) NOT NULL,
+    Quantity DECIMAL(18,4) NULL,
+    Status NVARCHAR(10) NULL,
+    MUSER NVARCHAR(50) NULL,
+    MTIME DATETIME NULL,
+    WorkPoint NVARCHAR(50) NOT NULL
+)
+GO
+
 -- ===== 物料批次(条码)、标签打印 =====
 CREATE TABLE ICSFinishedProductShipment (
     ID NVARCHAR(50) NOT NULL PRIMARY KEY,
@@ -1159,6 +1237,7 @@ CREATE TABLE ICSFinishedProductShipment (
     WorkPoint NVARCHAR(50) NOT NULL
 )
 GO
+
 CREATE TABLE Sys_LableTask (
     ID UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
     LableCode NVARCHAR(50) NULL,
@@ -1270,14 +1349,18 @@ GO
 
 INSERT INTO Sys_SRM_ItemsDetail (F_Id, F_ItemId, F_ItemCode, F_ItemName, F_EnabledMark) VALUES ('item-expireddays-1001', 'item-expireddays', '1001', '7', '1')
 GO
+
 -- 标签: 物料条码(打印所选条码), 发料条码(按单号与条码号)
 INSERT INTO Sys_LableDataSource (ID, SqlTxt, SourceName, Paras, LinkCols, CreateDate)
 VALUES ('lds-lot', N'SELECT a.LotNo, a.InvCode, c.InvName, a.Quantity, CONVERT(varchar(10), a.ProductDate, 23) AS ProductDate FROM ICSInventoryLot a LEFT JOIN ICSInventory c ON c.InvCode = a.InvCode AND c.WorkPoint = a.WorkPoint WHERE a.ID IN ([LotIDs]) AND a.WorkPoint = [WorkPoint] ORDER BY a.LotNo', N'物料条码', '[LotIDs]', '', GETDATE())
 GO
+
 INSERT INTO Sys_LableDataSource (ID, SqlTxt, SourceName, Paras, LinkCols, CreateDate)
 VALUES ('lds-apply', N'SELECT e.TransCode AS ApplyCode, a.LotNo, a.InvCode, a.Quantity FROM ICSInventoryLot a INNER JOIN ICSInventoryLotDetail e ON e.LotNo = a.LotNo AND e.WorkPoint = a.WorkPoint WHERE e.TransCode IN ([ApplyCodes]) AND a.LotNo IN ([LotNos]) AND a.WorkPoint = [WorkPoint] ORDER BY a.LotNo', N'发料条码', '[ApplyCodes],[LotNos]', '', GETDATE())
 GO
+
 INSERT INTO Sys_Lables (ID, LableSourceID, FileAddress, LableCode, LableName, LableType) VALUES ('lable-lot', 'lds-lot', 'LotLabel.fr3', 'LOT', N'物料条码', N'条码')
 GO
+
 INSERT INTO Sys_Lables (ID, LableSourceID, FileAddress, LableCode, LableName, LableType) VALUES ('lable-apply', 'lds-apply', 'ApplyLabel.fr3', 'APPLY', N'发料条码', N'发料')
 GO
