@@ -38,7 +38,7 @@ sealed class Param
             case null: return "NULL";
             case string s: return "'" + s.Replace("\0", "").Replace("'", "''") + "'";
             case long l: return l < 0 ? "(" + l.ToString(CultureInfo.InvariantCulture) + ")" : l.ToString(CultureInfo.InvariantCulture);
-            case decimal d: return d < 0 ? "(" + d.ToString(CultureInfo.InvariantCulture) + ")" : d.ToString(CultureInfo.InvariantCulture);
+            case decimal d: return "(" + d.ToString(CultureInfo.InvariantCulture) + "::numeric)"; // 13m / 100 is 0.13, not integer division
             case double f: return "'" + f.ToString("R", CultureInfo.InvariantCulture) + "'::" + (Real ? "real" : "float8");
             case bool b: return b ? "true" : "false";
             case DateTime dt: return "'" + dt.ToString("yyyy-MM-dd HH:mm:ss.ffffff", CultureInfo.InvariantCulture) + "'::timestamp";
