@@ -139,11 +139,7 @@ namespace AlviZo.Application.SRM
         {
             try
             {
-                using (var client = new WebClient { Encoding = Encoding.UTF8 })
-                {
-                    client.Headers[HttpRequestHeader.ContentType] = "application/json";
-                    return JObject.Parse(client.UploadString(ConfigurationManager.AppSettings["OAUrl"] + action, body.ToJson()));
-                }
+                return VendorDb.Call("OAUrl", action, JObject.Parse(body.ToJson()));
             }
             catch (Exception ex)
             {
