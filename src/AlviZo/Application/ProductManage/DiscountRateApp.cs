@@ -18,11 +18,7 @@ namespace AlviZo.Application.ProductManage
 
         private DataTable List(Pagination pagination, string queryJson, string where)
         {
-            JObject query = string.IsNullOrEmpty(queryJson) ? new JObject() : JObject.Parse(queryJson);
-            string keyword = (string)query["keyword"];
-            var ps = new List<SqlParameter> { new SqlParameter("@keyword", "%" + keyword + "%") };
-            string sql = Columns + " WHERE " + where + (string.IsNullOrEmpty(keyword) ? "" : " AND (a.CusCode LIKE @keyword OR c.F_CusName LIKE @keyword OR a.WHType LIKE @keyword)");
-            return Paging.GetPage(sql, "CusCode, WHType, StartValue", ps, ref pagination);
+            return ProductRows.KeywordPage(Columns + " WHERE " + where, "a.CusCode LIKE @keyword OR c.F_CusName LIKE @keyword OR a.WHType LIKE @keyword", "CusCode, WHType, StartValue", queryJson, pagination);
         }
 
         public DataTable GetList(Pagination pagination, string queryJson)

@@ -18,11 +18,7 @@ namespace AlviZo.Application.ProductManage
 
         private DataTable List(Pagination pagination, string queryJson, string where)
         {
-            JObject query = string.IsNullOrEmpty(queryJson) ? new JObject() : JObject.Parse(queryJson);
-            string keyword = (string)query["keyword"];
-            var ps = new List<SqlParameter> { new SqlParameter("@keyword", "%" + keyword + "%") };
-            string sql = Columns + " WHERE " + where + (string.IsNullOrEmpty(keyword) ? "" : " AND (ProductSN LIKE @keyword OR ProductName LIKE @keyword)");
-            return Paging.GetPage(sql, "ProductSN", ps, ref pagination);
+            return ProductRows.KeywordPage(Columns + " WHERE " + where, "ProductSN LIKE @keyword OR ProductName LIKE @keyword", "ProductSN", queryJson, pagination);
         }
 
         public IEnumerable<ICSProductEntity> GetList(Pagination pagination, string queryJson)

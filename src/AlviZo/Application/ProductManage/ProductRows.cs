@@ -1,4 +1,6 @@
+using AlviZo.Code;
 using AlviZo.Data.Extensions;
+using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -12,6 +14,16 @@ namespace AlviZo.Application.ProductManage
     /// </summary>
     internal static class ProductRows
     {
+        /// <summary>
+        /// 一页数据; queryJson 的 keyword 不为空时加上 keywordWhere(其中以 @keyword 引用关键字)
+        /// </summary>
+        public static DataTable KeywordPage(string sql, string keywordWhere, string order, string queryJson, Pagination pagination)
+        {
+            string keyword = string.IsNullOrEmpty(queryJson) ? null : (string)JObject.Parse(queryJson)["keyword"];
+            var ps = new List<SqlParameter> { new SqlParameter("@keyword", "%" + keyword + "%") };
+            return Paging.GetPage(sql + (string.IsNullOrEmpty(keyword) ? "" : " AND (" + keywordWhere + ")"), order, ps, ref pagination);
+        }
+
         public static T ToEntity<T>(DataRow dr) where T : new()
         {
             T entity = new T();
