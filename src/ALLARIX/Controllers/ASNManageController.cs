@@ -228,7 +228,7 @@ namespace AlviZo.Web.Areas.ALLARIX.Controllers
                 cookie.Expires = DateTime.Now.AddYears(10);
                 Response.Cookies.Add(cookie);
             }
-            string strCheckInstall = Server.MapPath("/PrintTemp/") + "IsCheckInstall";
+            string strCheckInstall = GetUrlPath() + "IsCheckInstall";
             pJson.SetCookieAndURL(strPrintControlCookie, strCheckInstall);
         }
         /// <summary>

@@ -247,9 +247,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 CookieReturn.Expires = DateTime.Now.AddYears(10);
                 Response.Cookies.Add(CookieReturn);
             }
-            // pJson receives the cookie value and the server path of IsCheckInstall under
-            // PrintTemp.
-            string strCookiePath = Server.MapPath("/PrintTemp/") + "IsCheckInstall";
+            // pJson receives the cookie value and the URL of IsCheckInstall.
+            string strCookiePath = GetUrlPath() + "IsCheckInstall";
             pJson.SetCookieAndURL(strPrintControlCookie, strCookiePath);
         }
 

@@ -227,7 +227,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 pCookieInstall.Expires = DateTime.Now.AddYears(10);
                 Response.Cookies.Add(pCookieInstall);
             }
-            strCheckInstallUrl = Server.MapPath("/PrintTemp/") + "IsCheckInstall";
+            strCheckInstallUrl = GetUrlPath() + "IsCheckInstall";
             pJson.SetCookieAndURL(strPrintControlCookie, strCheckInstallUrl);
         }
 

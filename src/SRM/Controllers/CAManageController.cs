@@ -303,7 +303,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             }
 
             //请求JS的URL
-            string str_url = Server.MapPath("/PrintTemp/") + "IsCheckInstall";
+            string str_url = GetUrlPath() + "IsCheckInstall";
             pJson.SetCookieAndURL(strPrintControlCookie, str_url);
         }
 

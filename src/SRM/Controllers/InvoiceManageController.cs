@@ -371,9 +371,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 Response.Cookies.Add(objCookie);
             }
 
-            // This is a physical path, not a URL. It is passed to the print control together with
-            // the cookie value.
-            string sPath = Server.MapPath("/PrintTemp/") + "IsCheckInstall";
+            // The URL of IsCheckInstall is passed to the print control together with the cookie value.
+            string sPath = GetUrlPath() + "IsCheckInstall";
             pJson.SetCookieAndURL(strPrintControlCookie, sPath);
         }
 
