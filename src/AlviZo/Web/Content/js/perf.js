@@ -1,4 +1,4 @@
-// Vendor performance and report pages: tables from JSON rows, score inputs, bars for chart rows, file upload.
+// Vendor performance and report pages: tables from JSON rows, score inputs, echarts bar charts for chart rows, file upload.
 var pf = {
     cell: function (v) { return String(v === null || v === undefined ? "" : v).replace(/</g, "&lt;"); },
     rows: function (r) {
@@ -36,19 +36,16 @@ var pf = {
         });
         return list;
     },
-    // One bar per row and numeric column (all but "name"), scaled to the largest value.
+    // An echarts bar chart: one category per row ("name"), one series per other column.
     bars: function (id, r) {
-        var rows = pf.rows(r), max = 0, html = "", colors = ["#4a7ebb", "#c0504d", "#9bbb59"];
+        var rows = pf.rows(r), el = document.getElementById(id);
         var cols = rows.length ? Object.keys(rows[0]).filter(function (c) { return c != "name"; }) : [];
-        rows.forEach(function (row) { cols.forEach(function (c) { max = Math.max(max, Math.abs(+row[c] || 0)); }); });
-        rows.forEach(function (row) {
-            cols.forEach(function (c, i) {
-                var v = +row[c] || 0;
-                html += "<div><span style='display:inline-block;width:180px'>" + pf.cell(row.name) + " " + c + "</span><i style='display:inline-block;height:12px;width:" +
-                    (max ? Math.round(Math.abs(v) * 300 / max) : 0) + "px;background:" + colors[i % 3] + "'></i> " + v + "</div>";
-            });
-        });
-        document.getElementById(id).innerHTML = html || "无数据";
+        el.style.width = "800px"; el.style.height = "300px";
+        (echarts.getInstanceByDom(el) || echarts.init(el)).setOption({
+            tooltip: {}, legend: { data: cols },
+            xAxis: { type: "category", data: rows.map(function (row) { return String(row.name); }) }, yAxis: { type: "value" },
+            series: cols.map(function (c) { return { name: c, type: "bar", data: rows.map(function (row) { return +row[c] || 0; }) }; })
+        }, true);
     },
     upload: function (url, fileId, data, callback) {
         var form = new FormData(), xhr = new XMLHttpRequest();
