@@ -2,14 +2,7 @@
 var bid = {
     // Posts the files of an <input type=file> with the fields in data; callback gets the JSON answer.
     upload: function (url, inputId, data, callback) {
-        var fd = new FormData(), files = document.getElementById(inputId).files;
-        for (var i = 0; i < files.length; i++) fd.append("file" + i, files[i]);
-        for (var k in data) fd.append(k, data[k]);
-        var xhr = new XMLHttpRequest();
-        xhr.open("POST", url, true);
-        xhr.setRequestHeader("X-Requested-With", "XMLHttpRequest");
-        xhr.onload = function () { callback(JSON.parse(xhr.responseText)); };
-        xhr.send(fd);
+        srm.upload(url, data, inputId, callback);
     },
     // Fills a table (data-cols) from an answer's rows (or the first array in it).
     fill: function (tableId, rows) {

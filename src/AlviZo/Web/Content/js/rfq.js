@@ -61,14 +61,7 @@ var rfq = {
     ids: function (rows, key) { return JSON.stringify(rows.map(function (r) { return r[key || "ID"]; })); },
     // Posts the chosen file(s) with the fields as multipart form data.
     upload: function (url, data, fileId, callback) {
-        var form = new FormData(), files = document.getElementById(fileId).files;
-        for (var k in data) form.append(k, data[k]);
-        for (var i = 0; i < files.length; i++) form.append("file" + i, files[i]);
-        var xhr = new XMLHttpRequest();
-        xhr.open("POST", url, true);
-        xhr.setRequestHeader("X-Requested-With", "XMLHttpRequest");
-        xhr.onload = function () { var r; try { r = JSON.parse(xhr.responseText); } catch (e) { r = { state: "error", message: xhr.statusText }; } callback(r); };
-        xhr.send(form);
+        srm.upload(url, data, fileId, callback);
     },
     files: function (id, url, data, key) {
         srm.get(url, data, function (r) {
