@@ -27,7 +27,7 @@ namespace AlviZo.Tests
         }
 
         /// <summary>A certification type with items A and B (7 days each).</summary>
-        static string TypeWithItems(Site site)
+        internal static string TypeWithItems(Site site)
         {
             string type = Site.Unique("T");
             Assert.Equal("保存成功！", (string)site.Post(U + "SubmitCertificateType", Q("keyValue", Json("CERTIFICATETPYECODE", type, "CERTIFICATETYPENAME", "入驻认证"), "ID", ""))["message"]);
@@ -37,7 +37,7 @@ namespace AlviZo.Tests
             return type;
         }
 
-        static string Vendor()
+        internal static string Vendor()
         {
             string ven = Site.Unique("V");
             Site.Sql("INSERT INTO ICSVendor (ID, VenCode, VenName, WorkPoint) VALUES (@v, @v, N'认证供应商', '1001')", new SqlParameter("@v", ven));

@@ -149,7 +149,7 @@ namespace AlviZo.Tests
             Assert.Equal(0, listed(batched));
             Assert.Equal("生成成功！", (string)Submit(site, "/SRM/DHCreateItemLot/", po, "1", Lots(5, "IGNORED"), "0", "SubmitFormNOGK")["message"]);
             var sub = site.Get("/SRM/DHCreateItemLot/GetSubGridJsonNOGK", new Dictionary<string, string> { { "POCode", po }, { "PORow", "1" }, { "WorkPoint", "1001" } });
-            Assert.Equal(JTokenType.Null, sub["rows"][0]["BatchCode"].Type);
+            Assert.Equal("", (string)sub["rows"][0]["BatchCode"]);
             var del = site.Post("/SRM/DHCreateItemLot/DeleteItemLotNOGK", new Dictionary<string, string> { { "keyValue", Ids((JArray)sub["rows"]) }, { "WorkPoint", "\"1001\"" } });
             Assert.Equal("删除成功！", (string)del["message"]);
         }
@@ -216,14 +216,16 @@ namespace AlviZo.Tests
             var site = Site.LogIn();
             site.Page("/SRM/CreateItemLot/Index");
             string po = Order(Site.Unique("INV"), false, 10), oo = Order(Site.Unique("INV"), true, 10);
-            Submit(site, "/SRM/CreateItemLot/", po, "1", Lots(10, "B"));
-            Submit(site, "/SRM/CreateItemLot/", oo, "1", Lots(10, "B"), "0", "SubmitFormWeiWai");
+            Submit(site, "/SRM/CreateItemLot/", po, "1", Lots(5, "B", 5, ""));
+            Submit(site, "/SRM/CreateItemLot/", oo, "1", Lots(5, "B", 5, ""), "0", "SubmitFormWeiWai");
             foreach (string ctl in new[] { "/SRM/CreateItemLot/", "/KBSSRM/CreateItemLot/", "/ALLARIX/CreateItemLot/", "/SRM/DXCreateItemLot/", "/SRM/DHCreateItemLot/" })
                 foreach (var t in new[] { new[] { "1", po }, new[] { "2", oo } })
                 {
                     string ids = Ids(Rows(site, ctl + "GetSubGridJsonByCreate" + (t[0] == "2" ? "WeiWai" : ""), t[1], "1"));
                     var r = site.Post(ctl + "PrintItemLot", new Dictionary<string, string> { { "keyValue", ids }, { "WorkPoint", "\"1001\"" }, { "Type", t[0] } });
-                    Assert.Contains(t[1] + "0001001", (string)PrintFile(site, r, ctl.Contains("KBS") ? "PrintData" : ctl.Contains("DH") ? "strData" : "strPrintData")["PrintData"][0]);
+                    string data = (string)PrintFile(site, r, ctl.Contains("KBS") ? "PrintData" : ctl.Contains("DH") ? "strData" : "strPrintData")["PrintData"][0];
+                    Assert.Contains("_" + t[1] + "0001002</erweima>", data);
+                    Assert.Contains("B_", data);
                     if (ctl.Contains("/CreateItemLot/"))
                     {
                         r = site.Post(ctl + "PrintPurchaseOrder", new Dictionary<string, string> { { "keyValue", "\"'" + t[1] + "',\"" }, { "Type", t[0] } });

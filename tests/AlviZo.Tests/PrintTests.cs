@@ -80,8 +80,10 @@ namespace AlviZo.Tests
             Assert.Contains("L-A", data);
             Assert.Contains("L-B", data);
             Assert.Contains("L-B", Data(site, site.Post("/SRM/Print/BasePrintItemLot", new Dictionary<string, string> { { "keyValue", Lable }, { "Parameter", rows.ToString() } })));
-            data = Data(site, site.Post("/SRM/Print/PNPrintItemLot", new Dictionary<string, string> { { "keyValue", Lable }, { "Parameter", rows.ToString() } }));
-            Assert.DoesNotContain("L-B", data);
+            var pn = site.Post("/SRM/Print/PNPrintItemLot", new Dictionary<string, string> { { "keyValue", Lable }, { "Parameter", rows.ToString() } });
+            Assert.NotEqual("", (string)pn["strPrintControlCookie"]);
+            Assert.Contains("IsCheckInstall", site.GetText(Encoding.UTF8.GetString(Convert.FromBase64String((string)pn["strPrintData"]))));
+            Assert.DoesNotContain("L-B", Data(site, pn));
         }
 
         [Fact]
@@ -96,13 +98,15 @@ namespace AlviZo.Tests
             Assert.Equal("error", (string)site.Get("/SRM/Print/updatePrintStatus?LotNo=NOLOT")["state"]);
         }
 
-        private static string Certificate(string vendor, string status = "0")
+        /// <summary>A new vendor tied to a type with items A and B, A's certificate entered as on the certification page; returns the vendor.</summary>
+        private static string Certificate(Site site)
         {
-            string id = Site.Unique("CERT");
-            Site.Sql(@"INSERT INTO ICSCertificateVerification (ID, CERTIFICATETYPENAME, CERTIFICATEITEMNAME, VENDORCODE, VENDORNAME, CERTIFICATENO, ENDDATE, STATUS, CREATETIME, WorkPoint)
-                VALUES (@ID, N'质量认证', N'ISO9001', @Ven, N'测试供应商', @ID, DATEADD(year, 1, GETDATE()), @Status, GETDATE(), '1001')",
-                new SqlParameter("@ID", id), new SqlParameter("@Ven", vendor), new SqlParameter("@Status", status));
-            return id;
+            string type = CertificationTests.TypeWithItems(site), ven = CertificationTests.Vendor();
+            site.Post("/SRM/CertifiCation/SubmitCeriIFicate", VendorRegisterTests.Q("keyValue", new JArray(ven).ToString(), "keyValue2", new JArray(type).ToString(), "WorkPoint", "1001"));
+            string item = (string)Site.Sql("SELECT ID FROM ICSCERTIFICATEITEMDETAIL WHERE VENDORCODE = @Ven AND CERTIFICATEITEMCODE = @Item", new SqlParameter("@Ven", ven), new SqlParameter("@Item", type + "A"));
+            var cert = new JObject { { "CERTIFICATENO", "ISO-" + ven }, { "BEGINDATE", "2026-01-01" }, { "ENDDATE", "2028-12-31" } };
+            Assert.Equal("保存成功！", (string)site.Post("/SRM/CertifiCation/SubmitCertificateItemDetail", VendorRegisterTests.Q("keyValue", cert.ToString(), "ItemID", item, "ID", ""))["message"]);
+            return ven;
         }
 
         [Fact]
@@ -110,14 +114,16 @@ namespace AlviZo.Tests
         {
             var site = Site.LogIn();
             site.Page("/SRM/Verification/Verification");
-            string ven = Site.Unique("V"), a = Certificate(ven), b = Certificate(ven);
-            Func<JToken> grid = () => site.Get("/SRM/Verification/GetGridJson", new Dictionary<string, string> { { "queryJson", new JObject { { "VENDORCODE", ven } }.ToString() } });
-            Assert.Equal(2, (int)grid()["records"]);
-            var keys = new Dictionary<string, string> { { "keyValue", new JArray(a, b).ToString() }, { "WorkPoint", "1001" } };
+            string ven = Certificate(site);
+            Func<JToken> grid = () => site.Get("/SRM/Verification/GetGridJson", new Dictionary<string, string> { { "queryJson", new JObject { { "VENDORCODE", ven }, { "TimeFrom", DateTime.Today.ToString("yyyy-MM-dd") } }.ToString() } });
+            var row = grid()["rows"].Single();
+            Assert.Equal("项目A", (string)row["CERTIFICATEITEMNAME"]);
+            Assert.Equal("待审核", (string)row["STATUSNAME"]);
+            var keys = new Dictionary<string, string> { { "keyValue", new JArray(row["ID"]).ToString() }, { "WorkPoint", "1001" } };
             Assert.Equal("请先初审！", (string)site.Post("/SRM/Verification/AuditJL", keys)["message"]);
             Assert.Equal("操作成功！", (string)site.Post("/SRM/Verification/Audit", keys)["message"]);
             Assert.Equal("操作成功！", (string)site.Post("/SRM/Verification/AuditJL", keys)["message"]);
-            Assert.All(grid()["rows"], r => Assert.Equal("已审核", (string)r["STATUSNAME"]));
+            Assert.Equal("已审核", (string)grid()["rows"][0]["STATUSNAME"]);
             var cancel = new Dictionary<string, string>(keys) { { "VENDORCODE", ven }, { "Type", "2" }, { "Remark", "证书过期" } };
             Assert.Equal("操作成功！", (string)site.Post("/SRM/Verification/CancelAudit", cancel)["message"]);
             Assert.Equal("证书过期", (string)grid()["rows"][0]["REMARK"]);
@@ -129,11 +135,10 @@ namespace AlviZo.Tests
         {
             var site = Site.LogIn();
             site.Page("/SRM/Verification/Verification");
-            string ven = Site.Unique("V");
-            Certificate(ven, "1");
-            byte[] xls = site.PostBytes("/SRM/Verification/ExportAll", new Dictionary<string, string> { { "VENDORCODE", ven }, { "status", "1" } });
+            string ven = Certificate(site);
+            byte[] xls = site.PostBytes("/SRM/Verification/ExportAll", new Dictionary<string, string> { { "VENDORCODE", ven }, { "status", "0" } });
             Assert.Equal(new byte[] { 0xD0, 0xCF, 0x11, 0xE0 }, xls.Take(4));
-            Assert.Contains(ven, Encoding.Unicode.GetString(xls) + Encoding.ASCII.GetString(xls));
+            Assert.Contains("ISO-" + ven, Encoding.Unicode.GetString(xls) + Encoding.ASCII.GetString(xls));
         }
     }
 }

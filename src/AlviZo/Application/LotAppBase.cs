@@ -134,17 +134,16 @@ namespace AlviZo.Application
             {
                 string lotNo = code + row.PadLeft(4, '0') + (++next).ToString("000");
                 string batch = noBatch ? "" : (string)lot["BatchCode"] ?? "";
-                string extId = batch == "" ? null : Guid.NewGuid().ToString();
+                string extId = Guid.NewGuid().ToString();
                 string date = (string)lot["ProductDate"];
-                if (extId != null)
-                    SqlHelper.ExecuteNonQuery("INSERT INTO ICSExtension (ID, BatchCode, WorkPoint) VALUES (@ID, @BatchCode, @WorkPoint)",
+                SqlHelper.ExecuteNonQuery("INSERT INTO ICSExtension (ID, BatchCode, WorkPoint) VALUES (@ID, @BatchCode, @WorkPoint)",
                         new SqlParameter("@ID", extId), new SqlParameter("@BatchCode", batch), new SqlParameter("@WorkPoint", workPoint));
                 SqlHelper.ExecuteNonQuery(@"INSERT INTO ICSInventoryLot (ID, LotNo, InvCode, Quantity, ProductDate, ExtensionID, PrintTimes, MUSER, MTIME, WorkPoint)
                     VALUES (@ID, @LotNo, @InvCode, @Quantity, @ProductDate, @ExtensionID, 0, @MUSER, GETDATE(), @WorkPoint)",
                     new SqlParameter("@ID", Guid.NewGuid().ToString()), new SqlParameter("@LotNo", lotNo), new SqlParameter("@InvCode", line["InvCode"]),
                     new SqlParameter("@Quantity", lot.Value<decimal>("Quantity")),
                     new SqlParameter("@ProductDate", string.IsNullOrEmpty(date) ? DateTime.Today : DateTime.Parse(date)),
-                    new SqlParameter("@ExtensionID", (object)extId ?? DBNull.Value), new SqlParameter("@MUSER", user), new SqlParameter("@WorkPoint", workPoint));
+                    new SqlParameter("@ExtensionID", extId), new SqlParameter("@MUSER", user), new SqlParameter("@WorkPoint", workPoint));
                 SqlHelper.ExecuteNonQuery("INSERT INTO ICSInventoryLotDetail (LotNo, TransCode, TransSequence, WorkPoint) VALUES (@LotNo, @Code, @Row, @WorkPoint)",
                     new SqlParameter("@LotNo", lotNo), new SqlParameter("@Code", code), new SqlParameter("@Row", row), new SqlParameter("@WorkPoint", workPoint));
                 if (!string.IsNullOrEmpty(asnCode))
@@ -201,7 +200,7 @@ namespace AlviZo.Application
         public DataTable GetVendorLotNo(string InvCode, string WorkPoint)
         {
             return SqlHelper.GetDataTableBySql(@"SELECT ISNULL((SELECT TOP 1 g.BatchCode FROM ICSInventoryLot a INNER JOIN ICSExtension g ON g.ID = a.ExtensionID AND g.WorkPoint = a.WorkPoint
-                WHERE a.InvCode = @InvCode AND a.WorkPoint = @WorkPoint ORDER BY a.MTIME DESC), '') AS LotNo",
+                WHERE a.InvCode = @InvCode AND a.WorkPoint = @WorkPoint AND g.BatchCode <> '' ORDER BY a.MTIME DESC), '') AS LotNo",
                 new SqlParameter("@InvCode", InvCode ?? ""), new SqlParameter("@WorkPoint", (WorkPoint ?? "").TrimEnd(',')));
         }
         public DataTable GetVendorBatchBYInvCodeZZ(string InvCode, string WorkPoint) { return GetVendorLotNo(InvCode, WorkPoint); }

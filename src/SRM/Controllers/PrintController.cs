@@ -443,6 +443,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             {
                 aPrint.MasterOptions(1, strLinkCols ?? "", false);
             }
+            SetCookieAndURL(aPrint);
             #region 使用SQL 取值赋值
 
             string sql = strSql;

@@ -9,13 +9,19 @@ using System.Data.SqlClient;
 namespace AlviZo.Application.SRM
 {
     /// <summary>
-    /// 供应商证书审核(ICSCertificateVerification): STATUS 0 待审核, 1 已初审(Audit), 2 已审核(AuditJL, 经理审核).
+    /// 供应商证书审核: 供应商填写完成的认证项目(ICSCERTIFICATEITEMDETAIL, STATUS 已完成) 的 AUDITSTATUS
+    /// 0(或空) 待审核, 1 已初审(Audit), 2 已审核(AuditJL, 经理审核).
     /// </summary>
     public class VerificationApp
     {
         private const string Select = @"SELECT ID, CERTIFICATETYPENAME, CERTIFICATEITEMNAME, VENDORCODE, VENDORNAME, CERTIFICATENO, ENDDATE, STATUS,
             CASE STATUS WHEN '1' THEN N'已初审' WHEN '2' THEN N'已审核' ELSE N'待审核' END AS STATUSNAME, AUDITUSER, AUDITTIME, REMARK, CREATETIME, WorkPoint
-            FROM ICSCertificateVerification";
+            FROM (SELECT d.ID, t.CERTIFICATETYPENAME, i.CERTIFICATEITEMNAME, d.VENDORCODE, v.VenName AS VENDORNAME, d.CERTIFICATENO, d.ENDDATE, ISNULL(d.AUDITSTATUS, '0') AS STATUS,
+                d.AUDITUSER, d.AUDITTIME, d.REMARK, d.MTIME AS CREATETIME, d.WorkPoint FROM ICSCERTIFICATEITEMDETAIL d
+                LEFT JOIN ICSVendor v ON v.VenCode = d.VENDORCODE AND v.WorkPoint = d.WorkPoint
+                LEFT JOIN ICSCERTIFICATETYPE t ON t.CERTIFICATETPYECODE = d.CERTIFICATETPYECODE AND t.WorkPoint = d.WorkPoint
+                LEFT JOIN ICSCERTIFICATEITEM i ON i.CERTIFICATETPYECODE = d.CERTIFICATETPYECODE AND i.CERTIFICATEITEMCODE = d.CERTIFICATEITEMCODE AND i.WorkPoint = d.WorkPoint
+                WHERE d.STATUS = N'已完成') c";
 
         private static DataTable Query(string type, string item, string venCode, string venName, string from, string to, string status, ref Pagination p, bool paged)
         {
@@ -62,11 +68,11 @@ namespace AlviZo.Application.SRM
             if (ids.Count == 0) return "请选择记录！";
             foreach (string id in ids)
             {
-                DataRow dr = "SELECT STATUS FROM ICSCertificateVerification WHERE ID = @ID".GetDataRowBySql(new SqlParameter("@ID", id));
+                DataRow dr = "SELECT ISNULL(AUDITSTATUS, '0') AS STATUS FROM ICSCERTIFICATEITEMDETAIL WHERE ID = @ID AND STATUS = N'已完成'".GetDataRowBySql(new SqlParameter("@ID", id));
                 if (dr == null || dr["STATUS"].ToString() != from) return message;
             }
             foreach (string id in ids)
-                SqlHelper.ExecuteNonQuery("UPDATE ICSCertificateVerification SET STATUS = @To, AUDITUSER = @User, AUDITTIME = GETDATE(), REMARK = @Remark WHERE ID = @ID",
+                SqlHelper.ExecuteNonQuery("UPDATE ICSCERTIFICATEITEMDETAIL SET AUDITSTATUS = @To, AUDITUSER = @User, AUDITTIME = GETDATE(), REMARK = @Remark WHERE ID = @ID",
                     new SqlParameter("@To", to), new SqlParameter("@User", op.UserCode), new SqlParameter("@Remark", (object)remark ?? DBNull.Value), new SqlParameter("@ID", id));
             return "";
         }
