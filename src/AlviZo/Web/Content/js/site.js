@@ -94,13 +94,14 @@ var srm = {
         };
         return g;
     },
-    // Fills a select with the rows of a list action (value and text columns).
-    options: function (selectId, url, data, valueCol, textCol) {
+    // Fills a select with the rows of a list action (value and text columns), then calls done.
+    options: function (selectId, url, data, valueCol, textCol, done) {
         srm.get(url, data, function (rows) {
             var html = "<option value=''></option>";
             for (var i = 0; i < (rows.length || 0); i++)
                 html += "<option value='" + rows[i][valueCol] + "'>" + rows[i][valueCol] + " " + (rows[i][textCol] || "") + "</option>";
             document.getElementById(selectId).innerHTML = html;
+            if (done) done();
         });
     },
     // Posts the files of a file input with the data as multipart form data; the JSON answer goes to callback.
