@@ -90,6 +90,10 @@ namespace AlviZo.Tests
         public void CrossExportSpreadsTheXColumn()
         {
             MenuWithSource();
+            var cols = (JArray)site.Get(Base + "GetCols", Form("SourceID", sourceID))["rows"];
+            var list = new JArray(cols.Select(c => new JObject { { "ColId", c["ColId"] }, { "ColCaption", (string)c["ColName"] == "MESSAGETITLE" ? "标题" : (string)c["ColName"] },
+                { "ColWidth", 100 }, { "IsHidden", "0" }, { "Sort", c["Sort"] } }));
+            Assert.Equal("操作成功。", site.PostText(Base + "SetCols", Form("SourceID", sourceID, "List_Cols", list.ToString())));
             string sql = "SELECT MUSER, MESSAGETITLE, 1 AS Qty FROM ICSSrmMessage WHERE MUSER = '" + user + "'";
             byte[] xls = site.PostBytes(Base + "ExportAllNew", Form("sqlTxt", System.Uri.EscapeDataString(sql), "DBName", "AlviZo", "TempName", "", "MenuID", menuID, "XCol", "MESSAGETITLE"));
             var sheet = new NPOI.HSSF.UserModel.HSSFWorkbook(new System.IO.MemoryStream(xls)).GetSheetAt(0);

@@ -62,6 +62,7 @@ namespace AlviZo.Tests
             // PM-02: the POS print answers the print script, then the message.
             string print = site.PostText("/ProductManage/DiscountRate/chulingPrintForm", Form("keyValue", (string)p3["F_Id"]));
             Assert.Contains("WebPrint.WebPrintUnit", print);
+            Assert.Contains("ShowReport('3C3F786D6C", print);
             Assert.Contains("CusCode=\\\"" + cus, print);
             Assert.EndsWith("{\"state\":\"success\",\"message\":\"Delete success.\"}", print);
 

@@ -12,18 +12,25 @@ namespace AlviZo.Tests
     {
         private const string E = "/SRM/EcharsPerForm/";
 
-        // a new vendor and item with two orders in the year: 10 at 2.00 arrived on time, 10 at 1.50 arrived 5 days late
+        // a new vendor and item with two orders in the year: 10 at 2.00 arrived on time, 10 at 1.50 arrived 5 days late;
+        // each line's 10 pieces are on a U8 receipt line (iPOsID = PODetailID)
         private static string Orders(int year, out string item)
         {
             string ven = Site.Unique("V");
             item = Site.Unique("I");
+            int id = new Random(Guid.NewGuid().GetHashCode()).Next(1, int.MaxValue / 4);
             Site.Sql("INSERT INTO ICSVendor (ID, VenCode, VenName, WorkPoint) VALUES (@v, @v, @v, '1001')", new SqlParameter("@v", ven));
             Site.Sql("INSERT INTO ICSInventory (ID, InvCode, InvName, WorkPoint) VALUES (@i, @i, @i, '1001')", new SqlParameter("@i", item));
+            Site.Sql("INSERT INTO UFDATA_001.dbo.rdrecord01 (ID, cCode, dDate, cVenCode) VALUES (@R, @R, GETDATE(), @v)", new SqlParameter("@R", id), new SqlParameter("@v", ven));
             for (int n = 1; n <= 2; n++)
-                Site.Sql(@"INSERT INTO ICSPurchaseOrder (ID, POCode, Sequence, VenCode, InvCode, Quantity, UnitPrice, InQuantity, CreateDateTime, PlanArriveDate, ArriveDate, CreatePerson, DepCode, WorkPoint)
-                    VALUES (@po, @po, '1', @v, @i, 10, @price, 10, @c, @p, @a, 'buyer', 'D1', '1001')",
-                    new SqlParameter("@po", ven + n), new SqlParameter("@v", ven), new SqlParameter("@i", item), new SqlParameter("@price", n == 1 ? 2.0m : 1.5m),
+            {
+                Site.Sql(@"INSERT INTO ICSPurchaseOrder (ID, POCode, Sequence, VenCode, InvCode, Quantity, UnitPrice, PODetailID, CreateDateTime, PlanArriveDate, ArriveDate, CreatePerson, DepCode, WorkPoint)
+                    VALUES (@po, @po, '1', @v, @i, 10, @price, @d, @c, @p, @a, 'buyer', 'D1', '1001')",
+                    new SqlParameter("@po", ven + n), new SqlParameter("@v", ven), new SqlParameter("@i", item), new SqlParameter("@price", n == 1 ? 2.0m : 1.5m), new SqlParameter("@d", id + n),
                     new SqlParameter("@c", new DateTime(year, n, 1)), new SqlParameter("@p", new DateTime(year, n, 10)), new SqlParameter("@a", new DateTime(year, n, n == 1 ? 9 : 15)));
+                Site.Sql("INSERT INTO UFDATA_001.dbo.rdrecords01 (AutoID, ID, cPOID, irowno, cInvCode, iQuantity, iPOsID) VALUES (@d, @R, @po, 1, @i, 10, @d)",
+                    new SqlParameter("@d", id + n), new SqlParameter("@R", id), new SqlParameter("@po", ven + n), new SqlParameter("@i", item));
+            }
             return ven;
         }
 
@@ -42,6 +49,21 @@ namespace AlviZo.Tests
             site.Page(E + "PerFormChars");
             var months = Chart(site, "GetJQDC", "Year", year.ToString());
             Assert.Equal("1:100 2:0", string.Join(" ", months.Select(m => m["name"] + ":" + (decimal)m["value"])));
+        }
+
+        [Fact]
+        public void ArrivedAndInvoicedFiguresComeFromReceiptsAndInvoices()
+        {
+            var site = Site.LogIn();
+            string item, ven = Orders(2026, out item);
+            site.Page("/SRM/InvoiceManage/Index");
+            var invoice = site.Post("/SRM/InvoiceManage/SubmitForm", D("POCode", ven + "1", "PORow", "1", "keyValue", J(new { DocNo = "", STNO = "", Quantity = "4", UnitPrice = "" })));
+            Assert.Equal("发布成功！", (string)invoice["message"]);
+            site.Page(E + "PORQuantity");
+            Assert.Equal(20m, (decimal)Chart(site, "GetPorSearcs", "VenName", ven).Single()["InQuantity"]);
+            Assert.Equal(2, (int)site.Get(E + "GetPorGridJsonByLB", D("queryJson", J(new { VenName = ven })))["records"]);
+            Assert.Equal(8m, (decimal)Chart(site, "GetInvoicePriceSearcs", "VenName", ven).Single()["InvoiceAmount"]);
+            Assert.Equal(4m, (decimal)site.Get(E + "GetInvoicePriceByLB", D("queryJson", J(new { VenName = ven })))["rows"].Single()["InvoiceQuantity"]);
         }
 
         [Fact]

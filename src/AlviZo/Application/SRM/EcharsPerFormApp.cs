@@ -10,7 +10,7 @@ namespace AlviZo.Application.SRM
 {
     /// <summary>
     /// 采购分析报表(当前工作点): 图表方法返回 name 列与一个或多个数值列, 列表方法(...ByLB)返回分页明细.
-    /// 来源: 采购订单 ICSPurchaseOrder(到货/开票数量), 报价 ICSSORQUOTATION, 投标 ICSBidInfoDetail, 考核结果 ICSPERFCHECKRESULT.
+    /// 来源: 采购订单 ICSPurchaseOrder(到货数量取 U8 入库行, 开票数量取发票行), 报价 ICSSORQUOTATION, 投标 ICSBidInfoDetail, 考核结果 ICSPERFCHECKRESULT.
     /// 图表条件: VenName/InvName 模糊, BegionDate~EndDate(单据日期), DETP 部门, selectedValue 分组(VenCode/InvCode/PersonCode/DepCode/Month).
     /// </summary>
     public class EcharsPerFormApp
@@ -25,7 +25,16 @@ namespace AlviZo.Application.SRM
 
         // 首次采购单价; 降本 = (首次单价 - 单价) * 数量
         private const string WithFirstPrice = "(SELECT a.*, (SELECT TOP 1 b.UnitPrice FROM ICSPurchaseOrder b WHERE b.InvCode=a.InvCode AND b.WorkPoint=a.WorkPoint ORDER BY b.CreateDateTime) AS FirstPrice FROM ICSPurchaseOrder a)";
-        private static readonly Src PO = new Src { From = Join("ICSPurchaseOrder", true), Date = "a.CreateDateTime", Dep = "a.DepCode", Inv = true };
+        // 订单行的到货数量(U8 采购入库行 rdrecords01, iPOsID = PODetailID)与开票数量(发票行 ICSInvoiceDetail)
+        private static string WithInQuantity
+        {
+            get
+            {
+                return "(SELECT a.*, (SELECT SUM(rd.iQuantity) FROM " + SqlHelper.GetItemsDetails("ERP001", WP) + @".dbo.rdrecords01 rd WHERE rd.iPOsID = a.PODetailID) AS InQuantity,
+                    (SELECT SUM(d.Quantity) FROM ICSInvoiceDetail d WHERE d.POCode = a.POCode AND d.PORow = a.Sequence AND d.WorkPoint = a.WorkPoint) AS InvoiceQuantity FROM ICSPurchaseOrder a)";
+            }
+        }
+        private static Src PO { get { return new Src { From = Join(WithInQuantity, true), Date = "a.CreateDateTime", Dep = "a.DepCode", Inv = true }; } }
         private static readonly Src JB = new Src { From = Join(WithFirstPrice, true), Date = "a.CreateDateTime", Dep = "a.DepCode", Inv = true };
         // 报价(询报价模块的 ICSSORQuotation), 列名对齐为 VenCode/InvCode/UnitPrice/CreateDateTime
         private const string Quotations = "(SELECT QUOTATIONCODE, VENDORCODE AS VenCode, ITEMCODE AS InvCode, PRICE AS UnitPrice, MTIME AS CreateDateTime, WorkPoint FROM ICSSORQuotation)";
@@ -186,7 +195,7 @@ namespace AlviZo.Application.SRM
         public DataTable GetPOMaintenanceSearcs()
         {
             return Get(@"SELECT name, COUNT(*) AS value FROM (SELECT CASE WHEN ISNULL(InQuantity,0)=0 THEN N'未到货' WHEN InQuantity<Quantity THEN N'部分到货' ELSE N'已到货' END AS name
-                FROM ICSPurchaseOrder WHERE WorkPoint=@WorkPoint) t GROUP BY name ORDER BY 1");
+                FROM " + WithInQuantity + " a WHERE WorkPoint=@WorkPoint) t GROUP BY name ORDER BY 1");
         }
         #endregion
 

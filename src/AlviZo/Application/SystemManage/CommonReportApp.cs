@@ -90,6 +90,12 @@ namespace AlviZo.Application.SystemManage
         public DataTable ExportAllNew(string sqlTxt, string DBName, string TempName, string MenuID, string XCol)
         {
             DataTable dt = ExportAll(sqlTxt, DBName, TempName, MenuID);
+            // ExportAll 已把列名换成标题, 交叉列也按它的标题找
+            DataTable menu = GetMenuSQL(MenuID);
+            if (menu.Rows.Count > 0 && menu.Rows[0]["SourceID"] != DBNull.Value)
+                foreach (DataRow c in GetCols(menu.Rows[0]["SourceID"].ToString()).Rows)
+                    if (c["ColName"].ToString() == XCol && !string.IsNullOrEmpty(c["ColCaption"].ToString()))
+                        XCol = c["ColCaption"].ToString();
             if (string.IsNullOrEmpty(XCol) || !dt.Columns.Contains(XCol) || dt.Columns.Count < 2)
                 return dt;
             DataColumn valueCol = dt.Columns[dt.Columns.Count - 1];

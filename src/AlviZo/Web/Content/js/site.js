@@ -57,10 +57,12 @@ var srm = {
         var m = new RegExp("[?&]" + name + "=([^&]*)").exec(location.search);
         return m ? decodeURIComponent(m[1]) : "";
     },
-    // A table filled from {rows, total, page, records}; columns are the "data-cols" of the table.
+    // A table filled from {rows, total, page, records}; columns are the "data-cols" of the table,
+    // headed by its "data-labels" and as wide as its "data-widths" (pixels) where it has them.
     grid: function (tableId, url, queryFn, rowsPerPage) {
         var table = document.getElementById(tableId);
         var cols = table.getAttribute("data-cols").split(",");
+        var labels = (table.getAttribute("data-labels") || "").split(","), widths = (table.getAttribute("data-widths") || "").split(",");
         var g = { page: 1, rows: [] };
         g.load = function (page) {
             g.page = page || g.page;
@@ -68,7 +70,7 @@ var srm = {
             q.rows = rowsPerPage || 20; q.page = g.page; q.sidx = cols[0]; q.sord = "desc";
             srm.get(url, q, function (r) {
                 g.rows = r.rows || (r instanceof Array ? r : []);
-                var html = "<tr><th></th><th>" + cols.join("</th><th>") + "</th></tr>";
+                var html = "<tr><th></th>" + cols.map(function (c, i) { return "<th" + (widths[i] ? " style='width:" + widths[i] + "px'" : "") + ">" + (labels[i] || c) + "</th>"; }).join("") + "</tr>";
                 for (var i = 0; i < g.rows.length; i++) {
                     html += "<tr><td><input type='checkbox' data-row='" + i + "'/></td>";
                     for (var c = 0; c < cols.length; c++) {
