@@ -148,6 +148,8 @@ namespace AlviZo.Tests
             Assert.Equal("9", Status(stno));
             site.Post("/SRM/ASNAdd/DeleteSTNO", D("keyValue", stno, "WorkPoint", "1001", "DeleteFlag", "1", "EATTRIBUTE1", ""));
             Assert.Equal("9", Status(stno)); // a cancelled ASN is not deleted
+            var moved = site.Post("/SRM/ASNAdd/SaveItemCode", D("queryJson", LotJson(lots), "STNO", Site.Unique("ASNV"), "WorkPoint", "\"1001\""));
+            Assert.Equal("success", (string)moved["state"]); // a cancelled ASN's lots go on another
             string other = NewAsn(site, out lots);
             Assert.Equal("操作成功！", (string)site.Post("/SRM/ASNAdd/DeleteSTNOBYX", D("keyValue", other, "DeleteFlag", "1", "WorkPoint", "1001", "EATTRIBUTE1", ""))["message"]);
             Assert.Null(Status(other));

@@ -264,6 +264,9 @@ namespace AlviZo.Tests
             var lines = new JArray(JObject.Parse(J("BadReasonCode", "R1", "BadReasonDesc", "破损")), JObject.Parse(J("BadReasonCode", "R2", "BadReasonDesc", "受潮")));
             Ok(Post(s, "InsertInventoryBadGroup", "keyValue", new JObject { { "BRGCode", p }, { "BRGDesc", "包装" }, { "Lines", lines } }.ToString()));
             Fails(Post(s, "InsertInventoryBadGroup", "keyValue", new JObject { { "BRGCode", p + "X" }, { "Lines", new JArray() } }.ToString()), "请至少输入一条报废原因！");
+            var twice = new JArray(JObject.Parse(J("BadReasonCode", "R1")), JObject.Parse(J("BadReasonCode", "R1")));
+            Fails(Post(s, "InsertInventoryBadGroup", "keyValue", new JObject { { "BRGCode", p + "D" }, { "Lines", twice } }.ToString()), "报废原因代码已存在！");
+            Assert.Equal(0, (int)Get(s, "GetICSBadReasonGroup", "queryJson", J("BRGCode", p + "D"))["records"]);
             string id = (string)Row(Get(s, "BRGroupID"), "BRGCode", p)["ID"];
             Assert.Equal(1, (int)Get(s, "GetICSBadReasonGroup", "queryJson", J("BRGCode", p))["records"]);
             Assert.Equal(2, (int)Get(s, "GetICSBadReason", "BRGroupID", id)["records"]);
@@ -437,8 +440,9 @@ namespace AlviZo.Tests
             Ok(Post(s, "InsertICSVender", "keyValue", J("VenCode", p + "2", "VenName", "华南塑胶")));
             Fails(Post(s, "InsertICSVender", "keyValue", J("VenName", "无代码")), "供应商代码不能为空！");
             string id = (string)Row(Post(s, "GetVenderInputValue", "ID", ""), "VenCode", p)["ID"];
-            Ok(Post(s, "UpdateICSVender", "keyValue", J("ID", id, "VenCode", p, "VenName", "华东五金厂")));
-            Assert.Equal("华东五金厂", (string)Post(s, "GetVenderInputValue", "ID", id)["rows"][0]["VenName"]);
+            Ok(Post(s, "UpdateICSVender", "keyValue", J("ID", id, "VenCode", p, "VenName", "华东五金厂", "cVenEmail", "sales@hd.example")));
+            var vendor = Post(s, "GetVenderInputValue", "ID", id)["rows"][0];
+            Assert.Equal("华东五金厂 sales@hd.example", vendor["VenName"] + " " + vendor["cVenEmail"]);
             Assert.Equal("华东五金厂", (string)Sql("SELECT cVCName FROM ICSVendor WHERE cVenCode = @V", "@V", p));
             Ok(Post(s, "DeleteICSVender", "keyValue", A(id, p + "2")));
             Assert.Null(Row(Post(s, "GetVenderInputValue", "ID", ""), "VenCode", p));

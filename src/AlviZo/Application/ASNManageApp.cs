@@ -101,6 +101,9 @@ namespace AlviZo.Application
             LEFT JOIN ICSExtension e ON e.ID = l.ExtensionID AND e.WorkPoint = l.WorkPoint
             LEFT JOIN ICSITEMLot2Carton c ON c.LotNO = l.LotNo AND c.WorkPoint = l.WorkPoint";
 
+        /// <summary>批次({0} 为其列)在未作废(Status 9)的送货单上</summary>
+        internal const string OnAsn = "EXISTS (SELECT 1 FROM ICSASNDETAIL d LEFT JOIN ICSASN a ON a.STNO = d.STNO AND a.WorkPoint = d.WorkPoint WHERE d.LOTNO = {0} AND d.WorkPoint = @WorkPoint AND ISNULL(a.Status, '') <> '9')";
+
         /// <summary>采购订单行的批次; inCarton: null 不限, false 未装箱; 已在送货单上的批次不列出</summary>
         internal static DataTable AvailableLots(string queryJson, ref Pagination pagination, string workPoint, bool notInCarton)
         {
@@ -108,7 +111,7 @@ namespace AlviZo.Application
             var ps = new List<SqlParameter> { new SqlParameter("@WorkPoint", WP(workPoint)) };
             string sql = @"SELECT l.ID, l.LotNo, l.InvCode, i.InvName, i.InvStd, i.InvUnit, l.Quantity, ld.TransCode AS POCode, ld.TransSequence AS PORow,
                     po.VenCode, e.BatchCode AS VenderLotNo, l.ProductDate, c.CartonNO" + LotJoins + @"
-                WHERE l.WorkPoint = @WorkPoint AND NOT EXISTS (SELECT 1 FROM ICSASNDETAIL d WHERE d.LOTNO = l.LotNo AND d.WorkPoint = l.WorkPoint)"
+                WHERE l.WorkPoint = @WorkPoint AND NOT " + string.Format(OnAsn, "l.LotNo")
                 + (notInCarton ? " AND c.CartonNO IS NULL" : "")
                 + VendorScope("po.VenCode", ps) + Like(q, "POCode", "ld.TransCode", ps) + Like(q, "InvCode", "l.InvCode", ps) + Eq(q, "VenCode", "po.VenCode", ps);
             return Paging.GetPage(sql, "LotNo", ps, ref pagination);
@@ -122,7 +125,7 @@ namespace AlviZo.Application
             string sql = @"SELECT c.CartonNO, c.VenCode, COUNT(*) AS LotQty, SUM(l.Quantity) AS Quantity, MAX(c.MUSER) AS MUSER, MAX(c.MTIME) AS MTIME
                 FROM ICSITEMLot2Carton c LEFT JOIN ICSInventoryLot l ON l.LotNo = c.LotNO AND l.WorkPoint = c.WorkPoint
                 WHERE c.WorkPoint = @WorkPoint" + VendorScope("c.VenCode", ps) + Like(q, "CartonNo", "c.CartonNO", ps)
-                + (notOnAsn ? " AND NOT EXISTS (SELECT 1 FROM ICSASNDETAIL d WHERE d.LOTNO = c.LotNO AND d.WorkPoint = c.WorkPoint)" : "")
+                + (notOnAsn ? " AND NOT " + string.Format(OnAsn, "c.LotNO") : "")
                 + " GROUP BY c.CartonNO, c.VenCode";
             return Paging.GetPage(sql, "CartonNO", ps, ref pagination);
         }
@@ -299,7 +302,7 @@ namespace AlviZo.Application
                     .GetDataRowBySql(new SqlParameter("@LotNo", lc.Key), new SqlParameter("@WorkPoint", wp));
                 if (lot == null)
                     return "批次" + lc.Key + "不存在！";
-                if (SqlHelper.GetDataTableBySql("SELECT STNO FROM ICSASNDETAIL WHERE LOTNO = @LotNo AND WorkPoint = @WorkPoint",
+                if (SqlHelper.GetDataTableBySql("SELECT 1 WHERE " + string.Format(OnAsn, "@LotNo"),
                     new SqlParameter("@LotNo", lc.Key), new SqlParameter("@WorkPoint", wp)).Rows.Count > 0)
                     return "批次" + lc.Key + "已在送货单中！";
                 if (string.IsNullOrEmpty(venCode))

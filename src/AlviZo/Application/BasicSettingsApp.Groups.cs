@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Linq;
 
 namespace AlviZo.Application
 {
@@ -90,6 +91,8 @@ namespace AlviZo.Application
                 foreach (JObject line in lines)
                     if (string.IsNullOrWhiteSpace((string)line["BadReasonCode"]))
                         throw new Exception("报废原因代码不能为空！");
+                if (lines.Select(l => ((string)l["BadReasonCode"]).Trim()).Distinct().Count() < lines.Count)
+                    throw new Exception("报废原因代码已存在！");
                 SaveRow("ICSBadReasonGroup", o, insert, "报废原因大类", "BRGCode", "BRGDesc");
                 string id = FindId("ICSBadReasonGroup", "BRGCode", ((string)o["BRGCode"]).Trim());
                 Exec("DELETE FROM ICSBadReason WHERE BRGroupID = @ID", P("@ID", id));

@@ -60,7 +60,7 @@ namespace AlviZo.Application
         public string DeleteICSInventory(string keyValue) { return Delete("ICSInventory", "InvCode", keyValue); }
         public DataTable GetInvCode() { return ById("SELECT InvCode, InvName, InvStd FROM ICSInventory", "", "InvCode"); }
 
-        public DataTable GetVenderInputValue(string ID) { return ById("SELECT ID, VenCode, VenName, cVenPerson, cVenPhone, MUSERName, MTIME FROM ICSVendor", ID, "VenCode"); }
+        public DataTable GetVenderInputValue(string ID) { return ById("SELECT ID, VenCode, VenName, cVenPerson, cVenPhone, cVenEmail, MUSERName, MTIME FROM ICSVendor", ID, "VenCode"); }
 
         /// <summary>供应商: cVenCode/cVCName 与 VenCode/VenName 同值(两种写法的 SQL 都读此表)</summary>
         private static string SaveVender(string keyValue, bool insert)
@@ -70,7 +70,7 @@ namespace AlviZo.Application
                 JObject o = JObject.Parse(keyValue);
                 o["cVenCode"] = o["VenCode"];
                 o["cVCName"] = o["VenName"];
-                SaveRow("ICSVendor", o, insert, "供应商代码", "VenCode", "VenName", "cVenCode", "cVCName", "cVenPerson", "cVenPhone");
+                SaveRow("ICSVendor", o, insert, "供应商代码", "VenCode", "VenName", "cVenCode", "cVCName", "cVenPerson", "cVenPhone", "cVenEmail");
             });
         }
 

@@ -68,7 +68,7 @@ namespace AlviZo.Application.ALLARIX
                 INNER JOIN ICSInventoryLot l ON l.LotNo = j.LotNo AND l.WorkPoint = j.WorkPoint
                 LEFT JOIN ICSInventory i ON i.InvCode = l.InvCode AND i.WorkPoint = l.WorkPoint
                 WHERE k.ContainerCode = @Code AND k.WorkPoint = @WorkPoint
-                AND NOT EXISTS (SELECT 1 FROM ICSASNDETAIL d WHERE d.LOTNO = l.LotNo AND d.WorkPoint = l.WorkPoint) ORDER BY l.LotNo",
+                AND NOT " + string.Format(Srm.OnAsn, "l.LotNo") + " ORDER BY l.LotNo",
                 new SqlParameter("@Code", Value ?? ""), new SqlParameter("@WorkPoint", Srm.WP(WorkPoint)));
         }
 

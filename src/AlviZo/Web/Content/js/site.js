@@ -63,12 +63,13 @@ var srm = {
         var table = document.getElementById(tableId);
         var cols = table.getAttribute("data-cols").split(",");
         var labels = (table.getAttribute("data-labels") || "").split(","), widths = (table.getAttribute("data-widths") || "").split(",");
-        var g = { page: 1, rows: [] };
+        var g = { page: 1, rows: [], loads: 0 };
         g.load = function (page) {
             g.page = page || g.page;
-            var q = queryFn ? queryFn() : {};
+            var q = queryFn ? queryFn() : {}, n = ++g.loads;
             q.rows = rowsPerPage || 20; q.page = g.page; q.sidx = cols[0]; q.sord = "desc";
             srm.get(url, q, function (r) {
+                if (n != g.loads) return; // only the answer to the latest load is shown
                 g.rows = r.rows || (r instanceof Array ? r : []);
                 var html = "<tr><th></th>" + cols.map(function (c, i) { return "<th" + (widths[i] ? " style='width:" + widths[i] + "px'" : "") + ">" + (labels[i] || c) + "</th>"; }).join("") + "</tr>";
                 for (var i = 0; i < g.rows.length; i++) {
