@@ -137,7 +137,7 @@ namespace AlviZo.Application
                 string extId = Guid.NewGuid().ToString();
                 string date = (string)lot["ProductDate"];
                 SqlHelper.ExecuteNonQuery("INSERT INTO ICSExtension (ID, BatchCode, WorkPoint) VALUES (@ID, @BatchCode, @WorkPoint)",
-                        new SqlParameter("@ID", extId), new SqlParameter("@BatchCode", batch), new SqlParameter("@WorkPoint", workPoint));
+                    new SqlParameter("@ID", extId), new SqlParameter("@BatchCode", batch), new SqlParameter("@WorkPoint", workPoint));
                 SqlHelper.ExecuteNonQuery(@"INSERT INTO ICSInventoryLot (ID, LotNo, InvCode, Quantity, ProductDate, ExtensionID, PrintTimes, MUSER, MTIME, WorkPoint)
                     VALUES (@ID, @LotNo, @InvCode, @Quantity, @ProductDate, @ExtensionID, 0, @MUSER, GETDATE(), @WorkPoint)",
                     new SqlParameter("@ID", Guid.NewGuid().ToString()), new SqlParameter("@LotNo", lotNo), new SqlParameter("@InvCode", line["InvCode"]),
