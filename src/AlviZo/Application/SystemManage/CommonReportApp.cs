@@ -70,17 +70,28 @@ namespace AlviZo.Application.SystemManage
 
         public DataTable ExportAll(string sqlTxt, string DBName, string TempName, string MenuID)
         {
+            string none = null;
+            return Export(sqlTxt, DBName, TempName, MenuID, ref none);
+        }
+
+        /// <summary>报表结果去掉看不到的列, 列名换成标题; col 为其中一列时也换成它的标题</summary>
+        private DataTable Export(string sqlTxt, string DBName, string TempName, string MenuID, ref string col)
+        {
             DataTable dt = DbHelper.ExecuteTable(Connection(DBName), CommandType.Text, ReportSql(sqlTxt, DBName, TempName));
             DataTable menu = GetMenuSQL(MenuID);
             if (menu.Rows.Count == 0 || menu.Rows[0]["SourceID"] == DBNull.Value)
                 return dt;
             string sourceID = menu.Rows[0]["SourceID"].ToString();
-            foreach (string col in UnVisiblecols(sourceID).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
-                if (dt.Columns.Contains(col))
-                    dt.Columns.Remove(col);
+            foreach (string hidden in UnVisiblecols(sourceID).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                if (dt.Columns.Contains(hidden))
+                    dt.Columns.Remove(hidden);
             foreach (DataRow c in GetCols(sourceID).Rows)
                 if (dt.Columns.Contains(c["ColName"].ToString()) && !string.IsNullOrEmpty(c["ColCaption"].ToString()))
+                {
+                    if (c["ColName"].ToString() == col)
+                        col = c["ColCaption"].ToString();
                     dt.Columns[c["ColName"].ToString()].ColumnName = c["ColCaption"].ToString();
+                }
             return dt;
         }
 
@@ -89,13 +100,8 @@ namespace AlviZo.Application.SystemManage
         /// </summary>
         public DataTable ExportAllNew(string sqlTxt, string DBName, string TempName, string MenuID, string XCol)
         {
-            DataTable dt = ExportAll(sqlTxt, DBName, TempName, MenuID);
-            // ExportAll 已把列名换成标题, 交叉列也按它的标题找
-            DataTable menu = GetMenuSQL(MenuID);
-            if (menu.Rows.Count > 0 && menu.Rows[0]["SourceID"] != DBNull.Value)
-                foreach (DataRow c in GetCols(menu.Rows[0]["SourceID"].ToString()).Rows)
-                    if (c["ColName"].ToString() == XCol && !string.IsNullOrEmpty(c["ColCaption"].ToString()))
-                        XCol = c["ColCaption"].ToString();
+            // 列名换成了标题, 交叉列也按它的标题找
+            DataTable dt = Export(sqlTxt, DBName, TempName, MenuID, ref XCol);
             if (string.IsNullOrEmpty(XCol) || !dt.Columns.Contains(XCol) || dt.Columns.Count < 2)
                 return dt;
             DataColumn valueCol = dt.Columns[dt.Columns.Count - 1];
