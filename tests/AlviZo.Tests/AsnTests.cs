@@ -281,6 +281,15 @@ namespace AlviZo.Tests
             site.Page("/SRM/CartonNoSelect/Index");
             Assert.Equal("删除成功！", (string)site.Post("/SRM/CartonNoSelect/DeleteCartonNo", D("keyValue", carton, "Work", "1001"))["message"]);
             Assert.Empty(Rows(site.Get("/SRM/CartonNoAdd/GetSubGridJson", D("CartonNo", carton))));
+            site.Post("/SRM/CartonNoAdd/SaveItemCode", D("queryJson", LotJson(lots), "CartonNo", carton, "WorkPoint", "1001"));
+            string stno = Site.Unique("ASNC");
+            site.Post("/SRM/ASNAdd/SaveItemCode", D("queryJson", LotJson(lots), "STNO", stno, "WorkPoint", "\"1001\""));
+            string id = (string)Rows(site.Get("/SRM/CartonNoAdd/GetSubGridJson", D("CartonNo", carton)))[0]["ID"];
+            Assert.Equal("批次已在送货单中，不能移出！", (string)site.Post("/SRM/CartonNoAdd/DeleteItemLot", D("keyValue", new JArray(id).ToString()))["message"]);
+            site.Post("/SRM/ASNAdd/DeleteSTNO", D("keyValue", stno, "WorkPoint", "1001", "DeleteFlag", "2", "EATTRIBUTE1", "取消"));
+            Assert.Equal("删除成功！", (string)site.Post("/SRM/CartonNoAdd/DeleteItemLot", D("keyValue", new JArray(id).ToString()))["message"]); // a voided ASN frees its cartons
+            Assert.Equal("success", (string)site.Post("/SRM/CartonNoAdd/SaveItemCode", D("queryJson", LotJson(lots.Take(1)), "CartonNo", carton, "WorkPoint", "1001"))["state"]);
+            Assert.Equal("删除成功！", (string)site.Post("/SRM/CartonNoSelect/DeleteCartonNo", D("keyValue", carton, "Work", "1001"))["message"]);
         }
 
         private static JObject AddContainer(Site site, string code)

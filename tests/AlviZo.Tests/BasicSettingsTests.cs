@@ -264,7 +264,7 @@ namespace AlviZo.Tests
             var lines = new JArray(JObject.Parse(J("BadReasonCode", "R1", "BadReasonDesc", "破损")), JObject.Parse(J("BadReasonCode", "R2", "BadReasonDesc", "受潮")));
             Ok(Post(s, "InsertInventoryBadGroup", "keyValue", new JObject { { "BRGCode", p }, { "BRGDesc", "包装" }, { "Lines", lines } }.ToString()));
             Fails(Post(s, "InsertInventoryBadGroup", "keyValue", new JObject { { "BRGCode", p + "X" }, { "Lines", new JArray() } }.ToString()), "请至少输入一条报废原因！");
-            var twice = new JArray(JObject.Parse(J("BadReasonCode", "R1")), JObject.Parse(J("BadReasonCode", "R1")));
+            var twice = new JArray(JObject.Parse(J("BadReasonCode", "R1")), JObject.Parse(J("BadReasonCode", "r1")));
             Fails(Post(s, "InsertInventoryBadGroup", "keyValue", new JObject { { "BRGCode", p + "D" }, { "Lines", twice } }.ToString()), "报废原因代码已存在！");
             Assert.Equal(0, (int)Get(s, "GetICSBadReasonGroup", "queryJson", J("BRGCode", p + "D"))["records"]);
             string id = (string)Row(Get(s, "BRGroupID"), "BRGCode", p)["ID"];

@@ -128,6 +128,9 @@ namespace AlviZo.Tests
             Assert.Equal("操作成功！", (string)site.Post("/SRM/Verification/CancelAudit", cancel)["message"]);
             Assert.Equal("证书过期", (string)grid()["rows"][0]["REMARK"]);
             Assert.Equal("1", (string)grid()["rows"][0]["STATUS"]);
+            var again = new JObject { { "CERTIFICATENO", "ISO2-" + ven }, { "BEGINDATE", "2026-01-01" }, { "ENDDATE", "2029-12-31" } };
+            site.Post("/SRM/CertifiCation/SubmitCertificateItemDetail", VendorRegisterTests.Q("keyValue", again.ToString(), "ItemID", (string)row["ID"], "ID", ""));
+            Assert.Equal("待审核", (string)grid()["rows"][0]["STATUSNAME"]); // a re-entered certificate is reviewed again
         }
 
         [Fact]

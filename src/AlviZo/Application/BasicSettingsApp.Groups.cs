@@ -91,7 +91,7 @@ namespace AlviZo.Application
                 foreach (JObject line in lines)
                     if (string.IsNullOrWhiteSpace((string)line["BadReasonCode"]))
                         throw new Exception("报废原因代码不能为空！");
-                if (lines.Select(l => ((string)l["BadReasonCode"]).Trim()).Distinct().Count() < lines.Count)
+                if (lines.Select(l => ((string)l["BadReasonCode"]).Trim()).Distinct(StringComparer.OrdinalIgnoreCase).Count() < lines.Count)
                     throw new Exception("报废原因代码已存在！");
                 SaveRow("ICSBadReasonGroup", o, insert, "报废原因大类", "BRGCode", "BRGDesc");
                 string id = FindId("ICSBadReasonGroup", "BRGCode", ((string)o["BRGCode"]).Trim());

@@ -52,7 +52,7 @@ namespace AlviZo.Application
             var lots = new List<DataRow>();
             foreach (var lc in LotsOf(Items(json)))
             {
-                DataRow lot = ("SELECT l.LotNo, po.VenCode, c.CartonNO, (SELECT COUNT(*) FROM ICSASNDETAIL d WHERE d.LOTNO = l.LotNo AND d.WorkPoint = l.WorkPoint) AS OnAsn"
+                DataRow lot = ("SELECT l.LotNo, po.VenCode, c.CartonNO, CASE WHEN " + string.Format(ASNManageApp.OnAsn, "l.LotNo") + " THEN 1 ELSE 0 END AS OnAsn"
                     + LotJoins + " WHERE l.LotNo = @LotNo AND l.WorkPoint = @WorkPoint")
                     .GetDataRowBySql(new SqlParameter("@LotNo", lc.Key ?? ""), new SqlParameter("@WorkPoint", wp));
                 if (lot == null)
@@ -83,8 +83,8 @@ namespace AlviZo.Application
         {
             var ps = new List<SqlParameter> { new SqlParameter("@WorkPoint", WP(WorkPoint)) };
             string ids = In(Keys(keyValue), "ID", ps);
-            if (SqlHelper.GetDataTableBySql("SELECT 1 FROM ICSITEMLot2Carton c INNER JOIN ICSASNDETAIL d ON d.LOTNO = c.LotNO AND d.WorkPoint = c.WorkPoint WHERE c.ID IN ("
-                + ids + ") AND c.WorkPoint = @WorkPoint", Copy(ps)).Rows.Count > 0)
+            if (SqlHelper.GetDataTableBySql("SELECT 1 FROM ICSITEMLot2Carton c WHERE c.ID IN ("
+                + ids + ") AND c.WorkPoint = @WorkPoint AND " + string.Format(ASNManageApp.OnAsn, "c.LotNO"), Copy(ps)).Rows.Count > 0)
                 return "批次已在送货单中，不能移出！";
             SqlHelper.ExecuteNonQuery("DELETE FROM ICSITEMLot2Carton WHERE ID IN (" + ids + ") AND WorkPoint = @WorkPoint", ps.ToArray());
             return "";
@@ -100,8 +100,8 @@ namespace AlviZo.Application
         {
             var ps = new List<SqlParameter> { new SqlParameter("@WorkPoint", WP(Work)) };
             string cartons = In(Keys(keyValue), "CartonNo", ps);
-            DataTable used = SqlHelper.GetDataTableBySql("SELECT c.CartonNO FROM ICSITEMLot2Carton c INNER JOIN ICSASNDETAIL d ON d.LOTNO = c.LotNO AND d.WorkPoint = c.WorkPoint WHERE c.CartonNO IN ("
-                + cartons + ") AND c.WorkPoint = @WorkPoint", Copy(ps));
+            DataTable used = SqlHelper.GetDataTableBySql("SELECT c.CartonNO FROM ICSITEMLot2Carton c WHERE c.CartonNO IN ("
+                + cartons + ") AND c.WorkPoint = @WorkPoint AND " + string.Format(ASNManageApp.OnAsn, "c.LotNO"), Copy(ps));
             if (used.Rows.Count > 0)
                 return "箱号" + used.Rows[0][0] + "已在送货单中，不能删除！";
             SqlHelper.ExecuteNonQuery("DELETE FROM ICSITEMLot2Carton WHERE CartonNO IN (" + cartons + ") AND WorkPoint = @WorkPoint", ps.ToArray());

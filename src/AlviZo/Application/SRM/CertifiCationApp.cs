@@ -253,7 +253,7 @@ namespace AlviZo.Application.SRM
             string[] cols = { "CERTIFICATIONINSTITUTIONS", "BEGINDATE", "ENDDATE", "CERTIFICATENO" };
             o["STATUS"] = "已完成"; o["MUSER"] = User;
             if (Update("ICSCERTIFICATEITEMDETAIL", o, cols.Concat(new[] { "STATUS", "MUSER" }).ToArray(), "ID", ItemID ?? "") == 0) throw new Exception("认证项目不存在！");
-            Exec("UPDATE ICSCERTIFICATEITEMDETAIL SET MTIME = GETDATE() WHERE ID = @ID", "@ID", ItemID);
+            Exec("UPDATE ICSCERTIFICATEITEMDETAIL SET MTIME = GETDATE(), AUDITSTATUS = NULL WHERE ID = @ID", "@ID", ItemID);
         }
 
         /// <summary>进度行 ID 的证书附件(文件名与路径以 ; 分隔); 返回影响行数</summary>
