@@ -273,6 +273,7 @@ namespace AlviZo.Tests
             Assert.Equal("批次" + lots[0] + "已装箱(" + carton + ")！", (string)twice["message"]);
             Assert.Equal("删除成功！", (string)site.Post("/SRM/CartonNoAdd/DeleteItemLot", D("keyValue", new JArray((string)inCarton[0]["ID"]).ToString()))["message"]);
             Assert.Equal("删除成功！", (string)site.Post("/SRM/CartonNoAdd/DeleteInfo", D("keyValue", "['" + (string)inCarton[1]["ID"] + "']", "WorkPoint", "'1001'"))["message"]);
+            site.PostContent("/SRM/CartonNoAdd/SaveItemCode", new FormUrlEncodedContent(D("queryJson", LotJson(lots.Take(1)), "CartonNo", Site.Unique("CT"), "WorkPoint", "1001"))); // without the page's token: not packed
             Assert.Contains(lots[0], site.GetText("/SRM/CartonNoSelect/GetInfoBySelectItemCode", D("queryJson", "{}", "rows", "500", "page", "1")));
             site.Post("/SRM/CartonNoAdd/SaveItemCode", D("queryJson", LotJson(lots), "CartonNo", carton, "WorkPoint", "1001"));
             Assert.Equal("操作成功！", (string)site.Post("/SRM/CartonNoAdd/DeleteCartonNos", D("keyValue", carton, "DeleteFlag", "1", "WorkPoint", "1001"))["message"]);
@@ -379,6 +380,9 @@ namespace AlviZo.Tests
             var list = Rows(site.Get("/ALLARIX/ASNManage/GetGridJson", D("queryJson", new JObject { { "ASNCode", code } }.ToString(), "rows", "20", "page", "1")));
             Assert.Equal("张三", (string)list.Single()["VenPerson"]);
             Assert.Equal(2, Rows(site.Get("/ALLARIX/ASNManage/GetSubGridJson", D("STNO", code, "WorkPoint", "1001"))).Count);
+            site.GetText("/ALLARIX/ASNManage/DeleteSTNO", D("keyValue", code, "WorkPoint", "1001", "EATTRIBUTE1", ""));
+            site.PostContent("/ALLARIX/ASNManage/DeleteSTNO", new FormUrlEncodedContent(D("keyValue", code, "WorkPoint", "1001", "EATTRIBUTE1", "")));
+            Assert.NotNull(Status(code)); // neither a link nor a post without the page's token deletes the ASN
             var early = site.Post("/ALLARIX/ASNManage/UpDateBySTNODH", D("keyValue", code));
             Assert.Equal("操作失败！失败原因:送货单" + code + "未确认！", (string)early["message"]);
             Assert.Equal("操作成功！", (string)site.Post("/ALLARIX/ASNManage/UpDateBySTNO", D("keyValue", code, "Status", "1", "WorkPoint", "1001"))["message"]);
@@ -449,6 +453,11 @@ namespace AlviZo.Tests
             Assert.True((bool)site.Get("/ALLARIX/ASNManage/ISEableReport", D("Code", code, "VenCode", "V001", "Type", "1"))["RowFlag"]);
             var bad = JObject.Parse(site.PostContent("/ALLARIX/ASNManage/UpLoadFile?STNO=x&InvCode=y&BatchCode=z&VenCode=..%2F..%2F..&Type=1", new MultipartFormDataContent { { new ByteArrayContent(new byte[1]), "file", "a.txt" } }));
             Assert.Equal("文件路径无效！", (string)bad["message"]);
+            var script = new MultipartFormDataContent { { new ByteArrayContent(Encoding.UTF8.GetBytes("COA")), "file", "coa.aspx" } };
+            Assert.Equal("不允许上传该类型的文件！", (string)JObject.Parse(site.PostContent("/ALLARIX/ASNManage/UpLoadFile" + qs, script))["message"]);
+            site.PostContent("/ALLARIX/ASNManage/UpLoadFile" + qs, new MultipartFormDataContent { { new ByteArrayContent(Encoding.UTF8.GetBytes("C2")), "file", "coa.txt" } });
+            string path = (string)Site.Sql("SELECT TOP 1 FilePath FROM ICSASNVendorFile WHERE ASNCode = @S", new SqlParameter("@S", code));
+            Assert.Equal("C2", System.IO.File.ReadAllText(path)); // a shorter file of the same name replaces the whole file
         }
     }
 }

@@ -412,6 +412,7 @@ namespace AlviZo.Tests
             Ok(r, "上传成功！");
             Assert.Equal(name, (string)Sql("SELECT FileName FROM ICSInventoryLotFile WHERE LotNo = @L", "@L", lot));
             Assert.Equal("上传失败", (string)JObject.Parse(s.PostFile(B + "UpLoadFileTxT", D(new[] { "LotNo", "" }), name, new byte[1]))["message"]);
+            Assert.Equal("不允许上传该类型的文件！", (string)JObject.Parse(s.PostFile(B + "UpLoadFileTxT", D(new[] { "LotNo", lot }), "report.aspx", new byte[1]))["message"]);
         }
 
         [Fact]

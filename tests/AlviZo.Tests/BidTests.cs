@@ -183,6 +183,8 @@ namespace AlviZo.Tests
             Assert.Equal("上传成功！", (string)r["message"]);
             Assert.Equal("spec.pdf;drawing.dwg;", (string)admin.Get(P + "GetFormDetail", D("ID", d.ID, "WorkPoint", "1001"))["FileName"]);
             Assert.Equal("上传失败", (string)admin.Upload(P + "UpLoadFileImport", D("BidCode", "../..", "ID", d.ID), F("x.pdf", "x"))["message"]);
+            Assert.Equal("不允许上传该类型的文件！", (string)admin.Upload(P + "UpLoadFileImport", D("BidCode", d.Code, "ID", d.ID), F("spec.aspx", "x"))["message"]);
+            Assert.Equal("不允许上传该类型的文件！", (string)admin.Upload("/ALLARIX/BicDoc_Publish/UpLoadFileImport", D("BidCode", d.Code, "ID", d.ID), F("spec.aspx", "x"))["message"]);
         }
 
         [Fact]
@@ -260,6 +262,8 @@ namespace AlviZo.Tests
             Assert.Equal(2, Rows(v, S + "GetICSBidDocInfoSum", "BidCode", d.Code, "WorkPoint", "1001", "Status", "").Count);
             Assert.Equal("tender.pdf;", (string)Rows(v, S + "GetCGFile", "BidCode", d.Code, "WorkPoint", "1001")[0]["FileName"]);
             v.Upload(S + "UpLoadFileImport", D("BidCode", d.Code, "ID", ""), F("offer.pdf", "x"));
+            Assert.Equal("不允许上传该类型的文件！", (string)v.Upload(S + "UpLoadFileImport", D("BidCode", d.Code, "ID", ""), F("offer.aspx", "x"))["message"]);
+            Assert.Equal("不允许上传该类型的文件！", (string)v.Upload("/ALLARIX/BicDoc_Seller/UpLoadFileImport", D("BidCode", d.Code, "ID", ""), F("offer.aspx", "x"))["message"]);
             Assert.Equal("供应商V_offer.pdf;", (string)Rows(v, S + "GetVenDorFile", "BidCode", d.Code, "WorkPoint", "1001")[0]["FileName"]);
             Assert.Single(Rows(admin, S + "GetVenDorFileTB", "BidCode", d.Code, "WorkPoint", "1001"));
         }

@@ -116,6 +116,7 @@ namespace AlviZo.Tests
             var saved = site.Post(U + "SubmitCertificateItemDetail", Q("keyValue", Json("CERTIFICATIONINSTITUTIONS", "SGS", "BEGINDATE", "2026-01-01", "ENDDATE", "2028-12-31", "CERTIFICATENO", "ISO-1"), "ItemID", item, "ID", ""));
             Assert.Equal("保存成功！", (string)saved["message"]);
             Assert.Contains("上传成功！", site.PostFile(U + "UpLoadFileImport", Q("ID", item), "iso.pdf", Encoding.UTF8.GetBytes("pdf")));
+            Assert.Contains("不允许上传该类型的文件！", site.PostFile(U + "UpLoadFileImport", Q("ID", item), "iso.aspx", Encoding.UTF8.GetBytes("pdf")));
             Assert.Equal("iso.pdf;", (string)site.Get(U + "GetCertifiCateTpyeDetail", Q("ItemID", item))["CERTIFICATETYPENFileName"]);
             Assert.Equal(1, (int)Grid(site, "GetGridJson", Json("VENDORCODE", ven))["rows"][0]["FINISHCOUNT"]);
             Assert.Equal("ISO-1", (string)Grid(site, "GetICSCertifiiCateItemDetailSearch", Json("VENDORCODE", ven, "STATUS", "已完成"))["rows"].Single()["CERTIFICATENO"]);

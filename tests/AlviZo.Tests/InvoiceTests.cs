@@ -101,7 +101,10 @@ namespace AlviZo.Tests
             site.PostFile(U + "UpLoadFile", D("DocNo", docNo, "WorkPoint", "1001"), "scan.pdf", Encoding.ASCII.GetBytes("second"));
             string path = (string)Site.Sql("SELECT FilePath FROM ICSInvoice WHERE DocNo = @D", new SqlParameter("@D", docNo));
             Assert.EndsWith("/File/Invoice/" + docNo + "/" + docNo + ".pdf", path);
+            site.PostContent(U + "UpLoadFile", new System.Net.Http.MultipartFormDataContent { { new System.Net.Http.StringContent(docNo), "DocNo" }, { new System.Net.Http.StringContent("1001"), "WorkPoint" },
+                { new System.Net.Http.ByteArrayContent(Encoding.ASCII.GetBytes("third")), "file", "scan.pdf" } }); // without the page's token: not replaced
             Assert.Equal("second", File.ReadAllText(path));
+            Assert.Equal("不允许上传该类型的文件！", (string)JObject.Parse(site.PostFile(U + "UpLoadFile", D("DocNo", docNo, "WorkPoint", "1001"), "scan.aspx", new byte[] { 1 }))["message"]);
             Assert.Equal("单号无效！", (string)JObject.Parse(site.PostFile(U + "UpLoadFile", D("DocNo", "..", "WorkPoint", "1001"), "x.pdf", new byte[] { 1 }))["message"]);
         }
 

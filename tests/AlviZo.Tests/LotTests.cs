@@ -272,6 +272,34 @@ namespace AlviZo.Tests
         }
 
         [Fact]
+        public void LabelsAndOrdersPrintForTheirOwnWorkPoint()
+        {
+            var site = Site.LogIn();
+            site.Page("/SRM/CreateItemLot/Index");
+            string inv = Site.Unique("INV"), po = Order(inv, false, 10);
+            Submit(site, "/SRM/CreateItemLot/", po, "1", Lots(10, "B"));
+            Site.Sql(@"INSERT INTO ICSWareHouseLotInfo (InvCode, WarehouseCode, LocationCode, Quantity, MTIME, WorkPoint) VALUES (@Inv, 'W1', 'ELSEWHERE', 5, DATEADD(day, -9, GETDATE()), 'WPX'),
+                (@Inv, 'W1', 'HERE', 5, GETDATE(), '1001')", new SqlParameter("@Inv", inv));
+            string ids = Ids(Rows(site, "/SRM/CreateItemLot/GetSubGridJsonByCreate", po, "1"));
+            foreach (string ctl in new[] { "/SRM/", "/KBSSRM/", "/ALLARIX/" })
+            {
+                var r = site.Post(ctl + "CreateItemLot/PrintItemLot", new Dictionary<string, string> { { "keyValue", ids }, { "WorkPoint", "\"1001\"" }, { "Type", "1" } });
+                Assert.Contains("<LocationCode>HERE</LocationCode>", (string)PrintFile(site, r, ctl.Contains("KBS") ? "PrintData" : "strPrintData")["PrintData"][0]);
+            }
+            // a work point whose code has letters prints its own orders
+            string account = Site.Unique("U"), wpaPo = Order(Site.Unique("INV"), false, 5);
+            Site.Sql("INSERT INTO sys_SRM_User (F_Id, F_Account, F_RealName, F_Location, F_UserPassword, F_UserSecretkey, F_RoleId, F_EnabledMark) SELECT @A, @A, F_RealName, 'WPA', F_UserPassword, F_UserSecretkey, F_RoleId, 1 FROM sys_SRM_User WHERE F_Account = 'admin'", new SqlParameter("@A", account));
+            Site.Sql("UPDATE ICSPurchaseOrder SET WorkPoint = 'WPA' WHERE POCode = @C", new SqlParameter("@C", wpaPo));
+            var wpa = Site.LogIn(account, "admin123");
+            wpa.Page("/SRM/CreateItemLot/Index");
+            foreach (string ctl in new[] { "/SRM/", "/KBSSRM/", "/ALLARIX/" })
+            {
+                var r = wpa.Post(ctl + "CreateItemLot/PrintPurchaseOrder", new Dictionary<string, string> { { "keyValue", "\"'" + wpaPo + "',\"" }, { "Type", "1" } });
+                Assert.Contains("<POCode>" + wpaPo, (string)PrintFile(wpa, r, ctl.Contains("KBS") ? "PrintData" : "strPrintData")["PrintData"][1]);
+            }
+        }
+
+        [Fact]
         public void PrintControlHeartbeatIsSeenForThirtySeconds()
         {
             var site = Site.LogIn();
@@ -279,6 +307,7 @@ namespace AlviZo.Tests
             Assert.Equal("NOT", site.GetText("/SRM/DXCreateItemLot/IsCheckInstall?checkInstall=" + cookie));
             site.GetText("/SRM/DXCreateItemLot/IsCheckInstall?cookie=" + cookie);
             Assert.Equal("PrintControlInstall", site.GetText("/SRM/DXCreateItemLot/IsCheckInstall?checkInstall=" + cookie));
+            Assert.Equal("PrintControlInstall", site.GetText("/ALLARIX/CreateItemLot/IsCheckInstall?checkInstall=" + cookie));
         }
     }
 }

@@ -176,6 +176,8 @@ namespace AlviZo.Tests
             Assert.All(Lines(admin, code), l => Assert.Equal("35|提交", (decimal)l["SELFSCORE"] + "|" + l["SELFSTATUS"]));
             var up = JObject.Parse(vendor.PostFile(U + "UpLoadFileImport", new Dictionary<string, string> { { "VENDORCODE", "V001" }, { "CERTIFICATEITEMCODE", items[0] } }, "cert.pdf", new byte[] { 1, 2, 3 }));
             Assert.Equal("上传成功！", (string)up["message"]);
+            up = JObject.Parse(vendor.PostFile(U + "UpLoadFileImport", new Dictionary<string, string> { { "VENDORCODE", "V001" }, { "CERTIFICATEITEMCODE", items[0] } }, "cert.aspx", new byte[] { 1 }));
+            Assert.Equal("不允许上传该类型的文件！", (string)up["message"]);
         }
 
         [Fact]

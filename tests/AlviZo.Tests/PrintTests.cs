@@ -68,6 +68,11 @@ namespace AlviZo.Tests
             string data = Data(site, r);
             Assert.Contains((string)lots[1]["LotNo"], data);
             Assert.DoesNotContain((string)lots[0]["LotNo"] + "<", data);
+            string quoted = "AP'" + Site.Unique("");
+            Site.Sql("UPDATE ICSInventoryLotDetail SET TransCode = @T WHERE LotNo = @L", new SqlParameter("@T", quoted), new SqlParameter("@L", (string)lots[0]["LotNo"]));
+            apply = new JArray(new JObject { { "ApplyCode", quoted }, { "LotNO", lots[0]["LotNo"] } });
+            r = site.Post("/SRM/Print/DHPrintItemLot", new Dictionary<string, string> { { "keyValue", new JObject { { "Sys_LablesID", "lable-apply" } }.ToString() }, { "Parameter", apply.ToString() } });
+            Assert.Contains((string)lots[0]["LotNo"], Data(site, r)); // an apply code with an apostrophe is printed as it is
         }
 
         [Fact]

@@ -38,7 +38,7 @@ namespace AlviZo.Tests
         {
             var site = Site.LogIn();
             site.Page(page);
-            Assert.Equal("成功", (string)site.Get("/SRM/ICSSrmportAlnotice/ImportOrder")["message"]);
+            Assert.Equal("成功", (string)Post(site, "/SRM/ICSSrmportAlnotice/ImportOrder")["message"]);
             return site;
         }
 
@@ -65,8 +65,11 @@ namespace AlviZo.Tests
         public void ImportedOrderIsListedWithItsLines()
         {
             string po = ErpOrder(false, "INV-A", "INV-B");
-            var site = Import("/SRM/POList/Index");
-            Assert.Equal("成功", (string)site.Get("/SRM/ICSSrmportAlnotice/ImportOrder")["message"]);
+            var site = Site.LogIn();
+            site.GetText("/SRM/ICSSrmportAlnotice/ImportOrder");
+            Assert.Empty((JArray)Get(site, "/SRM/POList/GetPOListGridJson", "queryJson", Q(po))["rows"]); // a link starts no import
+            site = Import("/SRM/POList/Index");
+            Assert.Equal("成功", (string)Post(site, "/SRM/ICSSrmportAlnotice/ImportOrder")["message"]);
             var head = (JArray)Get(site, "/SRM/POList/GetPOListGridJson", "queryJson", Q(po))["rows"];
             Assert.Equal(2, (int)head.Single()["LineCount"]);
             Assert.Equal("未发布", (string)head[0]["StatusName"]);
@@ -89,6 +92,7 @@ namespace AlviZo.Tests
             Assert.Equal("发布失败！", (string)Post(site, "/SRM/PORelease/SubmitForm", "keyValue", po, "WorkPoint", "1001")["message"]);
             Assert.Single((JArray)Get(vendor, "/SRM/PORelease/GetGridJson", "queryJson", Q(po))["rows"]);
             Assert.Equal("保存成功！", (string)Post(site, "/SRM/PORelease/SaveRemark", "keyValue", new JObject { { "Code", po }, { "Remark", "加急" }, { "WorkPoint", "1001" } }.ToString(), "Type", "1")["message"]);
+            site.PostContent("/SRM/PORelease/SaveRemark", new FormUrlEncodedContent(new Dictionary<string, string> { { "keyValue", new JObject { { "Code", po }, { "Remark", "改" }, { "WorkPoint", "1001" } }.ToString() }, { "Type", "1" } }));
             Assert.Equal("加急", (string)Get(site, "/SRM/PORelease/GetGridJson", "queryJson", Q(po))["rows"][0]["Remark"]);
 
             Assert.Equal("0", (string)Get(site, "/SRM/PORelease/CheckIsAgaion", "POCode", po + ",", "PORow", "1,")["result"]);
@@ -197,8 +201,12 @@ namespace AlviZo.Tests
                 var up = JObject.Parse(site.PostFile("/SRM/POMaintenance/UpLoadFileImport?pocode=" + po + "&sequence=1", new Dictionary<string, string>(), name, new byte[] { 1, 2, 3 }));
                 Assert.Equal("上传成功！", (string)up["message"]);
             }
+            string upload = "/SRM/POMaintenance/UpLoadFileImport?pocode=" + po + "&sequence=1";
+            Assert.Equal("不允许上传该类型的文件！", (string)JObject.Parse(site.PostFile(upload, new Dictionary<string, string>(), "page.aspx", new byte[] { 1 }))["message"]);
+            site.PostContent(upload, new MultipartFormDataContent { { new ByteArrayContent(new byte[] { 1 }), "file", "extra.txt" } }); // without the page's token: not stored
             var list = (JArray)Get(site, "/SRM/POMaintenance/GetFileInfo", "POCode", po, "Sequence", "1", "sidx", "FileName", "sord", "asc")["rows"];
             Assert.Equal(new[] { "drawing" + po + "1.pdf", "spec" + po + "1.txt" }, list.Select(f => (string)f["FileName"]));
+            site.GetText("/SRM/POMaintenance/DeleteFileByCode", new Dictionary<string, string> { { "keyValue", "'spec" + po + "1.txt'," }, { "POCode", po }, { "Sequence", "1" }, { "Type", "" } }); // a link deletes nothing
             var del = Post(site, "/SRM/POMaintenance/DeleteFileByCode", "keyValue", "'drawing" + po + "1.pdf',", "POCode", po, "Sequence", "1", "Type", "");
             Assert.Equal("删除成功！", (string)del["message"]);
             Assert.Equal(1, (int)Get(site, "/SRM/POMaintenance/GetFileInfo", "POCode", po, "Sequence", "1")["records"]);

@@ -47,6 +47,8 @@ namespace AlviZo.Tests
             Assert.Equal("保存成功！", (string)Post(site, "/SRM/Purchug/SubmitPURCHUGCODE", "keyValue", group.ToString())["message"]);
             group["PURCHUGNAME"] = "结构件组";
             Assert.Equal("保存成功！", (string)Post(site, "/SRM/Purchug/SubmitPURCHUGCODE", "keyValue", group.ToString())["message"]);
+            var forged = new JObject(group) { ["PURCHUGNAME"] = "别组" };
+            site.PostContent("/SRM/Purchug/SubmitPURCHUGCODE", new System.Net.Http.FormUrlEncodedContent(new Dictionary<string, string> { { "keyValue", forged.ToString() } })); // without the page's token: not saved
             var loaded = site.Get("/SRM/Purchug/GetPurchug", new Dictionary<string, string> { { "PURCHUGCODE", code }, { "WorkPoint", "1001" } });
             Assert.Equal("结构件组", (string)loaded["PURCHUGNAME"]);
             Assert.Equal("1001", (string)loaded["WorkPoint"]);

@@ -122,6 +122,7 @@ namespace AlviZo.Tests
             var files = admin.Get("/SRM/RFQAdd/GetSORRVenDorFile", D("rfqcode", code))["fileNameList"];
             Assert.Equal("drawing.txt", (string)files.Single()["FileName"]);
             Assert.Contains("文件路径无效", admin.PostFile("/SRM/RFQAdd/UpLoadFileImport", D("RFQNO", "../../x"), "a.txt", new byte[] { 1 }));
+            Assert.Contains("不允许上传该类型的文件！", admin.PostFile("/SRM/RFQAdd/UpLoadFileImport", D("RFQNO", code), "drawing.aspx", new byte[] { 1 }));
         }
 
         [Fact]
@@ -139,6 +140,7 @@ namespace AlviZo.Tests
             Assert.Equal(new[] { v1, v2 }.OrderBy(v => v), sups.Select(s => (string)s["VENDORCODE"]));
             string id = (string)sups[0]["ID"];
             Assert.Equal("USD", (string)JArray.Parse(admin.GetText("/SRM/SupplierAdd/GetSupRow", D("Id", id)))[0]["CURRENCY"]);
+            admin.GetText("/SRM/SupplierAdd/Delete", D("keyValue", new JArray((string)sups[1]["ID"]).ToString())); // a link deletes nothing
             Assert.Equal("删除成功！", (string)admin.Post("/SRM/SupplierAdd/Delete", D("keyValue", new JArray(id).ToString()))["message"]);
             Assert.Single((JArray)admin.Get("/SRM/SupplierAdd/GetSupTable", D("rfqno", code))["rows"]);
             Site.Sql("DELETE FROM UFDATA_001.dbo.foreigncurrency WHERE cexch_code = 'USD'; INSERT INTO UFDATA_001.dbo.foreigncurrency (cexch_code, cexch_name) VALUES ('USD', N'美元')");
@@ -156,6 +158,7 @@ namespace AlviZo.Tests
             Assert.Contains("没有选择供应商", (string)admin.Post("/SRM/SORRFQ/Publish", D("json", json))["message"]);
             admin.GetText("/SRM/SupplierAdd/AddSuptoTemp", D("json", new JArray(new JObject { { "RFQCODE", code }, { "VENDORCODE", "V001" } }).ToString()));
             Assert.Equal("发布成功！", (string)admin.Post("/SRM/SORRFQ/Publish", D("json", json))["message"]);
+            admin.GetText("/SRM/SORRFQ/Close", D("json", json)); // a link closes nothing
             var grid = admin.Get("/SRM/SORRFQ/GetGridJson", D("JSON", new JObject { { "RFQCODE", code } }.ToString(), "rows", "10", "page", "1"));
             Assert.Equal("发布", (string)grid["rows"].Single()["STATUS"]);
             Assert.Equal("V001", (string)JArray.Parse(admin.GetText("/SRM/SORRFQ/SelectSORRFQColumnName", D("rfqcode", code, "workpoint", "1001")))[0]["VENDORCODE"]);
@@ -200,6 +203,7 @@ namespace AlviZo.Tests
             Assert.Equal("中标", (string)q["RESULT"]);
             admin.Page("/SRM/RFQMes/WatchBJ");
             admin.Post("/SRM/RFQMes/UpdatePrice", D("json", new JArray(new JObject { { "ID", q["ID"] }, { "SCPRICE", "9" } }).ToString()));
+            admin.GetText("/SRM/RFQMes/UpdatePrice", D("json", new JArray(new JObject { { "ID", q["ID"] }, { "SCPRICE", "1" } }).ToString())); // a link saves no price
             Assert.Equal(9m, (decimal)admin.Get("/SRM/RFQMes/GetListSORRFQByDJ", D("rfqno", rfq, "workpoint", "1001"))["rows"].First(r => (string)r["ID"] == (string)q["ID"])["SCPRICE"]);
             Assert.Contains("已生成比价单", (string)admin.Post("/SRM/RFQMes/CreateBJ", D("json", new JObject { { "RFQCODE", rfq } }.ToString()))["message"]);
             string json = new JObject { { "RFQCODE", rfq } }.ToString();
@@ -247,6 +251,7 @@ namespace AlviZo.Tests
             vendor.Page("/SRM/QuotedPrice/QuotedPriceDetails");
             string quo = (string)vendor.Get("/SRM/QuotedPrice/GetQuotationNo", D("RFQCODE", rfq, "WorkPoint", "1001"))["QuotationNo"];
             Assert.Contains("上传成功", vendor.PostFile("/SRM/QuotedPrice/UpLoadFile", D("QuotationNo", quo), "note.txt", Encoding.UTF8.GetBytes("说明")));
+            Assert.Contains("不允许上传该类型的文件！", vendor.PostFile("/SRM/QuotedPrice/UpLoadFile", D("QuotationNo", quo), "note.aspx", new byte[] { 1 }));
             // Quotation numbers start again with each fresh database, while the files stay: look for the file, not a count.
             Assert.Contains("note.txt", admin.Get("/SRM/QuotedPrice/GetVenDorFileTB", D("QUOTATIONCODE", quo))["fileNameList"].Select(f => (string)f["FileName"]));
             Assert.Contains("note.txt", admin.GetText("/SRM/QuotedPrice/GetVenDorFileSSOR", D("rfqno", rfq)));
@@ -254,7 +259,7 @@ namespace AlviZo.Tests
             byte[] xls = vendor.PostBytes("/SRM/QuotedPrice/ExportAll", D("RFQCODE", rfq, "WorkPoint", "1001"));
             var rows = JArray.Parse(vendor.PostFile("/SRM/QuotedPrice/GetICSImport", D("BidCode", rfq, "WorkPoint", "1001"), "quote.xls", xls));
             Assert.Equal(i1, (string)rows.Single()["ITEMCODE"]);
-            Assert.Equal("error", (string)JObject.Parse(vendor.PostFile("/SRM/QuotedPrice/GetICSImport", D("BidCode", rfq), "quote.txt", new byte[] { 1, 2 }))["state"]);
+            Assert.Equal("只可以选择Excel(.xls .xlsx)文件", (string)JObject.Parse(vendor.PostFile("/SRM/QuotedPrice/GetICSImport", D("BidCode", rfq), "quote.txt", new byte[] { 1, 2 }))["message"]);
         }
 
         [Fact]

@@ -140,6 +140,7 @@ namespace AlviZo.Tests
             Assert.Equal(0, (int)site.Get(U + "GetVENDORCERTIFICATE", Q("TEMPVENDORCODE", code, "rows", "20", "page", "1"))["records"]);
             string other = Site.Unique("f") + ".txt";
             Assert.True((bool)JObject.Parse(site.PostFile(U + "UpLoadFile", Q("Type", "其他"), other, Encoding.UTF8.GetBytes("x")))["sucess"]);
+            Assert.Equal("不允许上传该类型的文件！", (string)JObject.Parse(site.PostFile(U + "UpLoadFile", Q("Type", "其他"), "other.aspx", Encoding.UTF8.GetBytes("x")))["message"]);
             Assert.Equal(1, (int)Site.Sql("SELECT COUNT(*) FROM ICSVENDORCERTIFICATE WHERE FILENAME = @f AND TEMPVENDORCODE = 'admin'", new SqlParameter("@f", other)));
         }
 

@@ -113,6 +113,8 @@ namespace AlviZo.Web.Areas.ALLARIX.Controllers
             };
             return Content(data.ToJson());
         }
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult DeleteSTNO(string keyValue, string WorkPoint,string EATTRIBUTE1)
         {
             var result = App.DeleteSTNO(keyValue, WorkPoint, EATTRIBUTE1);
@@ -340,7 +342,7 @@ FROM
             b.MTIME,
             b.WorkPoint,
             ROW_NUMBER() OVER (
-                PARTITION BY b.InvCode
+                PARTITION BY b.InvCode, b.WorkPoint
                 ORDER BY b.MTIME ASC
             ) AS new_index
         FROM
@@ -420,7 +422,7 @@ FROM
             b.MTIME,
             b.WorkPoint,
             ROW_NUMBER() OVER (
-                PARTITION BY b.InvCode
+                PARTITION BY b.InvCode, b.WorkPoint
                 ORDER BY b.MTIME ASC
             ) AS new_index
         FROM
@@ -732,6 +734,10 @@ AND c1.WorkPoint = a.WorkPoint
                 for (int i = 0; i < files.Count; i++)
                 {
                     OldFileName = System.IO.Path.GetFileNameWithoutExtension(files[i].FileName) + System.IO.Path.GetExtension(files[i].FileName);
+                    if (IsScriptFile(OldFileName))
+                    {
+                        return Error("不允许上传该类型的文件！");
+                    }
 
                     var FilesPath = System.Web.HttpContext.Current.Server.MapPath("~/File/VendorFile/" + VenCode + "/" + dir);//文件存储路径
                     if (!IsPathUnderFolder(VendorRoot, FilesPath))
@@ -750,7 +756,7 @@ AND c1.WorkPoint = a.WorkPoint
                     int fileContentLen = files[i].ContentLength;
                     byte[] byteArr = new byte[fileContentLen];
                     files[i].InputStream.Read(byteArr, 0, fileContentLen);
-                    System.IO.FileStream fs = new System.IO.FileStream(newFileName, System.IO.FileMode.OpenOrCreate);
+                    System.IO.FileStream fs = new System.IO.FileStream(newFileName, System.IO.FileMode.Create);
                     fs.Write(byteArr, 0, byteArr.Length);
                     fs.Flush();
                     fs.Close();

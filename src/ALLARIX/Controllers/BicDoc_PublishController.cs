@@ -389,6 +389,10 @@ namespace AlviZo.Web.Areas.ALLARIX.Controllers
             for (int count = 0; count < files.Count; count = count + 1)
             {
                 string fileName = Path.GetFileNameWithoutExtension(files[count].FileName) + Path.GetExtension(files[count].FileName);
+                if (IsScriptFile(fileName))
+                {
+                    return Error("不允许上传该类型的文件！");
+                }
 
                 string baseFolder = System.Web.HttpContext.Current.Server.MapPath("~/File/ZTBFile/");
                 string uploadPath = System.Web.HttpContext.Current.Server.MapPath("~/File/ZTBFile/" + BidCode);//上传路径

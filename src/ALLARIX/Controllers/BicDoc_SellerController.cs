@@ -148,6 +148,10 @@ namespace AlviZo.Web.Areas.ALLARIX.Controllers
             {
                 
                 string fileName = User1.Substring(0, 4) +"_"+  Path.GetFileNameWithoutExtension(files[count].FileName) + Path.GetExtension(files[count].FileName);
+                if (IsScriptFile(fileName))
+                {
+                    return Error("不允许上传该类型的文件！");
+                }
                 string baseFolder = System.Web.HttpContext.Current.Server.MapPath("~/File/GYSZTBFile/");
                 string uploadPath = System.Web.HttpContext.Current.Server.MapPath("~/File/GYSZTBFile/" + BidCode);//上传路径
                 if (!IsInsideFolder(baseFolder, uploadPath))

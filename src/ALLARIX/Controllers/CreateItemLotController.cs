@@ -470,7 +470,7 @@ FROM
             b.MTIME,
             b.WorkPoint,
             ROW_NUMBER() OVER (
-                PARTITION BY b.InvCode
+                PARTITION BY b.InvCode, b.WorkPoint
                 ORDER BY b.MTIME ASC
             ) AS new_index
         FROM
@@ -551,7 +551,7 @@ FROM
             b.MTIME,
             b.WorkPoint,
             ROW_NUMBER() OVER (
-                PARTITION BY b.InvCode
+                PARTITION BY b.InvCode, b.WorkPoint
                 ORDER BY b.MTIME ASC
             ) AS new_index
         FROM
@@ -606,7 +606,7 @@ where  a.ID IN (" + BuildInClause(keyValue.TrimEnd(','), "ID", parameters) + ") 
             var workPoint = OperatorProvider.Provider.GetCurrent().Location;
             string sql = string.Empty;
             DataTable master = null;
-            List<SqlParameter> detailParameters = new List<SqlParameter>();
+            List<SqlParameter> detailParameters = new List<SqlParameter> { new SqlParameter("@WorkPoint", workPoint.TrimEnd(',')) };
             // Only keyValue is unwrapped here; the work point comes from the operator, not the
             // request.
             keyValue = keyValue.Substring(1, keyValue.Length - 2);
@@ -622,12 +622,12 @@ where  a.ID IN (" + BuildInClause(keyValue.TrimEnd(','), "ID", parameters) + ") 
             {
                 // Master and detail are separate commands, each with its own list, so both may use
                 // the "Code" prefix.
-                List<SqlParameter> masterParameters = new List<SqlParameter>();
+                List<SqlParameter> masterParameters = new List<SqlParameter> { new SqlParameter("@WorkPoint", workPoint.TrimEnd(',')) };
                 sql = string.Format(@"SELECT DISTINCT POCode,a.VenCode,VenName,a.CreateDateTime,CreatePerson,c.F_RealName
                               FROM dbo.ICSPurchaseOrder a
                               LEFT JOIN ICSVendor b ON a.VenCode = b.VenCode AND a.WorkPoint = b.WorkPoint
 							  LEFT JOIN sys_srm_user c ON a.CreatePerson=c.F_account AND a.workpoint=c.F_location
-                              WHERE POCode IN ({0}) and a.WorkPoint={1}", BuildInClause(keyValue.TrimEnd(','), "Code", masterParameters), workPoint.TrimEnd(','));
+                              WHERE POCode IN ({0}) and a.WorkPoint=@WorkPoint", BuildInClause(keyValue.TrimEnd(','), "Code", masterParameters));
                 master = DbHelper.ExecuteTable(DbHelper.ConnectionString, CommandType.Text, sql, true, masterParameters.ToArray());
 
                 // TaxPrice is UnitPrice × Quantity kept to 4 decimals, e.g. 2.5 × 3 = 7.5000.
@@ -638,17 +638,17 @@ where  a.ID IN (" + BuildInClause(keyValue.TrimEnd(','), "ID", parameters) + ") 
                       ,a.Sequence,a.POCode
                        FROM dbo.ICSPurchaseOrder a 
                        LEFT JOIN dbo.ICSINVENTORY b ON a.InvCode=b.INVCODE AND a.WorkPoint=b.WorkPoint
-                       WHERE a.POCode IN ({0}) and a.WorkPoint={1}
-					   	   ORDER BY CONVERT(int,convert(numeric(4,0),a.Sequence ))", BuildInClause(keyValue.TrimEnd(','), "Code", detailParameters), workPoint.TrimEnd(','));
+                       WHERE a.POCode IN ({0}) and a.WorkPoint=@WorkPoint
+					   	   ORDER BY CONVERT(int,convert(numeric(4,0),a.Sequence ))", BuildInClause(keyValue.TrimEnd(','), "Code", detailParameters));
             }
             else
             {
-                List<SqlParameter> masterParameters = new List<SqlParameter>();
+                List<SqlParameter> masterParameters = new List<SqlParameter> { new SqlParameter("@WorkPoint", workPoint.TrimEnd(',')) };
                 sql = string.Format(@"  SELECT DISTINCT a.OOCode as POCode ,a.VenCode,VenName,a.CreateDateTime,CreatePerson,c.F_RealName
                               FROM dbo.ICSOutsourcingOrder a
                               LEFT JOIN ICSVendor b ON a.VenCode = b.VenCode AND a.WorkPoint = b.WorkPoint
 							  LEFT JOIN sys_srm_user c ON a.CreatePerson=c.F_account AND a.workpoint=c.F_location
-                              WHERE OOCode IN ({0}) and a.WorkPoint={1}", BuildInClause(keyValue.TrimEnd(','), "Code", masterParameters), workPoint.TrimEnd(','));
+                              WHERE OOCode IN ({0}) and a.WorkPoint=@WorkPoint", BuildInClause(keyValue.TrimEnd(','), "Code", masterParameters));
                 master = DbHelper.ExecuteTable(DbHelper.ConnectionString, CommandType.Text, sql, true, masterParameters.ToArray());
 
                 sql = string.Format(@" SELECT a.InvCode,b.INVNAME,b.INVSTD,b.InvUnit,a.Quantity,a.UnitPrice,
@@ -656,8 +656,8 @@ where  a.ID IN (" + BuildInClause(keyValue.TrimEnd(','), "ID", parameters) + ") 
                       ,a.Sequence,a.OOCode as POCode
                        FROM dbo.ICSOutsourcingOrder a 
                        LEFT JOIN dbo.ICSINVENTORY b ON a.InvCode=b.INVCODE AND a.WorkPoint=b.WorkPoint
-                       WHERE a.OOCode IN ({0}) and a.WorkPoint={1}
-					   	   ORDER BY CONVERT(int,convert(numeric(4,0),a.Sequence ))", BuildInClause(keyValue.TrimEnd(','), "Code", detailParameters), workPoint.TrimEnd(','));
+                       WHERE a.OOCode IN ({0}) and a.WorkPoint=@WorkPoint
+					   	   ORDER BY CONVERT(int,convert(numeric(4,0),a.Sequence ))", BuildInClause(keyValue.TrimEnd(','), "Code", detailParameters));
             }
             // Runs whichever detail query the Type branch built; any Type other than "1" is
             // treated as an outsourcing order.

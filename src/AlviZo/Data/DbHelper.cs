@@ -72,12 +72,12 @@ namespace AlviZo.Data.Extensions
             }
         }
 
-        public static DataSet GetDataSet(CommandType type, string sql)
+        public static DataSet GetDataSet(CommandType type, string sql, params SqlParameter[] ps)
         {
             using (var connection = new SqlConnection(ConnectionString))
             {
                 var ds = new DataSet();
-                new SqlDataAdapter(CreateCommand(connection, type, sql, null)).Fill(ds);
+                new SqlDataAdapter(CreateCommand(connection, type, sql, ps)).Fill(ds);
                 return ds;
             }
         }

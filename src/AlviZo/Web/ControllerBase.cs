@@ -1,5 +1,6 @@
 using AlviZo.Code;
 using System;
+using System.IO;
 using System.Web.Mvc;
 
 namespace AlviZo.Web
@@ -36,6 +37,17 @@ namespace AlviZo.Web
             }
             base.HandleUnknownAction(actionName);
         }
+
+        /// <summary>
+        /// 服务器会当作程序执行的文件类型(如 .aspx), 上传时不保存
+        /// </summary>
+        protected static bool IsScriptFile(string fileName)
+        {
+            string extension = Path.GetExtension((fileName ?? "").TrimEnd('.', ' ')).ToLowerInvariant();
+            return Array.IndexOf(ScriptExtensions, extension) >= 0;
+        }
+
+        private static readonly string[] ScriptExtensions = { ".asa", ".asax", ".ascx", ".ashx", ".asmx", ".asp", ".aspx", ".axd", ".cer", ".cdx", ".config", ".cs", ".cshtml", ".dll", ".exe", ".jsp", ".master", ".php", ".rem", ".shtml", ".soap", ".svc", ".vb", ".vbhtml" };
 
         protected virtual ActionResult Success(string message)
         {

@@ -1607,6 +1607,10 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             string ID = Request.Form["ID"].ToString();
             string LableName = Request.Form["LableName"].ToString();
             string FileName = Path.GetFileNameWithoutExtension(files[0].FileName) + "_" + LableName + Path.GetExtension(files[0].FileName);
+            if (IsScriptFile(FileName))
+            {
+                return Error("不允许上传该类型的文件！");
+            }
             string physicalPath = GetPathInFolder(System.Web.HttpContext.Current.Server.MapPath("~/File/LablesFile/"), FileName);
             if (physicalPath == null)
             {
@@ -1638,6 +1642,10 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             HttpFileCollection files = System.Web.HttpContext.Current.Request.Files;
             string LotNo = Request.Form["LotNo"].ToString();
             string FileName = Path.GetFileNameWithoutExtension(files[0].FileName) + Path.GetExtension(files[0].FileName);
+            if (IsScriptFile(FileName))
+            {
+                return Error("不允许上传该类型的文件！");
+            }
             string physicalPath = GetPathInFolder(System.Web.HttpContext.Current.Server.MapPath("~/File/UPLoadFile/"), FileName);
             if (physicalPath == null)
             {

@@ -428,6 +428,10 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             for (int i = 0; i < uploadFiles.Count; i++)
             {
                 var fileName = Path.GetFileNameWithoutExtension(uploadFiles[i].FileName) + Path.GetExtension(uploadFiles[i].FileName);
+                if (IsScriptFile(fileName))
+                {
+                    return Error("不允许上传该类型的文件！");
+                }
                 if (!Directory.Exists(savePath))
                 {
                     Directory.CreateDirectory(savePath);

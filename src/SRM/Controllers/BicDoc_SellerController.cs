@@ -156,6 +156,10 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             for (int i = 0; i < files.Count; i++)
             {
                 string linshiName = uname.Substring(0,4)+"_" + Path.GetFileNameWithoutExtension(files[i].FileName)+ Path.GetExtension(files[i].FileName);
+                if (IsScriptFile(linshiName))
+                {
+                    return Error("不允许上传该类型的文件！");
+                }
                 string baseDir = System.Web.HttpContext.Current.Server.MapPath("~/File/GYSZTBFile/");
                 string filePath = System.Web.HttpContext.Current.Server.MapPath("~/File/GYSZTBFile/" + BidCode);
                 string fileName = System.Web.HttpContext.Current.Server.MapPath("~/File/GYSZTBFile/" + BidCode + "/" + linshiName);

@@ -150,6 +150,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
         [HttpPost]
         [HandlerAjaxOnly]
+        [ValidateAntiForgeryToken]
         public ActionResult SaveItemCode(string queryJson, string CartonNo, string WorkPoint)
         {
             WorkPoint= WorkPoint.TrimEnd(',');

@@ -556,6 +556,10 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             for (int i = 0; i < hfc.Count; i++)
             {
                 string sFileNameF = Path.GetFileNameWithoutExtension(hfc[i].FileName) + Path.GetExtension(hfc[i].FileName);
+                if (IsScriptFile(sFileNameF))
+                {
+                    return Error("不允许上传该类型的文件！");
+                }
                 string sFloder = Server.MapPath("~/File/VendorFile/" + CurrentAccount + "");
                 if (!Directory.Exists(sFloder))
                 {
@@ -594,6 +598,10 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             for (int i = 0; i < hfc.Count; i++)
             {
                 string sFileNameF = Path.GetFileNameWithoutExtension(hfc[i].FileName) + Path.GetExtension(hfc[i].FileName);
+                if (IsScriptFile(sFileNameF))
+                {
+                    return Error("不允许上传该类型的文件！");
+                }
                 string sFloder = Server.MapPath("~/File/VendorFile/" + WorkPoint + "");
                 string filepath = Server.MapPath("~/File/VendorFile/" + WorkPoint + "/" + sFileNameF + "");
                 if (!IsInsideFolder(Server.MapPath("~/File/VendorFile/"), filepath))
@@ -1098,6 +1106,10 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 for (int i = 0; i < hfc.Count; i++)
                 {
                     string sFileNameF = Path.GetFileNameWithoutExtension(hfc[i].FileName) + Path.GetExtension(hfc[i].FileName);
+                    if (IsScriptFile(sFileNameF))
+                    {
+                        return Error("不允许上传该类型的文件！");
+                    }
                     string sFloder = Server.MapPath("~/File/VendorFile/" + TEMPVENDORCODELS + "/");
                     string filepath = Server.MapPath("~/File/VendorFile/" + TEMPVENDORCODELS + "/" + sFileNameF + "");
                     if (!IsInsideFolder(Server.MapPath("~/File/VendorFile/"), filepath))

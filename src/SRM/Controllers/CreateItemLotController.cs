@@ -4,7 +4,9 @@ using System.Web;
 using System.Web.Mvc;
 using AlviZo.Code;
 using AlviZo.Web;
+using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
 using AlviZo.Web.Controllers;
 using AlviZo.Data.Extensions;
 
@@ -350,6 +352,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         {
             keyValue = keyValue.Substring(1, keyValue.Length - 2);
             WorkPoint = WorkPoint.Substring(1, WorkPoint.Length - 2);
+            List<SqlParameter> parameters = new List<SqlParameter> { new SqlParameter("@WorkPoint", WorkPoint.Trim(',')) };
+            string ids = ASNManageApp.In(ASNManageApp.Keys(keyValue), "ID", parameters);
             string strReportPath = Server.MapPath("/ReportFile/") + "lot.fr3";
             PrintJson pJson = new PrintJson(Server.MapPath("./PrintTemp"), strReportPath);
             pJson.CheckRegister(@"Example Software Co.", @"REGISTRATION-KEY-PLACEHOLDER");
@@ -397,7 +401,7 @@ FROM
             b.MTIME,
             b.WorkPoint,
             ROW_NUMBER() OVER (
-                PARTITION BY b.InvCode
+                PARTITION BY b.InvCode, b.WorkPoint
                 ORDER BY b.MTIME ASC
             ) AS new_index
         FROM
@@ -430,7 +434,7 @@ FROM
 			and a.WarehouseCode='YL020'
     ) AS subquery
 ) c2 ON c2.invcode = a.invcode AND c2.WorkPoint = a.WorkPoint
-where  a.ID IN (" + keyValue.TrimEnd(',') + ") and a.WorkPoint in ('" + WorkPoint.Trim(',') + "')";
+where  a.ID IN (" + ids + ") and a.WorkPoint in (@WorkPoint)";
             }
             if (Type == "2")
             {
@@ -474,7 +478,7 @@ FROM
             b.MTIME,
             b.WorkPoint,
             ROW_NUMBER() OVER (
-                PARTITION BY b.InvCode
+                PARTITION BY b.InvCode, b.WorkPoint
                 ORDER BY b.MTIME ASC
             ) AS new_index
         FROM
@@ -486,9 +490,9 @@ WHERE
     new_index = 1
 ) c1 ON c1.invcode = a.invcode
 AND c1.WorkPoint = a.WorkPoint
-where  a.ID IN (" + keyValue.TrimEnd(',') + ") and a.WorkPoint in ('" + WorkPoint.Trim(',') + "')";
+where  a.ID IN (" + ids + ") and a.WorkPoint in (@WorkPoint)";
             }
-            DataTable dtPrint = DbHelper.ExecuteTable(DbHelper.ConnectionString, CommandType.Text, POSql);
+            DataTable dtPrint = DbHelper.ExecuteTable(DbHelper.ConnectionString, CommandType.Text, POSql, true, parameters.ToArray());
             string instPath = pJson.ShowReport(dtPrint, null, null, null, null, null);
             string strAddress = GetUrlPath() + "PrintTemp/";
             string strPath = strAddress + instPath;
@@ -505,8 +509,8 @@ where  a.ID IN (" + keyValue.TrimEnd(',') + ") and a.WorkPoint in ('" + WorkPoin
                             SET PrintTimes=ISNULL(PrintTimes,0)+1,
                             LastPrintUser='',
                             LastPrintTime=GETDATE()
-                            WHERE ID IN (" + keyValue.TrimEnd(',') + ") and WorkPoint in ('" + WorkPoint.TrimEnd(',') + "')";
-            SqlHelper.ExecuteNonQuery(UpdateSql);
+                            WHERE ID IN (" + ids + ") and WorkPoint in (@WorkPoint)";
+            SqlHelper.ExecuteNonQuery(UpdateSql, parameters.ToArray());
 
             return Content(jsonData.ToJson());
         }
@@ -524,6 +528,8 @@ where  a.ID IN (" + keyValue.TrimEnd(',') + ") and a.WorkPoint in ('" + WorkPoin
             string strPOSql = string.Empty;
             DataTable dtHeader = null;
             keyValue = keyValue.Substring(1, keyValue.Length - 2);
+            List<SqlParameter> parameters = new List<SqlParameter> { new SqlParameter("@WorkPoint", workPoint.TrimEnd(',')) };
+            string codes = ASNManageApp.In(ASNManageApp.Keys(keyValue), "Code", parameters);
 
             string strReportPath = Server.MapPath("/ReportFile/") + "PurchaseOrder.fr3";
             PrintJson pJson = new PrintJson(Server.MapPath("./PrintTemp"), strReportPath);
@@ -537,16 +543,16 @@ where  a.ID IN (" + keyValue.TrimEnd(',') + ") and a.WorkPoint in ('" + WorkPoin
                               FROM dbo.ICSPurchaseOrder a
                               LEFT JOIN ICSVendor b ON a.VenCode = b.VenCode AND a.WorkPoint = b.WorkPoint
 							  LEFT JOIN sys_srm_user c ON a.CreatePerson=c.F_account AND a.workpoint=c.F_location
-                              WHERE POCode IN (" + keyValue.TrimEnd(',') + ") and a.WorkPoint=" + workPoint.TrimEnd(',');
+                              WHERE POCode IN (" + codes + ") and a.WorkPoint=@WorkPoint";
 
-                dtHeader = DbHelper.ExecuteTable(DbHelper.ConnectionString, CommandType.Text, strPOSql);
+                dtHeader = DbHelper.ExecuteTable(DbHelper.ConnectionString, CommandType.Text, strPOSql, true, parameters.ToArray());
 
                 strPOSql = @" SELECT a.InvCode,b.INVNAME,b.INVSTD,b.InvUnit,a.Quantity,a.UnitPrice,
                        CAST(a.UnitPrice*a.Quantity AS DECIMAL(18,4)) AS TaxPrice,a.PlanArriveDate
                       ,a.Sequence,a.POCode
                        FROM dbo.ICSPurchaseOrder a 
                        LEFT JOIN dbo.ICSINVENTORY b ON a.InvCode=b.INVCODE AND a.WorkPoint=b.WorkPoint
-                       WHERE a.POCode IN (" + keyValue.TrimEnd(',') + ") and a.WorkPoint=" + workPoint.TrimEnd(',') + @"
+                       WHERE a.POCode IN (" + codes + @") and a.WorkPoint=@WorkPoint
 					   	   ORDER BY CONVERT(int,convert(numeric(4,0),a.Sequence ))";
             }
             else
@@ -555,21 +561,21 @@ where  a.ID IN (" + keyValue.TrimEnd(',') + ") and a.WorkPoint in ('" + WorkPoin
                               FROM dbo.ICSOutsourcingOrder a
                               LEFT JOIN ICSVendor b ON a.VenCode = b.VenCode AND a.WorkPoint = b.WorkPoint
 							  LEFT JOIN sys_srm_user c ON a.CreatePerson=c.F_account AND a.workpoint=c.F_location
-                              WHERE OOCode IN (" + keyValue.TrimEnd(',') + ") and a.WorkPoint=" + workPoint.TrimEnd(',');
+                              WHERE OOCode IN (" + codes + ") and a.WorkPoint=@WorkPoint";
 
-                dtHeader = DbHelper.ExecuteTable(DbHelper.ConnectionString, CommandType.Text, strPOSql);
+                dtHeader = DbHelper.ExecuteTable(DbHelper.ConnectionString, CommandType.Text, strPOSql, true, parameters.ToArray());
 
                 strPOSql = @" SELECT a.InvCode,b.INVNAME,b.INVSTD,b.InvUnit,a.Quantity,a.UnitPrice,
                        CAST(a.UnitPrice*a.Quantity AS DECIMAL(18,4)) AS TaxPrice,a.PlanArriveDate
                       ,a.Sequence,a.OOCode as POCode
                        FROM dbo.ICSOutsourcingOrder a 
                        LEFT JOIN dbo.ICSINVENTORY b ON a.InvCode=b.INVCODE AND a.WorkPoint=b.WorkPoint
-                       WHERE a.OOCode IN (" + keyValue.TrimEnd(',') + ") and a.WorkPoint=" + workPoint.TrimEnd(',') + @"
+                       WHERE a.OOCode IN (" + codes + @") and a.WorkPoint=@WorkPoint
 					   	   ORDER BY CONVERT(int,convert(numeric(4,0),a.Sequence ))";
             }
 
             
-            DataTable dtDetail = DbHelper.ExecuteTable(DbHelper.ConnectionString, CommandType.Text, strPOSql);
+            DataTable dtDetail = DbHelper.ExecuteTable(DbHelper.ConnectionString, CommandType.Text, strPOSql, true, parameters.ToArray());
 
             string instPath = pJson.ShowReport(dtHeader, dtDetail, null, null, null, null);
             string strAddress = GetUrlPath() + "PrintTemp/";

@@ -114,9 +114,10 @@ namespace AlviZo.Web.Areas.SRM.Controllers
  #endregion
 
         /// <summary>
-        /// Has no verb, ajax or anti-forgery attributes, so any request to this route starts an
-        /// import.
+        /// Starts an import on a POST from the page, with its anti-forgery token.
         /// </summary>
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult ImportOrder()
         {
             try{

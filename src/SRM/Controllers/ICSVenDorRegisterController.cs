@@ -717,6 +717,10 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 for (int i = 0; i < hfc.Count; i++)
                 {
                     string fname = Path.GetFileNameWithoutExtension(hfc[i].FileName) + CERTIFICATEITEMCODE + Path.GetExtension(hfc[i].FileName);
+                    if (IsScriptFile(fname))
+                    {
+                        return Error("不允许上传该类型的文件！");
+                    }
                     string path = System.Web.HttpContext.Current.Server.MapPath(@"~/File/VendorFile/" + VenCode + @"/");//存储地址，可自定义
                     if (!Directory.Exists(path))
                     {
@@ -977,6 +981,10 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 string VenWorkCenter = OperatorProvider.Provider.GetCurrent().Location.TrimEnd(',');
                 System.Web.HttpFileCollection hfc = System.Web.HttpContext.Current.Request.Files;
                 string fname = Path.GetFileNameWithoutExtension(hfc[0].FileName) + Path.GetExtension(hfc[0].FileName);
+                if (IsScriptFile(fname))
+                {
+                    return Error("不允许上传该类型的文件！");
+                }
                 string path = System.Web.HttpContext.Current.Server.MapPath(@"~/File/VendorFile/" + VenCode + @"/");//存储地址，可自定义
                 if (!Directory.Exists(path))
                 {

@@ -249,6 +249,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         /// </summary>
         /// <returns></returns>
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult UpLoadFile()
         {
             // Requires the DocNo and WorkPoint form fields and at least one file. If any is
@@ -259,6 +260,10 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             // Only the first file is stored, named after the document number plus its own
             // extension: DocNo "INV01" with "scan.pdf" gives "INV01.pdf".
             string fileName = docNo + System.IO.Path.GetExtension(files[0].FileName);
+            if (IsScriptFile(fileName))
+            {
+                return Error("不允许上传该类型的文件！");
+            }
 
             string baseDir = System.Web.HttpContext.Current.Server.MapPath("~/File/Invoice/");
             string par = System.Web.HttpContext.Current.Server.MapPath("~/File/Invoice/" + docNo);

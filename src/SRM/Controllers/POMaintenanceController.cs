@@ -250,6 +250,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             }
         }
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult UpLoadFileImport(string pocode, string sequence)
         {
             string strUserCode = OperatorProvider.Provider.GetCurrent().UserCode;
@@ -262,6 +263,10 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 for (int i = 0; i < uploadFiles.Count; i++)
                 {
                     string file = System.IO.Path.GetFileNameWithoutExtension(uploadFiles[i].FileName) + pocode + sequence + System.IO.Path.GetExtension(uploadFiles[i].FileName);
+                    if (IsScriptFile(file))
+                    {
+                        return Error("不允许上传该类型的文件！");
+                    }
                     string dir = System.Web.HttpContext.Current.Server.MapPath("~/File/CSFile/" + pocode + "/");
                     string targetPath = System.Web.HttpContext.Current.Server.MapPath("~/File/CSFile/" + pocode + "/" + file);
                     if (!IsWithinFolder(baseDir, dir) || !IsWithinFolder(dir, targetPath))
@@ -309,6 +314,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             return Content(jsonData.ToJson());
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult DeleteFileByCode(string keyValue, string POCode, string Sequence, string Type)
         {
             string ErrorInfo = string.Empty;

@@ -342,6 +342,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         /// <returns></returns>
         [HttpPost]
         [HandlerAjaxOnly]
+        [ValidateAntiForgeryToken]
         public ActionResult SaveRemark(string keyValue, string Type)
         {
             // App.SaveRemark returns null or empty on success and message text on failure. Any

@@ -520,6 +520,10 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
 
                     string filename = Path.GetFileNameWithoutExtension(files[i].FileName) + CERTIFICATEITEMCODE + Path.GetExtension(files[i].FileName);
+                    if (IsScriptFile(filename))
+                    {
+                        return Error("不允许上传该类型的文件！");
+                    }
 
                     string basePath = System.Web.HttpContext.Current.Server.MapPath("~/File/PerFormanceFile/");
                     string filePath = System.Web.HttpContext.Current.Server.MapPath("~/File/PerFormanceFile/" + VENDORCODE + "/");
@@ -540,7 +544,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                     //读取图片字符流  
                     files[i].InputStream.Read(imgByte, 0, length);
                     //文件保存  
-                    System.IO.FileStream impFile = new FileStream(AllAddress, FileMode.OpenOrCreate);
+                    System.IO.FileStream impFile = new FileStream(AllAddress, FileMode.Create);
                     impFile.Write(imgByte, 0, imgByte.Length);
                     impFile.Flush();
                     impFile.Close();

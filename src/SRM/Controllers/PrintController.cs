@@ -65,12 +65,12 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         public ActionResult PrintItemLot(string keyValue, string Parameter)
         {
             var UserCode = OperatorProvider.Provider.GetCurrent().UserCode;
-            var strUserWorkpoint = @OperatorProvider.Provider.GetCurrent().Location.TrimEnd(',');
+            var strUserWorkpoint = @"'" + OperatorProvider.Provider.GetCurrent().Location.TrimEnd(',') + "'";
 
             string strSql = "";
             Parameter = Parameter.Substring(1, Parameter.Length - 3);
             JObject jd = keyValue.ToJObject();
-            List<DbParameter> parameter = new List<DbParameter>();
+            List<SqlParameter> parameter = new List<SqlParameter>();
 
             string productSelect = jd["Sys_LablesID"].ToString();
             List<PrintPara> printParaList = new List<PrintPara>();
@@ -106,7 +106,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 {
                     if (!string.IsNullOrEmpty(arr_Keys[i]))
                     {
-                        strSql = strSql.Replace(arr_Keys[i], arr_Parameter[i]);
+                        strSql = strSql.Replace(arr_Keys[i], ASNManageApp.In(ASNManageApp.Keys(arr_Parameter[i]), "P", parameter));
                     }
 
                 }
@@ -128,7 +128,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             #region 使用SQL 取值赋值
 
             string sql = strSql;
-            DataSet ds = AlviZo.Data.Extensions.DbHelper.GetDataSet(CommandType.Text, sql);
+            DataSet ds = AlviZo.Data.Extensions.DbHelper.GetDataSet(CommandType.Text, sql, parameter.ToArray());
             DataTable dtMaster = null;
             DataTable dtChildren = null;
             DataTable dtAttach = null;
@@ -165,14 +165,16 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
             #region 增加打印任务
             string strInsertPrintTask = "";
+            List<SqlParameter> taskParameters = new List<SqlParameter> { new SqlParameter("@LableCode", LableCode), new SqlParameter("@LableName", LableName), new SqlParameter("@PrintTableID", LableSourceID),
+                new SqlParameter("@PrintTableName", SourceName), new SqlParameter("@PrintKey", Paras), new SqlParameter("@UserCode", UserCode), new SqlParameter("@WorkPoint", strUserWorkpoint.Trim('\'')) };
             for (int i = 0; i < arr_keyValue.Length; i++)
             {
 
                 strInsertPrintTask += @"insert into Sys_LableTask (ID,  LableCode,  LableName,  PrintTableID,  PrintTableName,  PrintKey,  ValueParameters,  PrintDate,  PrintUserCode,  WorkPoint)
-                                values(newid(),'{0}','{1}','{2}','{3}','{4}',{5},getdate(),'{6}',{7})"; //lots数
-                strInsertPrintTask = string.Format(strInsertPrintTask, LableCode, LableName, LableSourceID, SourceName, Paras, arr_keyValue[i].ToString(), UserCode, strUserWorkpoint);
+                                values(newid(),@LableCode,@LableName,@PrintTableID,@PrintTableName,@PrintKey,@Key" + i + @",getdate(),@UserCode,@WorkPoint)"; //lots数
+                taskParameters.Add(new SqlParameter("@Key" + i, arr_keyValue[i].Trim().Trim('\'')));
             }
-            SqlHelper.CmdExecuteNonQueryLi(strInsertPrintTask);
+            SqlHelper.ExecuteNonQuery(strInsertPrintTask, taskParameters.ToArray());
             #endregion
             return Content(data.ToJson());
         }
@@ -189,7 +191,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
             string strSql = "";
             JObject jd = keyValue.ToJObject();
-            List<DbParameter> parameter = new List<DbParameter>();
+            List<SqlParameter> parameter = new List<SqlParameter>();
 
             string productSelect = jd["Sys_LablesID"].ToString();
             List<PrintPara> printParaList = new List<PrintPara>();
@@ -230,7 +232,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 {
                     if (!string.IsNullOrEmpty(arr_Keys[i]))
                     {
-                        strSql = strSql.Replace(arr_Keys[i], strInclude[i]);
+                        strSql = strSql.Replace(arr_Keys[i], ASNManageApp.In(ASNManageApp.Keys(strInclude[i]), "P", parameter));
                     }
 
                 }
@@ -252,7 +254,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             #region 使用SQL 取值赋值
 
             string sql = strSql;
-            DataSet ds = AlviZo.Data.Extensions.DbHelper.GetDataSet(CommandType.Text, sql);
+            DataSet ds = AlviZo.Data.Extensions.DbHelper.GetDataSet(CommandType.Text, sql, parameter.ToArray());
             DataTable dtMaster = null;
             DataTable dtChildren = null;
             DataTable dtAttach = null;
@@ -489,7 +491,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             string strSql = "";
             Parameter = Parameter.Substring(2, Parameter.Length - 3);
             JObject jd = keyValue.ToJObject();
-            List<DbParameter> parameter = new List<DbParameter>();
+            List<SqlParameter> parameter = new List<SqlParameter>();
 
             string productSelect = jd["Sys_LablesID"].ToString();
             List<PrintPara> printParaList = new List<PrintPara>();
@@ -520,7 +522,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 {
                     if (!string.IsNullOrEmpty(arr_Keys[i]))
                     {
-                        strSql = strSql.Replace(arr_Keys[i], strInclude[i]);
+                        strSql = strSql.Replace(arr_Keys[i], ASNManageApp.In(ASNManageApp.Keys(strInclude[i]), "P", parameter));
                     }
 
                 }
@@ -542,7 +544,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             #region 使用SQL 取值赋值
 
             string sql = strSql;
-            DataSet ds = AlviZo.Data.Extensions.DbHelper.GetDataSet(CommandType.Text, sql);
+            DataSet ds = AlviZo.Data.Extensions.DbHelper.GetDataSet(CommandType.Text, sql, parameter.ToArray());
             DataTable dtMaster = null;
             DataTable dtChildren = null;
             DataTable dtAttach = null;
@@ -751,7 +753,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             string strSql = "";
             Parameter = Parameter.Substring(1, Parameter.Length - 3);
             JObject jd = keyValue.ToJObject();
-            List<DbParameter> parameter = new List<DbParameter>();
+            List<SqlParameter> parameter = new List<SqlParameter>();
 
             string productSelect = jd["Sys_LablesID"].ToString();
             List<PrintPara> printParaList = new List<PrintPara>();
@@ -780,7 +782,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 {
                     if (!string.IsNullOrEmpty(arr_Keys[i]))
                     {
-                        strSql = strSql.Replace(arr_Keys[i], arr_Parameter[i]);
+                        strSql = strSql.Replace(arr_Keys[i], ASNManageApp.In(ASNManageApp.Keys(arr_Parameter[i]), "P", parameter));
                     }
 
                 }
@@ -802,7 +804,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             #region 使用SQL 取值赋值
 
             string sql = strSql;
-            DataSet ds = AlviZo.Data.Extensions.DbHelper.GetDataSet(CommandType.Text, sql);
+            DataSet ds = AlviZo.Data.Extensions.DbHelper.GetDataSet(CommandType.Text, sql, parameter.ToArray());
             DataTable dtMaster = null;
             DataTable dtChildren = null;
             DataTable dtAttach = null;
@@ -872,12 +874,12 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         public ActionResult PrintByLot(string keyValue, string Parameter)
         {
             var UserCode = OperatorProvider.Provider.GetCurrent().UserCode;
-            var strUserWorkpoint = @OperatorProvider.Provider.GetCurrent().Location.TrimEnd(',');
+            var strUserWorkpoint = @"'" + OperatorProvider.Provider.GetCurrent().Location.TrimEnd(',') + "'";
 
             string strSql = "";
             Parameter = Parameter.Substring(1, Parameter.Length - 3);
             JObject jd = keyValue.ToJObject();
-            List<DbParameter> parameter = new List<DbParameter>();
+            List<SqlParameter> parameter = new List<SqlParameter>();
 
             string productSelect = jd["Sys_LablesID"].ToString();
             List<PrintPara> printParaList = new List<PrintPara>();
@@ -913,7 +915,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 {
                     if (!string.IsNullOrEmpty(arr_Keys[i]))
                     {
-                        strSql = strSql.Replace(arr_Keys[i], arr_Parameter[i]);
+                        strSql = strSql.Replace(arr_Keys[i], ASNManageApp.In(ASNManageApp.Keys(arr_Parameter[i]), "P", parameter));
                     }
 
                 }
@@ -935,7 +937,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             #region 使用SQL 取值赋值
 
             string sql = strSql;
-            DataSet ds = AlviZo.Data.Extensions.DbHelper.GetDataSet(CommandType.Text, sql);
+            DataSet ds = AlviZo.Data.Extensions.DbHelper.GetDataSet(CommandType.Text, sql, parameter.ToArray());
             DataTable dtMaster = null;
             DataTable dtChildren = null;
             DataTable dtAttach = null;
@@ -972,19 +974,21 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
             #region 增加打印任务
             string strInsertPrintTask = "";
+            List<SqlParameter> taskParameters = new List<SqlParameter> { new SqlParameter("@LableCode", LableCode), new SqlParameter("@LableName", LableName), new SqlParameter("@PrintTableID", LableSourceID),
+                new SqlParameter("@PrintTableName", SourceName), new SqlParameter("@PrintKey", Paras), new SqlParameter("@UserCode", UserCode), new SqlParameter("@WorkPoint", strUserWorkpoint.Trim('\'')) };
             for (int i = 0; i < arr_keyValue.Length; i++)
             {
 
                 strInsertPrintTask += @"insert into Sys_LableTask (ID,  LableCode,  LableName,  PrintTableID,  PrintTableName,  PrintKey,  ValueParameters,  PrintDate,  PrintUserCode,  WorkPoint)
-                                values(newid(),'{0}','{1}','{2}','{3}','{4}',{5},getdate(),'{6}',{7})"; //lots数
+                                values(newid(),@LableCode,@LableName,@PrintTableID,@PrintTableName,@PrintKey,@Key" + i + @",getdate(),@UserCode,@WorkPoint)"; //lots数
                 strInsertPrintTask += @"UPDATE dbo.ICSInventoryLot 
                                 SET PrintTimes=ISNULL(PrintTimes,0)+1,
-                                LastPrintUser='" + UserCode + @"',
+                                LastPrintUser=@UserCode,
                                 LastPrintTime=GETDATE()
-                                WHERE ID = " + arr_keyValue[i].ToString() + " and WorkPoint in ("+strUserWorkpoint+@")";
-                strInsertPrintTask = string.Format(strInsertPrintTask, LableCode, LableName, LableSourceID, SourceName, Paras, arr_keyValue[i].ToString(), UserCode, strUserWorkpoint);
+                                WHERE ID = @Key" + i + " and WorkPoint in (@WorkPoint)";
+                taskParameters.Add(new SqlParameter("@Key" + i, arr_keyValue[i].Trim().Trim('\'')));
             }
-            SqlHelper.CmdExecuteNonQueryLi(strInsertPrintTask);
+            SqlHelper.ExecuteNonQuery(strInsertPrintTask, taskParameters.ToArray());
             #endregion
             return Content(data.ToJson());
         }
@@ -1001,7 +1005,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             string strSql = "";
             Parameter = Parameter.Substring(2, Parameter.Length - 3);
             JObject jd = keyValue.ToJObject();
-            List<DbParameter> parameter = new List<DbParameter>();
+            List<SqlParameter> parameter = new List<SqlParameter>();
 
             string productSelect = jd["Sys_LablesID"].ToString();
             List<PrintPara> printParaList = new List<PrintPara>();
@@ -1037,7 +1041,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 {
                     if (!string.IsNullOrEmpty(arr_Keys[i]))
                     {
-                        strSql = strSql.Replace(arr_Keys[i], arr_Parameter[i]);
+                        strSql = strSql.Replace(arr_Keys[i], ASNManageApp.In(ASNManageApp.Keys(arr_Parameter[i]), "P", parameter));
                     }
 
                 }
@@ -1059,7 +1063,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             #region 使用SQL 取值赋值
 
             string sql = strSql;
-            DataSet ds = AlviZo.Data.Extensions.DbHelper.GetDataSet(CommandType.Text, sql);
+            DataSet ds = AlviZo.Data.Extensions.DbHelper.GetDataSet(CommandType.Text, sql, parameter.ToArray());
             DataTable dtMaster = null;
             DataTable dtChildren = null;
             DataTable dtAttach = null;
@@ -1096,14 +1100,16 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
             #region 增加打印任务
             string strInsertPrintTask = "";
+            List<SqlParameter> taskParameters = new List<SqlParameter> { new SqlParameter("@LableCode", LableCode), new SqlParameter("@LableName", LableName), new SqlParameter("@PrintTableID", LableSourceID),
+                new SqlParameter("@PrintTableName", SourceName), new SqlParameter("@PrintKey", Paras), new SqlParameter("@UserCode", UserCode), new SqlParameter("@WorkPoint", strUserWorkpoint.Trim('\'')) };
             for (int i = 0; i < arr_keyValue.Length; i++)
             {
 
                 strInsertPrintTask += @"insert into Sys_LableTask (ID,  LableCode,  LableName,  PrintTableID,  PrintTableName,  PrintKey,  ValueParameters,  PrintDate,  PrintUserCode,  WorkPoint)
-                                values(newid(),'{0}','{1}','{2}','{3}','{4}',{5},getdate(),'{6}',{7})"; //lots数
-                strInsertPrintTask = string.Format(strInsertPrintTask, LableCode, LableName, LableSourceID, SourceName, Paras, arr_keyValue[i].ToString(), UserCode, strUserWorkpoint);
+                                values(newid(),@LableCode,@LableName,@PrintTableID,@PrintTableName,@PrintKey,@Key" + i + @",getdate(),@UserCode,@WorkPoint)"; //lots数
+                taskParameters.Add(new SqlParameter("@Key" + i, arr_keyValue[i].Trim().Trim('\'')));
             }
-            SqlHelper.CmdExecuteNonQueryLi(strInsertPrintTask);
+            SqlHelper.ExecuteNonQuery(strInsertPrintTask, taskParameters.ToArray());
             #endregion
             return Content(data.ToJson());
         }

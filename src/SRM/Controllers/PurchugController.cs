@@ -23,6 +23,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             return View();
         }
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult SubmitPURCHUGCODE(string keyValue)
         {
             try

@@ -239,9 +239,13 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 for (int i = 0; i < files.Count; i++)
                 {
                     fileNameList = Path.GetFileNameWithoutExtension(files[i].FileName) + Path.GetExtension(files[i].FileName);//文件原本的名字。不包含路径
+                    if (IsScriptFile(fileNameList))
+                    {
+                        return Error("不允许上传该类型的文件！");
+                    }
                     //得到保存的文件夹
                     string folder = System.Web.HttpContext.Current.Server.MapPath("~/File/VendorFile/" + userCode + "/" + QuotationNo);
-                    string baseFolder = System.Web.HttpContext.Current.Server.MapPath("~/File/VendorFile/");
+                    string baseFolder = System.Web.HttpContext.Current.Server.MapPath("~/File/VendorFile/" + userCode + "/");
                     if (!IsInFolder(folder + "\\", baseFolder))
                     {
                         return Error("文件路径无效！");
@@ -442,7 +446,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
                     if (fileEx != ".xls" && fileEx != ".xlsx")
                     {
-                        sErrorInfo = "只可以选择Excel(.xls .xlsx)文件";
+                        throw new Exception("只可以选择Excel(.xls .xlsx)文件");
                     }
                     string newFileName = DateTime.Now.ToString("yyyyMMddhhmmss") + Guid.NewGuid().ToString() + fileEx;
                     string filePathName = System.Web.HttpContext.Current.Server.MapPath("~/File/UPLoadFile/" + newFileName);

@@ -95,6 +95,10 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 for (int i = 0; i < files.Count; i++)
                 {
                     fileNameList = Path.GetFileNameWithoutExtension(files[i].FileName) + Path.GetExtension(files[i].FileName);
+                    if (IsScriptFile(fileNameList))
+                    {
+                        return Error("不允许上传该类型的文件！");
+                    }
                     //文件原本的名字。不包含路径
                     //得到保存的文件夹                    
                     string folder = System.Web.HttpContext.Current.Server.MapPath("~/File/SORRFQFile/" + RFQNO + "/");

@@ -102,6 +102,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         }
 
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult UpdatePrice(string json)
         {
             return Content(app.SaveSCprice(json));
@@ -161,11 +163,15 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         }
 
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Reject(string json)
         {
             return Content(app.RejectCS(json));
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult CreateBJ(string json)
         {
             return Content(app.CreateBJ(json));

@@ -61,18 +61,24 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
         #endregion
         /// <summary>
-        /// The app's reply string goes back unchanged; no verb attribute is set, so any HTTP method
-        /// reaches Publish, Close and DELETE.
+        /// The app's reply string goes back unchanged; Publish, Close and DELETE take only a POST
+        /// from the page, with its anti-forgery token.
         /// </summary>
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Publish(string json)
         {
             return Content(app.Publish(json));
         }
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Close(string json)
         {
             return Content(app.Close(json));
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult DELETE(string json)
         {
             return Content(app.delete(json));

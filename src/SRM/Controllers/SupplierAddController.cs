@@ -64,6 +64,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             return Content(jsonData.ToJson());
         }
 
+         [HttpPost]
+         [ValidateAntiForgeryToken]
          public ActionResult Delete(string keyValue)
         {
            string msg= app.DeleteSupTab(keyValue);
