@@ -423,6 +423,7 @@ namespace AlviZo.Tests
             JToken page2 = admin.Get("/ALLARIX/BicDoc_Publish/GetBidDocBDInfoByBidCode", D("queryJson", new JObject { { "BidCode", d.Code } }, "WorkPoint", "1001", "rows", 1, "page", 2));
             Assert.Equal(2, (int)page2["records"]);
             Assert.Equal(d.Items.Max(), (string)page2["rows"].Single()["InvCode"]);
+            Assert.Equal("只可以选择Excel(.xls .xlsx)文件", (string)admin.Upload("/ALLARIX/BicDoc_Publish/UploadFile", D("ID", d.ID, "BidCode", d.Code, "WorkPoint", "1001"), F("lines.txt", "x"))["success"]);
             var v = Vend(d.Vendors[0], "/ALLARIX/BicDoc_Seller/ICSBiddingAdd_Seller");
             Assert.Single(v.Get("/ALLARIX/BicDoc_Seller/GetCGFile", D("BidCode", d.Code, "WorkPoint", "1001"))["ICSBidDocInfoSum"]);
         }
