@@ -63,8 +63,8 @@ namespace AlviZo.Web
                 }
             }
             // The directory is created here, before any data is added, so CallPrint can write its
-            // file without checking the directory again.
-            if (!Directory.Exists(strReportTempDirectory))
+            // file without checking the directory again. An empty path is the current folder.
+            if (strReportTempDirectory != "" && !Directory.Exists(strReportTempDirectory))
             {
                 Directory.CreateDirectory(strReportTempDirectory);
             }
