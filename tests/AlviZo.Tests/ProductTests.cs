@@ -179,6 +179,7 @@ namespace AlviZo.Tests
             var refused = site.Post("/ProductManage/OrderManage/ConfirmOrders", Form("keyValue", order));
             Assert.Equal("error", (string)refused["state"]);
             Assert.Contains("没有客户", (string)refused["message"]);
+            Assert.Equal(false, (bool)Site.Sql("SELECT IsConfirm FROM ICSProductPreSell WHERE F_Id = @id", new SqlParameter("@id", order))); // U8 refused: not confirmed
         }
 
         [Fact]

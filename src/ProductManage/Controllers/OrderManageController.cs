@@ -100,7 +100,6 @@ namespace AlviZo.Web.Areas.ProductManage.Controllers
                 }
             }
 
-            presellApp.UpdateForm(pre, products, keyValue);
 
 
             //传销售订单到U8
@@ -160,6 +159,7 @@ namespace AlviZo.Web.Areas.ProductManage.Controllers
             {
                 throw new Exception(result.MESSAGE);
             }
+            presellApp.UpdateForm(pre, products, keyValue);
 
 
 
@@ -203,7 +203,6 @@ namespace AlviZo.Web.Areas.ProductManage.Controllers
                 }
             }
 
-            presellApp.UpdateFormC(pre, products);
 
 
 
@@ -264,6 +263,7 @@ namespace AlviZo.Web.Areas.ProductManage.Controllers
             {
                 throw new Exception(result.MESSAGE);
             }
+            presellApp.UpdateFormC(pre, products);
             return Success("Pre sale order cancel confirmed successfully.");
         }
 
