@@ -146,7 +146,7 @@ namespace AlviZo.Tests
             site.Post("/SRM/ASNAdd/SaveItemCode", D("queryJson", LotJson(lots), "STNO", stno, "WorkPoint", "\"1001\""));
             Assert.Equal("操作成功！", (string)site.Post("/SRM/ASNAdd/DeleteSTNO", D("keyValue", stno, "WorkPoint", "1001", "DeleteFlag", "2", "EATTRIBUTE1", "取消"))["message"]);
             Assert.Equal("9", Status(stno));
-            site.Post("/SRM/ASNAdd/DeleteSTNO", D("keyValue", stno, "WorkPoint", "1001", "DeleteFlag", "1", "EATTRIBUTE1", ""));
+            Assert.Equal("送货单" + stno + "已确认，不能删除！", (string)site.Post("/SRM/ASNAdd/DeleteSTNO", D("keyValue", stno, "WorkPoint", "1001", "DeleteFlag", "1", "EATTRIBUTE1", ""))["message"]);
             Assert.Equal("9", Status(stno)); // a cancelled ASN is not deleted
             var moved = site.Post("/SRM/ASNAdd/SaveItemCode", D("queryJson", LotJson(lots), "STNO", Site.Unique("ASNV"), "WorkPoint", "\"1001\""));
             Assert.Equal("success", (string)moved["state"]); // a cancelled ASN's lots go on another
@@ -239,6 +239,7 @@ namespace AlviZo.Tests
             var printed = admin.Post("/SRM/ASNManageAdmin/PrintItemLot", D("keyValue", "['" + stno + "']"));
             string url = Encoding.UTF8.GetString(Convert.FromBase64String((string)printed["printData"]));
             Assert.Matches("^http://127.0.0.1:8080/SRM/ASNManageAdmin/PrintTemp/PrintTemp[0-9]+\\.txt$", url);
+            Assert.StartsWith("http://", (string)admin.Get(url.Substring(Site.BaseUrl.Length))["CookieUrl"]["ServerUrl"]);
             Assert.False((bool)printed["isInstallPrintControl"]);
             admin.Post("/SRM/ASNManageAdmin/PrintItemLot", D("keyValue", "['" + stno + "',]"));
             Assert.Equal(2, Convert.ToInt32(Site.Sql("SELECT ADDITION1 FROM ICSASN WHERE STNO = @S", new SqlParameter("@S", stno))));
@@ -287,6 +288,8 @@ namespace AlviZo.Tests
             site.Post("/SRM/ASNAdd/SaveItemCode", D("queryJson", LotJson(lots), "STNO", stno, "WorkPoint", "\"1001\""));
             string id = (string)Rows(site.Get("/SRM/CartonNoAdd/GetSubGridJson", D("CartonNo", carton)))[0]["ID"];
             Assert.Equal("批次已在送货单中，不能移出！", (string)site.Post("/SRM/CartonNoAdd/DeleteItemLot", D("keyValue", new JArray(id).ToString()))["message"]);
+            Assert.Equal("箱号" + carton + "已在送货单中，不能删除！", (string)site.Post("/SRM/CartonNoAdd/DeleteCartonNos", D("keyValue", carton, "DeleteFlag", "1", "WorkPoint", "1001"))["message"]);
+            Assert.Equal("箱号" + carton + "已在送货单中，不能删除！", (string)site.Post("/SRM/CartonNoAdd/DeleteCartonNo", D("keyValue", carton, "Work", "1001", "DeleteFlag", "1"))["message"]);
             site.Post("/SRM/ASNAdd/DeleteSTNO", D("keyValue", stno, "WorkPoint", "1001", "DeleteFlag", "2", "EATTRIBUTE1", "取消"));
             Assert.Equal("删除成功！", (string)site.Post("/SRM/CartonNoAdd/DeleteItemLot", D("keyValue", new JArray(id).ToString()))["message"]); // a voided ASN frees its cartons
             Assert.Equal("success", (string)site.Post("/SRM/CartonNoAdd/SaveItemCode", D("queryJson", LotJson(lots.Take(1)), "CartonNo", carton, "WorkPoint", "1001"))["state"]);

@@ -164,6 +164,7 @@ namespace AlviZo.Tests
             Assert.Contains(p + "1", data);
             Assert.Contains(p + "2", data);
             Assert.NotEqual("", (string)print["ReportFileValue"]);
+            Assert.StartsWith("http://", (string)print["CookieUrl"]["ServerUrl"]);
 
             string cookie = Guid.NewGuid().ToString();
             Assert.Equal("NOT", s.GetText(B + "IsCheckInstall?checkInstall=" + cookie));
@@ -249,8 +250,8 @@ namespace AlviZo.Tests
             string gid = (string)group["ID"];
             var lines = Get(s, "GetICSBadCodeGroupdetil", "ID", gid);
             Assert.Equal(2, (int)lines["records"]);
-            Ok((JObject)Get(s, "DeleteBCItem", "ID", (string)Rows(lines)[0]["ID"]));
-            Fails((JObject)Get(s, "DeleteBCItem", "ID", "none"), "没有找到要删除的数据！");
+            Ok(Post(s, "DeleteBCItem", "ID", (string)Rows(lines)[0]["ID"]));
+            Fails(Post(s, "DeleteBCItem", "ID", "none"), "没有找到要删除的数据！");
             Ok(Post(s, "DeleteICSBadCodeGroup", "keyValue", A(gid)));
             Assert.Equal(0, (int)Get(s, "GetICSBadCodeGroupdetil", "ID", gid)["records"]);
             Assert.Equal(0, (int)Get(s, "GetICSBadCodeGroup", "queryJson", J("BCGCode", p))["records"]);
@@ -398,6 +399,8 @@ namespace AlviZo.Tests
             var t = Rows(Get(s, "GetLabelTXT", "ID", id)).Single();
             Assert.Equal("lot_" + p + "B.fr3", (string)t["FileAddress"]);
             Assert.Equal(p, (string)t["SourceName"]);
+            s.PostFile(B + "UpLoadLabelFile", D(new[] { "ID", id, "LableName", p + "B" }), "lot.fr3", Encoding.UTF8.GetBytes("<R/>"));
+            Assert.Equal("<R/>", s.GetText("/File/LablesFile/lot_" + p + "B.fr3")); // a shorter file replaces the whole file
             Fails(Post(s, "DeleteLableDataSource", "keyValue", A(source)), "数据源已被标签模板使用，不能删除！");
             Ok(Post(s, "DeleteICSLabelTemplate", "keyValue", A(id)));
             Assert.Empty(Rows(Get(s, "GetLabelTXT", "ID", id)));
@@ -411,6 +414,8 @@ namespace AlviZo.Tests
             var r = JObject.Parse(s.PostFile(B + "UpLoadFileTxT", D(new[] { "LotNo", lot }), name, Encoding.UTF8.GetBytes("检验报告")));
             Ok(r, "上传成功！");
             Assert.Equal(name, (string)Sql("SELECT FileName FROM ICSInventoryLotFile WHERE LotNo = @L", "@L", lot));
+            s.PostFile(B + "UpLoadFileTxT", D(new[] { "LotNo", lot }), name, Encoding.UTF8.GetBytes("r2"));
+            Assert.Equal("r2", s.GetText("/File/UPLoadFile/" + name));
             Assert.Equal("上传失败", (string)JObject.Parse(s.PostFile(B + "UpLoadFileTxT", D(new[] { "LotNo", "" }), name, new byte[1]))["message"]);
             Assert.Equal("不允许上传该类型的文件！", (string)JObject.Parse(s.PostFile(B + "UpLoadFileTxT", D(new[] { "LotNo", lot }), "report.aspx", new byte[1]))["message"]);
         }
@@ -505,8 +510,11 @@ namespace AlviZo.Tests
             Assert.Equal(p, (string)Rows(Get(s, "GetICSInventoryInspectionList2", "BID", head)).Single()["InvCode"]);
             Assert.Equal(1, (int)Get(s, "GetINv", "invcode", p)["records"]);
             Assert.NotNull(Row(Get(s, "GetGroupCode"), "GroupCode", p));
-            Ok((JObject)Get(s, "DeleteItem", "ID", l1));
-            Ok((JObject)Get(s, "DeleteINvItem", "ID", l2));
+            s.GetText(B + "DeleteItem", D(new[] { "ID", l1 })); // a link or image deletes nothing
+            s.PostContent(B + "DeleteINvItem", new System.Net.Http.FormUrlEncodedContent(D(new[] { "ID", l2 }))); // nor a post without the page's token
+            Assert.Equal(3, (int)Get(s, "ICSInventoryInspectionList", "ID", head)["records"]);
+            Ok(Post(s, "DeleteItem", "ID", l1));
+            Ok(Post(s, "DeleteINvItem", "ID", l2));
             Assert.Equal(1, (int)Get(s, "ICSInventoryInspectionList", "ID", head)["records"]);
             Ok(Post(s, "DeleteICSInventoryInspectionGroup", "keyValue", A(head)));
             Assert.Equal(0, (int)Get(s, "ICSInventoryInspectionList", "ID", head)["records"]);
@@ -528,7 +536,7 @@ namespace AlviZo.Tests
             var lines = Get(s, "ICSInspectionList", "GroupCode", p);
             Assert.Equal(2, (int)lines["records"]);
             Assert.Equal("10.5", (string)Row(lines, "ListCode", "L1")["SetValueMax"]);
-            Ok((JObject)Get(s, "DeleteList", "ID", (string)Row(lines, "ListCode", "L2")["ID"]));
+            Ok(Post(s, "DeleteList", "ID", (string)Row(lines, "ListCode", "L2")["ID"]));
             Ok(Post(s, "DeleteICSInspectionGroup", "keyValue", A(p)));
             Assert.Equal(0, (int)Get(s, "ICSInspectionList", "GroupCode", p)["records"]);
         }

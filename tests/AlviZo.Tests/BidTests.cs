@@ -182,9 +182,12 @@ namespace AlviZo.Tests
             var r = admin.Upload(P + "UpLoadFileImport", D("BidCode", d.Code, "ID", d.ID), F("spec.pdf", "spec"), F("drawing.dwg", "drawing"));
             Assert.Equal("上传成功！", (string)r["message"]);
             Assert.Equal("spec.pdf;drawing.dwg;", (string)admin.Get(P + "GetFormDetail", D("ID", d.ID, "WorkPoint", "1001"))["FileName"]);
+            admin.Upload(P + "UpLoadFileImport", D("BidCode", d.Code, "ID", d.ID), F("spec.pdf", "s"));
+            Assert.Equal("s", admin.GetText("/File/ZTBFile/" + d.Code + "/spec.pdf")); // a shorter file replaces the whole file
             Assert.Equal("上传失败", (string)admin.Upload(P + "UpLoadFileImport", D("BidCode", "../..", "ID", d.ID), F("x.pdf", "x"))["message"]);
             Assert.Equal("不允许上传该类型的文件！", (string)admin.Upload(P + "UpLoadFileImport", D("BidCode", d.Code, "ID", d.ID), F("spec.aspx", "x"))["message"]);
             Assert.Equal("不允许上传该类型的文件！", (string)admin.Upload("/ALLARIX/BicDoc_Publish/UpLoadFileImport", D("BidCode", d.Code, "ID", d.ID), F("spec.aspx", "x"))["message"]);
+            Assert.Equal("上传成功！", (string)admin.Upload("/ALLARIX/BicDoc_Publish/UpLoadFileImport", D("BidCode", d.Code, "ID", d.ID), F("spec2.pdf", "x"))["message"]);
         }
 
         [Fact]
@@ -266,6 +269,10 @@ namespace AlviZo.Tests
             Assert.Equal("不允许上传该类型的文件！", (string)v.Upload("/ALLARIX/BicDoc_Seller/UpLoadFileImport", D("BidCode", d.Code, "ID", ""), F("offer.aspx", "x"))["message"]);
             Assert.Equal("供应商V_offer.pdf;", (string)Rows(v, S + "GetVenDorFile", "BidCode", d.Code, "WorkPoint", "1001")[0]["FileName"]);
             Assert.Single(Rows(admin, S + "GetVenDorFileTB", "BidCode", d.Code, "WorkPoint", "1001"));
+            Site.Sql("UPDATE sys_SRM_User SET F_RealName = N'张三' WHERE F_Account = @c", new SqlParameter("@c", d.Vendors[1]));
+            var shortName = Vend(d.Vendors[1], S + "ICSBidding_Seller");
+            Assert.Equal("上传成功！", (string)shortName.Upload(S + "UpLoadFileImport", D("BidCode", d.Code, "ID", ""), F("offer.pdf", "x"))["message"]);
+            Assert.Equal("上传成功！", (string)shortName.Upload("/ALLARIX/BicDoc_Seller/UpLoadFileImport", D("BidCode", d.Code, "ID", ""), F("offer.pdf", "x"))["message"]);
         }
 
         [Fact]

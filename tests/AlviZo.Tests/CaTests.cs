@@ -223,6 +223,7 @@ namespace AlviZo.Tests
             var printed = vendor.Post("/SRM/CAManage/PrintItemLot", D("keyValue", "," + doc1 + "," + doc2 + ",", "WorkPoint", "1001"));
             string url = Encoding.UTF8.GetString(Convert.FromBase64String((string)printed["tofir"]));
             Assert.Matches("^http://127.0.0.1:8080/SRM/CAManage/PrintTemp/PrintTemp[0-9]+\\.txt$", url);
+            Assert.StartsWith("http://", (string)vendor.Get(url.Substring(Site.BaseUrl.Length))["CookieUrl"]["ServerUrl"]);
             Assert.False((bool)printed["bIsInstallPrintControl"]);
             var admin = Site.LogIn();
             admin.Page("/SRM/CAManageAdmin/Index");
@@ -232,6 +233,7 @@ namespace AlviZo.Tests
             Assert.Contains(doc2, file);
             Assert.Contains(po2, file);
             Assert.Contains("28.25", file); // the receipt amount of line 1 joined from U8
+            Assert.StartsWith("http://", (string)JObject.Parse(file)["CookieUrl"]["ServerUrl"]);
             string cookie = Guid.NewGuid().ToString();
             Assert.Equal("NOT", vendor.GetText("/SRM/CAManage/IsCheckInstall", D("checkInstall", cookie)));
             vendor.GetText("/SRM/CAManage/IsCheckInstall", D("cookie", cookie));

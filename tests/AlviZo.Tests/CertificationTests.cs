@@ -118,6 +118,8 @@ namespace AlviZo.Tests
             Assert.Contains("上传成功！", site.PostFile(U + "UpLoadFileImport", Q("ID", item), "iso.pdf", Encoding.UTF8.GetBytes("pdf")));
             Assert.Contains("不允许上传该类型的文件！", site.PostFile(U + "UpLoadFileImport", Q("ID", item), "iso.aspx", Encoding.UTF8.GetBytes("pdf")));
             Assert.Equal("iso.pdf;", (string)site.Get(U + "GetCertifiCateTpyeDetail", Q("ItemID", item))["CERTIFICATETYPENFileName"]);
+            site.PostFile(U + "UpLoadFileImport", Q("ID", item), "iso.pdf", Encoding.UTF8.GetBytes("p")); // a shorter file replaces the whole file
+            Assert.Equal("p", File.ReadAllText(((string)Site.Sql("SELECT FILEPATH FROM ICSCERTIFICATEITEMDETAIL WHERE ID = @ID", new SqlParameter("@ID", item))).TrimEnd(';')));
             Assert.Equal(1, (int)Grid(site, "GetGridJson", Json("VENDORCODE", ven))["rows"][0]["FINISHCOUNT"]);
             Assert.Equal("ISO-1", (string)Grid(site, "GetICSCertifiiCateItemDetailSearch", Json("VENDORCODE", ven, "STATUS", "已完成"))["rows"].Single()["CERTIFICATENO"]);
             Assert.Equal(2, (int)Grid(site, "GetICSCertifiiCateItemDetail", Json("VENDORCODE", ven, "CERTIFICATETPYECODE", type))["records"]);
@@ -135,6 +137,8 @@ namespace AlviZo.Tests
             var details = Grid(site, "GetICSCertifiiCateItemDetailSearchZL", Json("VENDORCODE", ven));
             Assert.Equal(2, (int)details["records"]);
             Assert.Contains("上传成功！", site.PostFile(U + "UpLoadFileImportXM", Q("ID", (string)details["rows"][0]["ID"], "WorkPoint", "1001"), "zl.pdf", Encoding.UTF8.GetBytes("pdf")));
+            site.PostFile(U + "UpLoadFileImportXM", Q("ID", (string)details["rows"][0]["ID"], "WorkPoint", "1001"), "zl.pdf", Encoding.UTF8.GetBytes("z"));
+            Assert.Equal("z", site.GetText("/File/VendorFile/1001/zl.pdf"));
             Assert.Contains("上传失败", site.PostFile(U + "UpLoadFileImportXM", Q("ID", "", "WorkPoint", "1001"), "zl.pdf", Encoding.UTF8.GetBytes("pdf")));
             Assert.Equal("删除成功！", (string)site.Post(U + "DeleteCertiFicateiteRZ", Q("keyValue", List(type), "VENDORCODE", ven))["message"]);
             Assert.Equal(0, (int)Grid(site, "GetGridJsonICSCERTIFICATE2", Json("VENDORCODE", ven))["records"]);
@@ -170,6 +174,8 @@ namespace AlviZo.Tests
             Assert.Equal("True", (string)vendor["bVenCargo"]);
             Assert.Equal("临时供应商甲", (string)Grid(site, "GetVendorTempByYL", Json("TEMPVENDORCODE", no))["rows"].Single()["cVenName"]);
             Assert.Contains("上传成功！", site.PostFile(U + "UpLoadFileImportBYPRVendor", Q("TEMPVENDORCODELS", no, "WorkPoint", "1001"), "agreement.pdf", Encoding.UTF8.GetBytes("pdf")));
+            site.PostFile(U + "UpLoadFileImportBYPRVendor", Q("TEMPVENDORCODELS", no, "WorkPoint", "1001"), "agreement.pdf", Encoding.UTF8.GetBytes("a"));
+            Assert.Equal("a", site.GetText("/File/VendorFile/" + no + "/agreement.pdf"));
             Assert.Equal("agreement.pdf;", (string)Grid(site, "GetVendorTemp", Json("TEMPVENDORCODE", no))["rows"].Single()["FILENAME"]);
             Assert.Equal("临时编码和供应商名称不能为空！", (string)site.Post(U + "SubmitVendor", Q("keyValue", Json("TEMPVENDORCODE", no)))["message"]);
         }

@@ -189,7 +189,9 @@ namespace AlviZo.Tests
         {
             string url = Encoding.UTF8.GetString(Convert.FromBase64String((string)answer[key]));
             Assert.Contains("/PrintTemp/PrintTemp", url);
-            return JObject.Parse(site.GetText(url));
+            JObject file = JObject.Parse(site.GetText(url));
+            Assert.StartsWith("http://", (string)file["CookieUrl"]["ServerUrl"]); // the control calls back to IsCheckInstall
+            return file;
         }
 
         [Fact]
@@ -286,6 +288,10 @@ namespace AlviZo.Tests
                 var r = site.Post(ctl + "CreateItemLot/PrintItemLot", new Dictionary<string, string> { { "keyValue", ids }, { "WorkPoint", "\"1001\"" }, { "Type", "1" } });
                 Assert.Contains("<LocationCode>HERE</LocationCode>", (string)PrintFile(site, r, ctl.Contains("KBS") ? "PrintData" : "strPrintData")["PrintData"][0]);
             }
+            // the same order code and line at another work point is not joined
+            Site.Sql("INSERT INTO ICSPurchaseOrder (ID, POCode, Sequence, VenCode, InvCode, Quantity, WorkPoint) SELECT NEWID(), POCode, Sequence, 'VX', InvCode, Quantity, 'WPX' FROM ICSPurchaseOrder WHERE POCode = @C", new SqlParameter("@C", po));
+            var dh = site.Post("/SRM/DHCreateItemLot/PrintItemLot", new Dictionary<string, string> { { "keyValue", ids }, { "WorkPoint", "\"1001\"" }, { "Type", "1" } });
+            Assert.DoesNotContain("VX_", (string)PrintFile(site, dh, "strData")["PrintData"][0]);
             // a work point whose code has letters prints its own orders
             string account = Site.Unique("U"), wpaPo = Order(Site.Unique("INV"), false, 5);
             Site.Sql("INSERT INTO sys_SRM_User (F_Id, F_Account, F_RealName, F_Location, F_UserPassword, F_UserSecretkey, F_RoleId, F_EnabledMark) SELECT @A, @A, F_RealName, 'WPA', F_UserPassword, F_UserSecretkey, F_RoleId, 1 FROM sys_SRM_User WHERE F_Account = 'admin'", new SqlParameter("@A", account));
@@ -307,7 +313,8 @@ namespace AlviZo.Tests
             Assert.Equal("NOT", site.GetText("/SRM/DXCreateItemLot/IsCheckInstall?checkInstall=" + cookie));
             site.GetText("/SRM/DXCreateItemLot/IsCheckInstall?cookie=" + cookie);
             Assert.Equal("PrintControlInstall", site.GetText("/SRM/DXCreateItemLot/IsCheckInstall?checkInstall=" + cookie));
-            Assert.Equal("PrintControlInstall", site.GetText("/ALLARIX/CreateItemLot/IsCheckInstall?checkInstall=" + cookie));
+            foreach (string ctl in new[] { "/ALLARIX/CreateItemLot/", "/SRM/CreateItemLot/", "/KBSSRM/CreateItemLot/", "/SRM/DHCreateItemLot/" })
+                Assert.Equal("PrintControlInstall", site.GetText(ctl + "IsCheckInstall?checkInstall=" + cookie));
         }
     }
 }

@@ -154,6 +154,8 @@ namespace AlviZo.Tests
             Assert.Equal(2, (int)lines["records"]);
             site.Post(U + "DeleteICSPERFCHECKRESULT", D("keyValue", J(new[] { (string)lines["rows"][0]["ID"] })));
             Assert.Single(Lines(site, code));
+            site.GetText(U + "PERFDELETE", D("json", J(new[] { code }))); // a link deletes nothing
+            Assert.Single(Lines(site, code));
             Assert.Equal("删除成功！", (string)site.Post(U + "PERFDELETE", D("json", J(new[] { code })))["message"]);
             Assert.Empty(Lines(site, code));
         }
@@ -176,6 +178,8 @@ namespace AlviZo.Tests
             Assert.All(Lines(admin, code), l => Assert.Equal("35|提交", (decimal)l["SELFSCORE"] + "|" + l["SELFSTATUS"]));
             var up = JObject.Parse(vendor.PostFile(U + "UpLoadFileImport", new Dictionary<string, string> { { "VENDORCODE", "V001" }, { "CERTIFICATEITEMCODE", items[0] } }, "cert.pdf", new byte[] { 1, 2, 3 }));
             Assert.Equal("上传成功！", (string)up["message"]);
+            vendor.PostFile(U + "UpLoadFileImport", new Dictionary<string, string> { { "VENDORCODE", "V001" }, { "CERTIFICATEITEMCODE", items[0] } }, "cert.pdf", new byte[] { 120 });
+            Assert.Equal("x", vendor.GetText("/File/PerFormanceFile/V001/cert" + items[0] + ".pdf")); // a shorter file replaces the whole file
             up = JObject.Parse(vendor.PostFile(U + "UpLoadFileImport", new Dictionary<string, string> { { "VENDORCODE", "V001" }, { "CERTIFICATEITEMCODE", items[0] } }, "cert.aspx", new byte[] { 1 }));
             Assert.Equal("不允许上传该类型的文件！", (string)up["message"]);
         }

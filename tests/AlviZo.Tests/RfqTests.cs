@@ -272,6 +272,7 @@ namespace AlviZo.Tests
             Assert.Equal("新建", (string)sheet["STATUS"]);
             Assert.Contains("未送签", (string)admin.Post("/SRM/Comparison/AuditCompareCode", D("COMPARECODE", code, "VENDORCODE", v1))["message"]);
             Assert.Equal("送签成功！", (string)admin.Post("/SRM/Comparison/UpdateCompareCode", D("keyValue", new JArray(code).ToString(), "DeleteFlag", ""))["message"]);
+            Assert.Contains("不能送签", (string)admin.Post("/SRM/Comparison/UpdateCompareCode", D("keyValue", new JArray(code).ToString(), "DeleteFlag", ""))["message"]);
             Assert.Contains("不能删除", (string)admin.Post("/SRM/Comparison/DeleteCOMPARECODE", D("keyValue", new JArray(code).ToString()))["message"]);
             Assert.Equal("审核成功！", (string)admin.Post("/SRM/Comparison/AuditCompareCode", D("COMPARECODE", code, "VENDORCODE", v1))["message"]);
             Assert.Equal("已审核", (string)admin.Get("/SRM/Comparison/GetSelectPrice", D("COMPARECODE", code))["rows"].Single()["STATUS"]);
@@ -396,6 +397,7 @@ namespace AlviZo.Tests
             var inv = admin.Get("/SRM/TakeEffectPrice/GetInvNameType", D("InvCode", item));
             Assert.Equal("Y1", (string)inv["YiCode"]);
             Assert.Equal("原材料", (string)inv["InvType"]);
+            Assert.Equal("", (string)admin.Get("/SRM/TakeEffectPrice/GetInvNameType", D("InvCode", ""))["InvName"]); // the blank choice
             Assert.Equal("供应商" + v, (string)admin.Get("/SRM/TakeEffectPrice/GetVenName", D("VenCode", v))["VenName"]);
         }
 

@@ -435,8 +435,8 @@ namespace AlviZo.Web.Areas.ALLARIX.Controllers
 
         private static bool IsInsideFolder(string folder, string path)
         {
-            string root = Path.GetFullPath(folder).TrimEnd('\\', '/') + "\\";
-            string full = Path.GetFullPath(path).TrimEnd('\\', '/') + "\\";
+            string root = Path.GetFullPath(folder).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
+            string full = Path.GetFullPath(path).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
             return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }
         #endregion

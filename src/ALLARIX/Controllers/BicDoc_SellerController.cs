@@ -147,7 +147,7 @@ namespace AlviZo.Web.Areas.ALLARIX.Controllers
             for (int count = 0; count < files.Count; count = count + 1)
             {
                 
-                string fileName = User1.Substring(0, 4) +"_"+  Path.GetFileNameWithoutExtension(files[count].FileName) + Path.GetExtension(files[count].FileName);
+                string fileName = User1.Substring(0, Math.Min(4, User1.Length)) +"_"+  Path.GetFileNameWithoutExtension(files[count].FileName) + Path.GetExtension(files[count].FileName);
                 if (IsScriptFile(fileName))
                 {
                     return Error("不允许上传该类型的文件！");
@@ -193,8 +193,8 @@ namespace AlviZo.Web.Areas.ALLARIX.Controllers
 
         private static bool IsInsideFolder(string folder, string path)
         {
-            string root = Path.GetFullPath(folder).TrimEnd('\\', '/') + "\\";
-            string full = Path.GetFullPath(path).TrimEnd('\\', '/') + "\\";
+            string root = Path.GetFullPath(folder).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
+            string full = Path.GetFullPath(path).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
             return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }
 

@@ -230,10 +230,18 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             if (DeleteFlag == "1")
             {
                 string str = App.DeleteSTNO(keyValue, WorkPoint,EATTRIBUTE1);
+                if (!string.IsNullOrEmpty(str))
+                {
+                    return Error(str);
+                }
             }
             if (DeleteFlag == "2")
             {
                 string str = App.UpdateSTNO(keyValue, WorkPoint, EATTRIBUTE1);
+                if (!string.IsNullOrEmpty(str))
+                {
+                    return Error(str);
+                }
             }
             return Success("操作成功！");
         }
@@ -243,6 +251,10 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         public ActionResult DeleteSTNOBYX(string keyValue, string DeleteFlag, string WorkPoint, string EATTRIBUTE1)
         {
             string str=   App.DeleteSTNO(keyValue, WorkPoint,EATTRIBUTE1);
+            if (!string.IsNullOrEmpty(str))
+            {
+                return Error(str);
+            }
             return Success("操作成功！");
         }
 

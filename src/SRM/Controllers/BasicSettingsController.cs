@@ -883,7 +883,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         }
 
         //删除报废代码明细
-        [HttpGet]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult DeleteBCItem(string ID)
         {
             try
@@ -2052,7 +2053,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         }
 
         //删除商品检验设定明细
-        [HttpGet]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult DeleteItem(string ID)
         {
             try
@@ -2066,7 +2068,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             }
         }
 
-        [HttpGet]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult DeleteINvItem(string ID)
         {
             try
@@ -2196,7 +2199,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         #region 提交数据
 
         //删除检验设定中的信息
-        [HttpGet]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult DeleteList(string ID)
         {
             try

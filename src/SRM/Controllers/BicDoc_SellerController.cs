@@ -155,7 +155,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             HttpFileCollection files = System.Web.HttpContext.Current.Request.Files;
             for (int i = 0; i < files.Count; i++)
             {
-                string linshiName = uname.Substring(0,4)+"_" + Path.GetFileNameWithoutExtension(files[i].FileName)+ Path.GetExtension(files[i].FileName);
+                string linshiName = uname.Substring(0, Math.Min(4, uname.Length))+"_" + Path.GetFileNameWithoutExtension(files[i].FileName)+ Path.GetExtension(files[i].FileName);
                 if (IsScriptFile(linshiName))
                 {
                     return Error("不允许上传该类型的文件！");

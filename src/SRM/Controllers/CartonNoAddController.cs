@@ -173,6 +173,10 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             if (DeleteFlag=="1")
             {
                 string str = App.DeleteCartonNos(keyValue,WorkPoint);
+                if (!string.IsNullOrEmpty(str))
+                {
+                    return Error(str);
+                }
             }
             return Success("操作成功！");
         }
@@ -203,6 +207,10 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             if (DeleteFlag == "1")
             {
                 string str = App.DeleteCartonNo(keyValue, Work);
+                if (!string.IsNullOrEmpty(str))
+                {
+                    return Error(str);
+                }
             }
             return Success("操作成功！");
             }

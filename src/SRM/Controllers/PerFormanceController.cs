@@ -483,6 +483,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             return Content(App.PERFClose(json));
         }
         //录入考核结果-维护厂商-考核详情 Delete
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult PERFDELETE(string json)
         {
             string ex = App.PERFdelete(json);

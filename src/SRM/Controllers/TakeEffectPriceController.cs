@@ -97,9 +97,12 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [HandlerAjaxOnly(false)]
         public ActionResult GetInvNameType(string InvCode)
         {
-            // Needs at least one row with three columns; an unknown InvCode leaves Rows empty and
-            // Rows[0] throws. Only the first row is used.
+            // Needs three columns; an unknown InvCode gives empty values. Only the first row is used.
             DataTable dt = App.GetInvNameType(InvCode);
+            if (dt.Rows.Count == 0)
+            {
+                return Content(new { InvName = "", YiCode = "", InvType = "" }.ToJson());
+            }
             // Columns are read by position: 0 name, 1 YiCode, 2 type; a DBNull cell becomes an
             // empty string.
             var temp = new {
