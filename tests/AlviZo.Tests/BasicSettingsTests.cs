@@ -587,10 +587,8 @@ namespace AlviZo.Tests
         [Fact]
         public void BS28_ATablesDataIsClearedForTheWorkPointOnly()
         {
-            string wp = Site.Unique("WP"), user = Site.Unique("u");
-            Sql(@"INSERT INTO sys_SRM_User (F_Id, F_Account, F_RealName, F_Location, F_UserPassword, F_UserSecretkey, F_EnabledMark)
-                  SELECT @U, @U, N'清理', @W, F_UserPassword, F_UserSecretkey, 1 FROM sys_SRM_User WHERE F_Account = 'admin'", "@U", user, "@W", wp);
-            var s = Site.LogIn(user, "admin123");
+            string wp = Site.Unique("WP");
+            var s = Site.LogInAt(wp);
             s.Page(B + "CleanUpTableData");
             Ok(Post(s, "InsertICSDeptment", "keyValue", J("DepCode", "D1")));
             Ok(Post(s, "InsertICSDeptment", "keyValue", J("DepCode", "D2")));

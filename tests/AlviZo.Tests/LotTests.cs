@@ -293,10 +293,9 @@ namespace AlviZo.Tests
             var dh = site.Post("/SRM/DHCreateItemLot/PrintItemLot", new Dictionary<string, string> { { "keyValue", ids }, { "WorkPoint", "\"1001\"" }, { "Type", "1" } });
             Assert.DoesNotContain("VX_", (string)PrintFile(site, dh, "strData")["PrintData"][0]);
             // a work point whose code has letters prints its own orders
-            string account = Site.Unique("U"), wpaPo = Order(Site.Unique("INV"), false, 5);
-            Site.Sql("INSERT INTO sys_SRM_User (F_Id, F_Account, F_RealName, F_Location, F_UserPassword, F_UserSecretkey, F_RoleId, F_EnabledMark) SELECT @A, @A, F_RealName, 'WPA', F_UserPassword, F_UserSecretkey, F_RoleId, 1 FROM sys_SRM_User WHERE F_Account = 'admin'", new SqlParameter("@A", account));
+            string wpaPo = Order(Site.Unique("INV"), false, 5);
             Site.Sql("UPDATE ICSPurchaseOrder SET WorkPoint = 'WPA' WHERE POCode = @C", new SqlParameter("@C", wpaPo));
-            var wpa = Site.LogIn(account, "admin123");
+            var wpa = Site.LogInAt("WPA");
             wpa.Page("/SRM/CreateItemLot/Index");
             foreach (string ctl in new[] { "/SRM/", "/KBSSRM/", "/ALLARIX/" })
             {

@@ -70,9 +70,7 @@ namespace AlviZo.Tests
             Assert.Empty((JArray)Get(site, "/SRM/POList/GetPOListGridJson", "queryJson", Q(po))["rows"]); // a link starts no import
             site = Import("/SRM/POList/Index");
             Assert.Equal("成功", (string)Post(site, "/SRM/ICSSrmportAlnotice/ImportOrder")["message"]);
-            string account = Site.Unique("U"); // a work point without an ERP database: the failed import is shown as an error
-            Site.Sql("INSERT INTO sys_SRM_User (F_Id, F_Account, F_RealName, F_Location, F_UserPassword, F_UserSecretkey, F_RoleId, F_EnabledMark) SELECT @A, @A, F_RealName, 'WPN', F_UserPassword, F_UserSecretkey, F_RoleId, 1 FROM sys_SRM_User WHERE F_Account = 'admin'", new SqlParameter("@A", account));
-            var other = Site.LogIn(account, "admin123");
+            var other = Site.LogInAt("WPN"); // a work point without an ERP database: the failed import is shown as an error
             other.Page("/SRM/POList/Index");
             var failed = Post(other, "/SRM/ICSSrmportAlnotice/ImportOrder");
             Assert.Equal("error 未配置 ERP 数据库！", failed["state"] + " " + failed["message"]);

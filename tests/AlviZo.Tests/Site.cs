@@ -35,6 +35,15 @@ namespace AlviZo.Tests
             return site;
         }
 
+        /// <summary>Logs in as a new user with admin's role and password whose work point is workPoint.</summary>
+        public static Site LogInAt(string workPoint)
+        {
+            string account = Unique("U");
+            Sql(@"INSERT INTO sys_SRM_User (F_Id, F_Account, F_RealName, F_Location, F_UserPassword, F_UserSecretkey, F_RoleId, F_EnabledMark)
+                SELECT @A, @A, F_RealName, @W, F_UserPassword, F_UserSecretkey, F_RoleId, 1 FROM sys_SRM_User WHERE F_Account = 'admin'", new SqlParameter("@A", account), new SqlParameter("@W", workPoint));
+            return LogIn(account, "admin123");
+        }
+
         public JObject LogInAs(string account, string password)
         {
             Page("/Login/Index");
