@@ -276,7 +276,7 @@ namespace AlviZo.Web.Areas.ALLARIX.Controllers
                              ,ff.EATTRIBUTE12,ff.Quantity,gg.Quantity,ff.EATTRIBUTE2";
             SqlParameter[] DetailParams = Params.Select(p => new SqlParameter(p.ParameterName, p.Value)).ToArray();
             DataTable ICSASNDetail = AlviZo.Data.Extensions.DbHelper.ExecuteTable(AlviZo.Data.Extensions.DbHelper.ConnectionString, System.Data.CommandType.Text, strSql, true, DetailParams);
-            string filename = pJson.ShowReport(ICSASN, ICSASNDetail, null, null, null, null);
+            string filename = pJson.ShowReport(ICSASN, ICSASNDetail);
             string _FRUrlPath = GetUrlPath() + "PrintTemp/";
             string strPath = _FRUrlPath + filename;
             strPrintData=AlviZo.Application.ALLARIX.PrintFunction.EnBase64(strPath);
@@ -356,7 +356,7 @@ WHERE
 AND c1.WorkPoint = a.WorkPoint
  WHERE i.ID IN ({detailIds})  and a.WorkPoint in ({workPoints})";
             DataTable ICSASN = AlviZo.Data.Extensions.DbHelper.ExecuteTable(AlviZo.Data.Extensions.DbHelper.ConnectionString, System.Data.CommandType.Text, strSql, true, Params.ToArray());
-            string filename = pJson.ShowReport(ICSASN, null, null, null, null, null);
+            string filename = pJson.ShowReport(ICSASN);
             string _FRUrlPath = GetUrlPath() + "PrintTemp/";
             string strPath = _FRUrlPath + filename;
             strPrintData = AlviZo.Application.ALLARIX.PrintFunction.EnBase64(strPath);
@@ -436,7 +436,7 @@ WHERE
 AND c1.WorkPoint = a.WorkPoint
  WHERE i.ASNCode IN ({asnCodes})";
             DataTable ICSASN = AlviZo.Data.Extensions.DbHelper.ExecuteTable(AlviZo.Data.Extensions.DbHelper.ConnectionString, System.Data.CommandType.Text, strSql, true, Params.ToArray());
-            string filename = pJson.ShowReport(ICSASN, null, null, null, null, null);
+            string filename = pJson.ShowReport(ICSASN);
             string _FRUrlPath = GetUrlPath() + "PrintTemp/";
             string strPath = _FRUrlPath + filename;
             strPrintData = AlviZo.Application.ALLARIX.PrintFunction.EnBase64(strPath);
@@ -452,26 +452,26 @@ AND c1.WorkPoint = a.WorkPoint
         private void WriteLog(string strMessage)
         {
             string filename = Server.MapPath("./Cookie_Log.txt");
-            System.IO.StreamWriter sr = null;
+            System.IO.StreamWriter sw = null;
             try
             {
                 if (!System.IO.File.Exists(filename))
                 {
-                    sr = System.IO.File.CreateText(filename);
+                    sw = System.IO.File.CreateText(filename);
                 }
                 else
                 {
-                    sr = System.IO.File.AppendText(filename);
+                    sw = System.IO.File.AppendText(filename);
                 }
-                sr.WriteLine(strMessage);
+                sw.WriteLine(strMessage);
             }
             catch
             {
             }
             finally
             {
-                if (sr != null)
-                    sr.Close();
+                if (sw != null)
+                    sw.Close();
             }
         }
         private void UpdateCheckInstall(string strCookie)
@@ -540,10 +540,9 @@ AND c1.WorkPoint = a.WorkPoint
             }
             else if (checkInstall != null)
             {
-                string curCookie = checkInstall;
                 strResponse = "PrintControlInstall";
                 bool bIsExist = false;
-                DateTime lastAccessTime = GetLastAccessTime(curCookie, ref bIsExist);
+                DateTime lastAccessTime = GetLastAccessTime(checkInstall, ref bIsExist);
                 if (!bIsExist ||
                    (lastAccessTime.AddSeconds(30) < DateTime.Now))
                 {
@@ -552,7 +551,7 @@ AND c1.WorkPoint = a.WorkPoint
 
                 Response.Clear();
                 Response.Write(strResponse);
-                strMessage = strMessage + "检测安装的值:" + curCookie;
+                strMessage = strMessage + "检测安装的值:" + checkInstall;
             }
 
             WriteLog(strMessage);
@@ -727,7 +726,6 @@ AND c1.WorkPoint = a.WorkPoint
                 string OldFileName = "";
                 string newFileName = "";
                 var location = AlviZo.Code.OperatorProvider.Provider.GetCurrent().Location.TrimEnd(',');//当前登录用户所在的工作点
-                string FileNames = "";
                 var dir = STNO + InvCode + BatchCode;
                 var VendorRoot = System.Web.HttpContext.Current.Server.MapPath("~/File/VendorFile/");//供应商文件根目录
                 System.Web.HttpFileCollection files = System.Web.HttpContext.Current.Request.Files;
@@ -761,7 +759,6 @@ AND c1.WorkPoint = a.WorkPoint
                     fs.Flush();
                     fs.Close();
                     fs.Dispose();
-                    FileNames = FileNames + OldFileName + ";";
                 }
                 if (Type == "1")
                 {

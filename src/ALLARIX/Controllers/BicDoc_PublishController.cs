@@ -92,7 +92,7 @@ namespace AlviZo.Web.Areas.ALLARIX.Controllers
         }
 
         /// <summary>
-        /// 获取Bid抬头信息
+        /// 获取采购员
         /// </summary>
         /// <param name="WorkPoint"></param>
         /// <returns></returns>
@@ -125,7 +125,7 @@ namespace AlviZo.Web.Areas.ALLARIX.Controllers
             return Content(data.ToJson());
         }
         /// <summary>
-        /// 查找供应商信息
+        /// 查找招标物料信息
         /// </summary>
         /// <param name="queryJson"></param>
         /// <param name="pagination"></param>
@@ -237,20 +237,20 @@ namespace AlviZo.Web.Areas.ALLARIX.Controllers
         {
             try
             {
-                DataRow dt = App.GetFormDetail(ID, WorkPoint);
+                DataRow dr = App.GetFormDetail(ID, WorkPoint);
                 var data = new
                 {
-                    ID = dt["ID"].ToString(),
-                    BidCode = dt["BidCode"].ToString(),
-                    BidName = dt["BidName"].ToString(),
-                    BidUser = dt["BidUser"].ToString(),
-                    StarTime = dt["StarTime"].ToString(),
-                    EndTime = dt["EndTime"].ToString(),
-                    BidStatus = dt["BidStatus"].ToString(),
-                    Remark = dt["Remark"].ToString(),
-                    WorkPoint = dt["WorkPoint"].ToString(),
-                    ZTBCount = dt["ZTBCount"].ToString(),
-                    FileName = dt["FileName"].ToString()
+                    ID = dr["ID"].ToString(),
+                    BidCode = dr["BidCode"].ToString(),
+                    BidName = dr["BidName"].ToString(),
+                    BidUser = dr["BidUser"].ToString(),
+                    StarTime = dr["StarTime"].ToString(),
+                    EndTime = dr["EndTime"].ToString(),
+                    BidStatus = dr["BidStatus"].ToString(),
+                    Remark = dr["Remark"].ToString(),
+                    WorkPoint = dr["WorkPoint"].ToString(),
+                    ZTBCount = dr["ZTBCount"].ToString(),
+                    FileName = dr["FileName"].ToString()
                 };
                 return Content(data.ToJson());
             }
@@ -383,12 +383,12 @@ namespace AlviZo.Web.Areas.ALLARIX.Controllers
         [HttpPost]
         public ActionResult UpLoadFileImport(string BidCode, string ID)
         {
-            string FileName = "";
-            string stringF = "";
+            string fileNames = "";
+            string filePaths = "";
             HttpFileCollection files = System.Web.HttpContext.Current.Request.Files;
-            for (int count = 0; count < files.Count; count = count + 1)
+            for (int i = 0; i < files.Count; i++)
             {
-                string fileName = Path.GetFileNameWithoutExtension(files[count].FileName) + Path.GetExtension(files[count].FileName);
+                string fileName = Path.GetFileNameWithoutExtension(files[i].FileName) + Path.GetExtension(files[i].FileName);
                 if (IsScriptFile(fileName))
                 {
                     return Error("不允许上传该类型的文件！");
@@ -410,19 +410,19 @@ namespace AlviZo.Web.Areas.ALLARIX.Controllers
                 {
                     return Error("上传失败");
                 }
-                Int32 fileLength = files[count].ContentLength;
+                Int32 fileLength = files[i].ContentLength;
                 byte[] input = new byte[fileLength];
                 //将文件写到服务器指定位置  
-                files[count].InputStream.Read(input, 0, fileLength);
+                files[i].InputStream.Read(input, 0, fileLength);
                 FileStream fs = new FileStream(filePath, FileMode.Create);
                 fs.Write(input, 0, input.Length);
                 fs.Flush();
                 fs.Close();
                 fs.Dispose();
-                FileName += fileName + ";";
-                stringF += filePath + ";";
+                fileNames += fileName + ";";
+                filePaths += filePath + ";";
             }
-            int rows = App.UpLoadFile(FileName, stringF, BidCode, ID);
+            int rows = App.UpLoadFile(fileNames, filePaths, BidCode, ID);
             if (rows > 0)
             {
                 return Success("上传成功！");
@@ -478,7 +478,6 @@ namespace AlviZo.Web.Areas.ALLARIX.Controllers
                     FileStream fs = new FileStream(uploadPath, FileMode.OpenOrCreate);
                     fs.Write(input, 0, input.Length);
                     fs.Flush();
-                    Int32 mPoints = files[0].ContentLength;
                     fs.Close();
                     fs.Dispose();
                     result = App.SetData_PR(uploadPath, ID, BidCode, WorkPoint);
@@ -518,7 +517,7 @@ namespace AlviZo.Web.Areas.ALLARIX.Controllers
         }
         #endregion
         /// <summary>
-        /// 根据供应商获取物料
+        /// 根据招标单号获取物料
         /// </summary>
         /// <param name="STNO"></param>
         /// <param name="pagination"></param>

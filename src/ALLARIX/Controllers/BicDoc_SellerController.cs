@@ -139,15 +139,15 @@ namespace AlviZo.Web.Areas.ALLARIX.Controllers
         [HttpPost]
         public ActionResult UpLoadFileImport(string BidCode, string ID)
         {
-            string FileName = "";
-            string stringF = "";
-           var  User1 = AlviZo.Code.OperatorProvider.Provider.GetCurrent().UserName;
+            string fileNames = "";
+            string filePaths = "";
+           var  userName = AlviZo.Code.OperatorProvider.Provider.GetCurrent().UserName;
            
             HttpFileCollection files = System.Web.HttpContext.Current.Request.Files;
-            for (int count = 0; count < files.Count; count = count + 1)
+            for (int i = 0; i < files.Count; i++)
             {
                 
-                string fileName = User1.Substring(0, Math.Min(4, User1.Length)) +"_"+  Path.GetFileNameWithoutExtension(files[count].FileName) + Path.GetExtension(files[count].FileName);
+                string fileName = userName.Substring(0, Math.Min(4, userName.Length)) +"_"+  Path.GetFileNameWithoutExtension(files[i].FileName) + Path.GetExtension(files[i].FileName);
                 if (IsScriptFile(fileName))
                 {
                     return Error("不允许上传该类型的文件！");
@@ -168,19 +168,19 @@ namespace AlviZo.Web.Areas.ALLARIX.Controllers
                 {
                     return Error("上传失败");
                 }
-                Int32 fileLength = files[count].ContentLength;
+                Int32 fileLength = files[i].ContentLength;
                 byte[] input = new byte[fileLength];
                 //将文件写到服务器指定位置  
-                files[count].InputStream.Read(input, 0, fileLength);
+                files[i].InputStream.Read(input, 0, fileLength);
                 FileStream fs = new FileStream(filePath, FileMode.Create);
                 fs.Write(input, 0, input.Length);
                 fs.Flush();
                 fs.Close();
                 fs.Dispose();
-                FileName += fileName + ";";
-                stringF += filePath + ";";
+                fileNames += fileName + ";";
+                filePaths += filePath + ";";
             }
-            int rows = App.UpLoadFile(FileName, stringF, BidCode);
+            int rows = App.UpLoadFile(fileNames, filePaths, BidCode);
             if (rows > 0)
             {
                 return Success("上传成功！");

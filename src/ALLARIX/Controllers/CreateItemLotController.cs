@@ -26,8 +26,6 @@ namespace AlviZo.Web.Areas.ALLARIX.Controllers
         public ActionResult GetGridJson(Pagination pagination, string queryJson)
         {
            
-            // Pagination is passed by ref, so its total, page and records are read only after this
-            // call.
             var data = App.GetGridJson(queryJson, ref pagination);
 
             var jsonData = new
@@ -161,8 +159,8 @@ namespace AlviZo.Web.Areas.ALLARIX.Controllers
         {
             // The result is a count; anything above zero counts as generated, and zero or less is
             // reported as failure.
-            var text = App.CreateItemLotNo(POCode,PORow, ASCode, ASRow, keyValue, WorkPoint,IsEable);
-            if (text > 0)
+            var count = App.CreateItemLotNo(POCode,PORow, ASCode, ASRow, keyValue, WorkPoint,IsEable);
+            if (count > 0)
             {
                 return Success("生成成功！");
             }
@@ -178,9 +176,8 @@ namespace AlviZo.Web.Areas.ALLARIX.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult BatchSubmitForm(string keyValue)
         {
-            // keyValue is handed over unchanged; success again means a result above zero.
-            var text = App.BatchSubmitForm(keyValue);
-            if (text > 0)
+            var count = App.BatchSubmitForm(keyValue);
+            if (count > 0)
             {
                 return Success("生成成功！");
             }
@@ -197,8 +194,8 @@ namespace AlviZo.Web.Areas.ALLARIX.Controllers
         {
             // Outsourcing counterpart of SubmitForm, keyed by order code and sequence instead of
             // PO code and row.
-            var text = App.SubmitFormWeiWai(OOCode, Sequence, keyValue, WorkPoint,IsEable);
-            if (text > 0)
+            var count = App.SubmitFormWeiWai(OOCode, Sequence, keyValue, WorkPoint,IsEable);
+            if (count > 0)
             {
                 return Success("生成成功！");
             }
@@ -295,21 +292,20 @@ namespace AlviZo.Web.Areas.ALLARIX.Controllers
         {
             // Keeps everything up to and including the last '/', e.g.
             // "/ALLARIX/CreateItemLot/PrintItemLot" becomes "/ALLARIX/CreateItemLot/".
-            string _DataPath = base.Request.Url.ToString();
-            int _Num = _DataPath.LastIndexOf("/");
-            _DataPath = _DataPath.Substring(0, _Num + 1);
-            return _DataPath;
+            string url = base.Request.Url.ToString();
+            int num = url.LastIndexOf("/");
+            url = url.Substring(0, num + 1);
+            return url;
         }
 
         /// <summary>
-        /// Name of the file under /PrintTemp/ whose path is handed to the print control for the
-        /// install check.
+        /// 打印控件回调的安装检查Action名，GetUrlPath()加上它就是回调URL
         /// </summary>
-        protected const string strFileName = "IsCheckInstall";
+        protected const string strCheckInstallAction = "IsCheckInstall";
 
         /// <summary>
-        /// These fields hold per-request state; SetCookieAndURL sets them before they go into the
-        /// print response.
+        /// These fields hold per-request state; SetCookieAndURL sets the install flag and cookie,
+        /// and the print actions set strPrintData.
         /// </summary>
         protected bool bIsInstallPrintControl = true;
         protected string strPrintControlCookie = "", strPrintData;
@@ -362,7 +358,7 @@ namespace AlviZo.Web.Areas.ALLARIX.Controllers
                 base.Response.Cookies.Add(CookieInstallPrintControl);
             }
             //定义检测安装文件路径
-            string str_checkInstallPath = GetUrlPath() + strFileName;
+            string str_checkInstallPath = GetUrlPath() + strCheckInstallAction;
 
             // The cookie and check URL are what let the control report back under the
             // same identifier.
@@ -570,9 +566,9 @@ where  a.ID IN (" + BuildInClause(keyValue.TrimEnd(','), "ID", parameters) + ") 
             
             // ShowReport returns the generated file name, which is appended to the PrintTemp URL
             // so the client print control can fetch it.
-            string jsonStr=pJson.ShowReport(datasource, null, null, null);
+            string strReportFileName=pJson.ShowReport(datasource);
             string strVirtualPath = GetUrlPath()+ "PrintTemp/";//客户端通过URL访问的地址的路径
-            string strReportFilePath = strVirtualPath + jsonStr;
+            string strReportFilePath = strVirtualPath + strReportFileName;
             
             // The client receives the file URL Base64-encoded, not the report itself.
             strPrintData = PrintFunction.EnBase64(strReportFilePath);
@@ -663,9 +659,9 @@ where  a.ID IN (" + BuildInClause(keyValue.TrimEnd(','), "ID", parameters) + ") 
             // treated as an outsourcing order.
             DataTable detail = DbHelper.ExecuteTable(DbHelper.ConnectionString, CommandType.Text, sql, true, detailParameters.ToArray());
 
-            string jsonStr = pJson.ShowReport(master, detail, null, null);
+            string strReportFileName = pJson.ShowReport(master, detail);
             string strVirtualPath = GetUrlPath() + "PrintTemp/";//客户端通过URL访问的地址的路径
-            string strReportFilePath = strVirtualPath + jsonStr;
+            string strReportFilePath = strVirtualPath + strReportFileName;
             strPrintData = PrintFunction.EnBase64(strReportFilePath);
             var jsondata = new { strPrintData = strPrintData, bIsInstallPrintControl = bIsInstallPrintControl, strPrintControlCookie = strPrintControlCookie };
             return Content(jsondata.ToJson());
@@ -797,21 +793,20 @@ where  a.ID IN (" + BuildInClause(keyValue.TrimEnd(','), "ID", parameters) + ") 
         {
             // Two query keys are handled. "cookie" is the control reporting itself and refreshes
             // LastAccessTime. "checkInstall" asks whether that report is recent.
-            string strConstPath = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss 访问，");
+            string strMessage = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss 访问，");
             if (Request.QueryString["cookie"] != null)
             {
                 //谁访问了这个空文件，就增加相应cookie的最后访问时间
                 string strCookie = Request.QueryString["cookie"].ToString();
                 UpdateCheckInstall(strCookie);
 
-                strConstPath += ("上传的cookie:" + strCookie);
+                strMessage += ("上传的cookie:" + strCookie);
             }
             else if (checkInstall != null)
             {
-                string strValue = checkInstall;
                 string retStr = "PrintControlInstall";
                 bool bIsExist = false;
-                DateTime dtLastAccessTime = GetLastAccessTime(strValue, ref bIsExist);
+                DateTime dtLastAccessTime = GetLastAccessTime(checkInstall, ref bIsExist);
                 // Installed only if a row exists and was touched within the last 30 seconds. A
                 // last access at 10:00:00 checked at 10:00:31 gives "NOT".
                 if (!bIsExist || (dtLastAccessTime.AddSeconds(30) < DateTime.Now))
@@ -822,11 +817,11 @@ where  a.ID IN (" + BuildInClause(keyValue.TrimEnd(','), "ID", parameters) + ") 
                 base.Response.Clear();
                 base.Response.Write(retStr);
 
-                strConstPath += ("检测安装的值:" + strValue);
+                strMessage += ("检测安装的值:" + checkInstall);
             }
 
             // Every call appends a line, including calls that carry neither query key.
-            WriteLog(strConstPath);
+            WriteLog(strMessage);
             return null;
         }
 
@@ -840,14 +835,14 @@ where  a.ID IN (" + BuildInClause(keyValue.TrimEnd(','), "ID", parameters) + ") 
         public ActionResult IsCheckInstall()
         {
             // Same logic as the overload above, but both keys are read from the query string.
-            string strConstPath = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss 访问，");
+            string strMessage = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss 访问，");
             if (Request.QueryString["cookie"] != null)
             {
                 //谁访问了这个空文件，就增加相应cookie的最后访问时间
                 string strCookie = Request.QueryString["cookie"].ToString();
                 UpdateCheckInstall(strCookie);
 
-                strConstPath += ("上传的cookie:" + strCookie);
+                strMessage += ("上传的cookie:" + strCookie);
             }
             else if (Request.QueryString["checkInstall"] != null)
             {
@@ -864,10 +859,10 @@ where  a.ID IN (" + BuildInClause(keyValue.TrimEnd(','), "ID", parameters) + ") 
                 base.Response.Clear();
                 base.Response.Write(retStr);
 
-                strConstPath += ("检测安装的值:" + strValue);
+                strMessage += ("检测安装的值:" + strValue);
             }
 
-            WriteLog(strConstPath);
+            WriteLog(strMessage);
             return null;
         }
 
@@ -904,10 +899,10 @@ where  a.ID IN (" + BuildInClause(keyValue.TrimEnd(','), "ID", parameters) + ") 
         {
             // Like GetVendorLotNo, this needs at least one row and returns only its first cell as
             // text.
-            var whCode = App.GetInventoryIsEnable(InvCode,WorkPoint);
+            var data = App.GetInventoryIsEnable(InvCode,WorkPoint);
             var jsonData = new
             {
-                rows = whCode.Rows[0][0].ToString()
+                rows = data.Rows[0][0].ToString()
             };
             return Content(jsonData.ToJson());
         }
@@ -938,10 +933,10 @@ where  a.ID IN (" + BuildInClause(keyValue.TrimEnd(','), "ID", parameters) + ") 
         [HandlerAjaxOnly]
         public ActionResult GetLoadShowForColumn(string WorkPoint)
         {
-            var whCode = App.GetLoadShowForColumn(WorkPoint);
+            var data = App.GetLoadShowForColumn(WorkPoint);
             var jsonData = new
             {
-                rows = whCode
+                rows = data
             };
             return Content(jsonData.ToJson());
         }
@@ -969,23 +964,23 @@ where  a.ID IN (" + BuildInClause(keyValue.TrimEnd(','), "ID", parameters) + ") 
         [HttpGet]
         public ActionResult SeachCreateLotOrderByPO()
         {
-            var whCode = App.SeachCreateLotOrderByPO();
-            return Content(whCode.ToJson());
+            var data = App.SeachCreateLotOrderByPO();
+            return Content(data.ToJson());
         }
 
         [HttpGet]
         public ActionResult SeachCreateLotOrderByOO()
         {
-            var whCode = App.SeachCreateLotOrderByOO();
-            return Content(whCode.ToJson());
+            var data = App.SeachCreateLotOrderByOO();
+            return Content(data.ToJson());
         }
 
         public ActionResult SeachPoArriveDate(string Code,string Row,string Type)
         {
-            var whCode = App.SeachPoArriveDate(Code, Row,Type);
+            var data = App.SeachPoArriveDate(Code, Row,Type);
             var jsonData = new
             {
-                rows = whCode
+                rows = data
             };
             return Content(jsonData.ToJson());
         }
