@@ -31,13 +31,6 @@ namespace AlviZo.Code
     }
 
     /// <summary>
-    /// 打印参数
-    /// </summary>
-    public class PrintPara
-    {
-    }
-
-    /// <summary>
     /// 返回结果的包装
     /// </summary>
     public class result<T>

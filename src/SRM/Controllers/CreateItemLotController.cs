@@ -293,7 +293,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         }
 
         /// <summary>
-        /// 取得URL前面的域名部分
+        /// 取得请求URL最后一个"/"及之前的部分
         /// </summary>
         /// <returns></returns>
         private string GetUrlPath()
@@ -336,8 +336,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 cookie.Expires = DateTime.Now.AddYears(10);
                 Response.Cookies.Add(cookie);
             }
-            string strCookiePath = GetUrlPath() + "IsCheckInstall";
-            pJson.SetCookieAndURL(this.strPrintControlCookie, strCookiePath);
+            string strCheckInstallUrl = GetUrlPath() + "IsCheckInstall";
+            pJson.SetCookieAndURL(this.strPrintControlCookie, strCheckInstallUrl);
         }
 
         /// <summary>
@@ -493,10 +493,10 @@ AND c1.WorkPoint = a.WorkPoint
 where  a.ID IN (" + ids + ") and a.WorkPoint in (@WorkPoint)";
             }
             DataTable dtPrint = DbHelper.ExecuteTable(DbHelper.ConnectionString, CommandType.Text, POSql, true, parameters.ToArray());
-            string instPath = pJson.ShowReport(dtPrint, null, null, null, null, null);
+            string strFileName = pJson.ShowReport(dtPrint);
             string strAddress = GetUrlPath() + "PrintTemp/";
-            string strPath = strAddress + instPath;
-            this.strPrintData = AlviZo.Code.PrintFunction.EnBase64(strPath);
+            string strPath = strAddress + strFileName;
+            this.strPrintData = PrintFunction.EnBase64(strPath);
 
             var jsonData = new {
                 strPrintData = strPrintData,
@@ -577,10 +577,10 @@ where  a.ID IN (" + ids + ") and a.WorkPoint in (@WorkPoint)";
             
             DataTable dtDetail = DbHelper.ExecuteTable(DbHelper.ConnectionString, CommandType.Text, strPOSql, true, parameters.ToArray());
 
-            string instPath = pJson.ShowReport(dtHeader, dtDetail, null, null, null, null);
+            string strFileName = pJson.ShowReport(dtHeader, dtDetail);
             string strAddress = GetUrlPath() + "PrintTemp/";
-            string strPath = strAddress + instPath;
-            this.strPrintData = AlviZo.Code.PrintFunction.EnBase64(strPath);
+            string strPath = strAddress + strFileName;
+            this.strPrintData = PrintFunction.EnBase64(strPath);
 
             var jsonData = new
             {
@@ -878,20 +878,20 @@ where  a.ID IN (" + ids + ") and a.WorkPoint in (@WorkPoint)";
 
         public ActionResult ISPOBack()
         {
-            string dtData = App.ISPOBack();
+            string result = App.ISPOBack();
             var jsonData = new
             {
-                keyValue = dtData,
+                keyValue = result,
             };
             return Content(jsonData.ToJson());
         }
 
         public ActionResult ISEableDDSX(string VenCode,string InvCode,string WorkPoint,string PODate,string POCode,string Sequence)
         {
-            string dtData = App.ISEableDDSX(VenCode, InvCode, WorkPoint, PODate, POCode, Sequence);
+            string result = App.ISEableDDSX(VenCode, InvCode, WorkPoint, PODate, POCode, Sequence);
             var jsonData = new
             {
-                keyValue = dtData,
+                keyValue = result,
             };
             return Content(jsonData.ToJson());
         }
@@ -927,10 +927,10 @@ where  a.ID IN (" + ids + ") and a.WorkPoint in (@WorkPoint)";
         /// <returns></returns>
         public ActionResult SeachPoArriveDate(string Code, string Row, string Type)
         {
-            bool dt = App.SeachPoArriveDate(Code, Row, Type);
+            bool enable = App.SeachPoArriveDate(Code, Row, Type);
             var jsonData = new
             {
-                Enable = dt,
+                Enable = enable,
             };
             return Content(jsonData.ToJson());
         }

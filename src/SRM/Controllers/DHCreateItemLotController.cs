@@ -96,8 +96,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         {
             // Only a positive count from App counts as success; zero or a negative value is
             // reported as failure.
-            int o = App.CreateItemLotNo(POCode, PORow, keyValue, WorkPoint, IsEable);
-            if (o > 0)
+            int count = App.CreateItemLotNo(POCode, PORow, keyValue, WorkPoint, IsEable);
+            if (count > 0)
             {
                 return Success("生成成功！");
             }
@@ -113,8 +113,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         public ActionResult SubmitFormWeiWai(string OOCode, string Sequence, string keyValue, string WorkPoint, string IsEable)
         {
             // Same success rule as SubmitForm: the returned count must be positive.
-            int o = App.SubmitFormWeiWai(OOCode, Sequence, keyValue, WorkPoint, IsEable);
-            if (o > 0)
+            int count = App.SubmitFormWeiWai(OOCode, Sequence, keyValue, WorkPoint, IsEable);
+            if (count > 0)
             {
                 return Success("生成成功！");
             }
@@ -268,8 +268,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
             // Passes the cookie and the IsCheckInstall URL on to PrintJson
             // together.
-            string FileName = GetUrlPath() + "IsCheckInstall";
-            pJson.SetCookieAndURL(strPrintControlCookie, FileName);
+            string strCheckInstallUrl = GetUrlPath() + "IsCheckInstall";
+            pJson.SetCookieAndURL(strPrintControlCookie, strCheckInstallUrl);
         }
 
 
@@ -353,14 +353,14 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 }
 
                 //不够的地方填充
-                string[] dd = new string[dt.Rows[0].ItemArray.ToList<object>().Count];
-                int ss = dd.GetLength(0); //获取要添加的数组的长度
+                string[] blanks = new string[dt.Rows[0].ItemArray.ToList().Count];
+                int blankCount = blanks.GetLength(0); //获取要添加的数组的长度
 
-                for (int i = 0; i < ss; i++)
+                for (int i = 0; i < blankCount; i++)
                 {
                     // A single space rather than null, so the second half of the last label prints
                     // blank.
-                    dd[i] = " ";
+                    blanks[i] = " ";
                 }
 
 
@@ -369,21 +369,21 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
 
-                    List<object> obj = dt.Rows[i].ItemArray.ToList<object>();
+                    List<object> obj = dt.Rows[i].ItemArray.ToList();
                     i++;//行+1
 
 
                     if (i <=(dt.Rows.Count - 1) && dt.Rows.Count>1)
                     {
 
-                        obj.AddRange(dt.Rows[i].ItemArray.ToList<object>());
+                        obj.AddRange(dt.Rows[i].ItemArray.ToList());
                     }
 
                    
                     else
                     {
                         //行数为奇数时，插入一个空数据
-                        obj.AddRange(dd);
+                        obj.AddRange(blanks);
                     }
                    
 
@@ -391,12 +391,12 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                     dtEW.Rows.Add(obj.ToArray());//添加
                 }
 
-                strFileName = pJson.ShowReport(dtEW, null, null, null, null, null);
+                strFileName = pJson.ShowReport(dtEW);
             }
             else
             {
                 //获取json数据
-                strFileName = pJson.ShowReport(dt, null, null, null, null, null);
+                strFileName = pJson.ShowReport(dt);
             }
 
 
@@ -404,9 +404,9 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             // with PrintFunction.EnBase64 before it goes to the client.
             string FullPath = GetUrlPath() + "PrintTemp/";
 
-            string strLicFile = FullPath + strFileName;
+            string strPrintUrl = FullPath + strFileName;
 
-            strPrintData = PrintFunction.EnBase64(strLicFile);
+            strPrintData = PrintFunction.EnBase64(strPrintUrl);
 
             // The page gets the install flag and cookie value together with the file, so it can
             // decide whether to start the install check.
@@ -785,8 +785,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult SubmitFormNOGK(string POCode, string PORow, string keyValue, string WorkPoint, string IsEable)
         {
-            int o = App.SubmitFormNOGK(POCode, PORow, keyValue, WorkPoint, IsEable);
-            if (o > 0)
+            int count = App.SubmitFormNOGK(POCode, PORow, keyValue, WorkPoint, IsEable);
+            if (count > 0)
             {
                 return Success("生成成功！");
             }
@@ -854,8 +854,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult SubmitFormWeiWaiNOGK(string OOCode, string Sequence, string keyValue, string WorkPoint, string IsEable)
         {
-            int o = App.SubmitFormWeiWaiNOGK(OOCode, Sequence, keyValue, WorkPoint, IsEable);
-            if (o > 0)
+            int count = App.SubmitFormWeiWaiNOGK(OOCode, Sequence, keyValue, WorkPoint, IsEable);
+            if (count > 0)
             {
                 return Success("生成成功！");
             }

@@ -16,8 +16,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
         #region 变量定义
         /// <summary>
-        /// Per-request print state. SetCookieAndURL overwrites all of it before PrintItemLot
-        /// returns it to the client.
+        /// MVC creates a controller per request, so these fields carry state only from
+        /// SetCookieAndURL to the response of the same print request.
         /// </summary>
         protected bool bIsInstallPrintControl = true;
         //Cookie
@@ -305,8 +305,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             }
             // The URL passed to the print component is this controller's address
             // followed by IsCheckInstall.
-            string strInstallPrintControlFilePath = GetUrlPath() + "IsCheckInstall";
-            pJson.SetCookieAndURL(strPrintControlCookie, strInstallPrintControlFilePath);
+            string strCheckInstallUrl = GetUrlPath() + "IsCheckInstall";
+            pJson.SetCookieAndURL(strPrintControlCookie, strCheckInstallUrl);
 
         }
 
@@ -428,7 +428,6 @@ where  a.ID IN (" + idList + ") and a.WorkPoint in (" + workPointList + ")";
             if (Type == "3" || Type == "4")
             {
                 DataTable dtDouble = new DataTable();
-                int Columns = dt.Columns.Count * 2;
                 #region 表头合并
                 //表头合并
                 for (int i = 1; i < 3; i++)
@@ -498,7 +497,7 @@ where  a.ID IN (" + idList + ") and a.WorkPoint in (" + workPointList + ")";
             //返回打印结果
             strPrintData = PrintFunction.EnBase64(path);
 
-            var JsonResult = new
+            var jsonData = new
             {
                 strPrintData = strPrintData,
                 bIsInstallPrintControl = bIsInstallPrintControl,
@@ -511,16 +510,16 @@ where  a.ID IN (" + idList + ") and a.WorkPoint in (" + workPointList + ")";
             List<System.Data.SqlClient.SqlParameter> updateParameters = new List<System.Data.SqlClient.SqlParameter>();
             string updateIdList = BuildInList(keyValue.TrimEnd(','), "ID", updateParameters);
             string updateWorkPointList = BuildInList(WorkPoint.TrimEnd(','), "WorkPoint", updateParameters);
-            // PrintTimes starts from 0 when it is NULL, so the first print stores 1. This runs
-            // only after the report file has been produced. If the query or the report fails
-            // first, the counter is left unchanged.
+            // PrintTimes starts from 0 when it is NULL, so the first print stores 1. Only an
+            // exception from the query above leaves the counter unchanged; a report file that
+            // fails to write does not.
             string sql2 = @"UPDATE dbo.ICSInventoryLot 
                             SET PrintTimes=ISNULL(PrintTimes,0)+1,
                             LastPrintUser='',
                             LastPrintTime=GETDATE()
                             WHERE ID IN (" + updateIdList + ") and WorkPoint in (" + updateWorkPointList + ")";
             SqlHelper.ExecuteNonQuery(sql2, updateParameters.ToArray());
-            return Content(JsonResult.ToJson());
+            return Content(jsonData.ToJson());
         }
 
         //记录日志

@@ -72,12 +72,11 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             JObject jd = keyValue.ToJObject();
             List<SqlParameter> parameter = new List<SqlParameter>();
 
-            string productSelect = jd["Sys_LablesID"].ToString();
-            List<PrintPara> printParaList = new List<PrintPara>();
+            string strLableID = jd["Sys_LablesID"].ToString();
             keyValue = keyValue.Substring(1, keyValue.Length - 2);
 
             string LableSelectSql = "select LableSourceID,FileAddress,LableCode,LableName  from Sys_Lables where ID=@ID";
-            DataRow LableSelectRow = LableSelectSql.GetDataRowBySql(new SqlParameter[] { new SqlParameter("@ID", productSelect) });
+            DataRow LableSelectRow = LableSelectSql.GetDataRowBySql(new SqlParameter[] { new SqlParameter("@ID", strLableID) });
             string LableSourceID = LableSelectRow["LableSourceID"].ToString();
             string FileAddress = LableSelectRow["FileAddress"].ToString();
             var LableCode = LableSelectRow["LableCode"].ToString();
@@ -132,20 +131,20 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             DataTable dtMaster = null;
             DataTable dtChildren = null;
             DataTable dtAttach = null;
-            string strErrorMsg = "";
+            string strFileName = "";
 
             if (ds.Tables.Count > 0 && ds.Tables.Count <= 1)
             {
                 dtMaster = ds.Tables[0];
 
-                strErrorMsg = aPrint.ShowReport(dtMaster);
+                strFileName = aPrint.ShowReport(dtMaster);
             }
             if (ds.Tables.Count > 1 && ds.Tables.Count <= 2)
             {
                 dtMaster = ds.Tables[0];
                 dtChildren = ds.Tables[1];
 
-                strErrorMsg = aPrint.ShowReport(dtMaster, dtChildren);
+                strFileName = aPrint.ShowReport(dtMaster, dtChildren);
             }
             if (ds.Tables.Count > 2)
             {
@@ -153,14 +152,14 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 dtChildren = ds.Tables[1];
                 dtAttach = ds.Tables[2];
 
-                strErrorMsg = aPrint.ShowReport(dtMaster, dtChildren, dtAttach);
+                strFileName = aPrint.ShowReport(dtMaster, dtChildren, dtAttach);
             }
             #endregion
-            string UploadPicName = GetUrlPath() + "PrintTemp/";
-            UploadPicName = UploadPicName + strErrorMsg;
+            string strPrintUrl = GetUrlPath() + "PrintTemp/";
+            strPrintUrl = strPrintUrl + strFileName;
 
 
-            strPrintData = PrintFunction.EnBase64(UploadPicName);
+            strPrintData = PrintFunction.EnBase64(strPrintUrl);
             var data = new { strPrintData = strPrintData, IsInstallPrintControl = bIsInstallPrintControl, strPrintControlCookie = strPrintControlCookie };
 
             #region 增加打印任务
@@ -193,12 +192,11 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             JObject jd = keyValue.ToJObject();
             List<SqlParameter> parameter = new List<SqlParameter>();
 
-            string productSelect = jd["Sys_LablesID"].ToString();
-            List<PrintPara> printParaList = new List<PrintPara>();
+            string strLableID = jd["Sys_LablesID"].ToString();
             keyValue = keyValue.Substring(1, keyValue.Length - 2);
 
             string LableSelectSql = "select LableSourceID,FileAddress from Sys_Lables where ID=@ID";
-            DataRow LableSelectRow = LableSelectSql.GetDataRowBySql(new SqlParameter[] { new SqlParameter("@ID", productSelect) });
+            DataRow LableSelectRow = LableSelectSql.GetDataRowBySql(new SqlParameter[] { new SqlParameter("@ID", strLableID) });
             string LableSourceID = LableSelectRow["LableSourceID"].ToString();
             string FileAddress = LableSelectRow["FileAddress"].ToString();
             string TableSelectSql = @"SELECT ID,WorkPointCode,OtherDataBaseID,WorkPointDataFlag,
@@ -258,20 +256,20 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             DataTable dtMaster = null;
             DataTable dtChildren = null;
             DataTable dtAttach = null;
-            string strErrorMsg = "";
+            string strFileName = "";
 
             if (ds.Tables.Count > 0 && ds.Tables.Count <= 1)
             {
                 dtMaster = ds.Tables[0];
 
-                strErrorMsg = aPrint.ShowReport(dtMaster);
+                strFileName = aPrint.ShowReport(dtMaster);
             }
             if (ds.Tables.Count > 1 && ds.Tables.Count <= 2)
             {
                 dtMaster = ds.Tables[0];
                 dtChildren = ds.Tables[1];
 
-                strErrorMsg = aPrint.ShowReport(dtMaster, dtChildren);
+                strFileName = aPrint.ShowReport(dtMaster, dtChildren);
             }
             if (ds.Tables.Count > 2)
             {
@@ -279,12 +277,12 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 dtChildren = ds.Tables[1];
                 dtAttach = ds.Tables[2];
 
-                strErrorMsg = aPrint.ShowReport(dtMaster, dtChildren, dtAttach);
+                strFileName = aPrint.ShowReport(dtMaster, dtChildren, dtAttach);
             }
             #endregion
-            string UploadPicName = GetUrlPath() + "PrintTemp/";
-            UploadPicName = UploadPicName + strErrorMsg;
-            strPrintData = PrintFunction.EnBase64(UploadPicName);
+            string strPrintUrl = GetUrlPath() + "PrintTemp/";
+            strPrintUrl = strPrintUrl + strFileName;
+            strPrintData = PrintFunction.EnBase64(strPrintUrl);
             var data = new { strPrintData = strPrintData, IsInstallPrintControl = bIsInstallPrintControl, strPrintControlCookie = strPrintControlCookie };
             return Content(data.ToJson());
         }
@@ -299,16 +297,14 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         {
             var strUserWorkpoint = @"'" + OperatorProvider.Provider.GetCurrent().Location.TrimEnd(',') + "'";
 
-            string strSql = "";
             JObject jd = keyValue.ToJObject();
             List<DbParameter> parameter = new List<DbParameter>();
 
-            string productSelect = jd["Sys_LablesID"].ToString();
-            List<PrintPara> printParaList = new List<PrintPara>();
+            string strLableID = jd["Sys_LablesID"].ToString();
             keyValue = keyValue.Substring(1, keyValue.Length - 2);
 
             string LableSelectSql = "select LableSourceID,FileAddress from Sys_Lables where ID=@ID";
-            DataRow LableSelectRow = LableSelectSql.GetDataRowBySql(new SqlParameter[] { new SqlParameter("@ID", productSelect) });
+            DataRow LableSelectRow = LableSelectSql.GetDataRowBySql(new SqlParameter[] { new SqlParameter("@ID", strLableID) });
             string LableSourceID = LableSelectRow["LableSourceID"].ToString();
             string FileAddress = LableSelectRow["FileAddress"].ToString();
             string TableSelectSql = @"SELECT ID,WorkPointCode,OtherDataBaseID,WorkPointDataFlag,
@@ -330,18 +326,17 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 aPrint.MasterOptions(1, strLinkCols ?? "", false);
             }
             SetCookieAndURL(aPrint);
-            #region 使用SQL 取值赋值
+            #region 使用页面传入的数据
 
-            string sql = strSql;
             DataTable printTable = JsonConvert.DeserializeObject<DataTable>(Parameter);
-            object strErrorMsg = "";
+            string strFileName = "";
            
-            strErrorMsg = aPrint.ShowReport(printTable);
+            strFileName = aPrint.ShowReport(printTable);
 
             #endregion
-            string UploadPicName = GetUrlPath() + "PrintTemp/";
-            UploadPicName = UploadPicName + strErrorMsg;
-            strPrintData = PrintFunction.EnBase64(UploadPicName);
+            string strPrintUrl = GetUrlPath() + "PrintTemp/";
+            strPrintUrl = strPrintUrl + strFileName;
+            strPrintData = PrintFunction.EnBase64(strPrintUrl);
             var data = new { strPrintData = strPrintData, IsInstallPrintControl = bIsInstallPrintControl, strPrintControlCookie = strPrintControlCookie };
             return Content(data.ToJson());
         }
@@ -356,16 +351,14 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         {
             var strUserWorkpoint = @"'" + OperatorProvider.Provider.GetCurrent().Location.TrimEnd(',') + "'";
 
-            string strSql = "";
             JObject jd = keyValue.ToJObject();
             List<DbParameter> parameter = new List<DbParameter>();
 
-            string productSelect = jd["Sys_LablesID"].ToString();
-            List<PrintPara> printParaList = new List<PrintPara>();
+            string strLableID = jd["Sys_LablesID"].ToString();
             keyValue = keyValue.Substring(1, keyValue.Length - 2);
 
             string LableSelectSql = "select LableSourceID,FileAddress from Sys_Lables where ID=@ID";
-            DataRow LableSelectRow = LableSelectSql.GetDataRowBySql(new SqlParameter[] { new SqlParameter("@ID", productSelect) });
+            DataRow LableSelectRow = LableSelectSql.GetDataRowBySql(new SqlParameter[] { new SqlParameter("@ID", strLableID) });
             string LableSourceID = LableSelectRow["LableSourceID"].ToString();
             string FileAddress = LableSelectRow["FileAddress"].ToString();
             string TableSelectSql = @"SELECT ID,WorkPointCode,OtherDataBaseID,WorkPointDataFlag,
@@ -387,18 +380,17 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 aPrint.MasterOptions(1, strLinkCols ?? "", false);
             }
             SetCookieAndURL(aPrint);
-            #region 使用SQL 取值赋值
+            #region 使用页面传入的数据
 
-            string sql = strSql;
             DataTable printTable = JsonConvert.DeserializeObject<DataTable>(Parameter);
-            object strErrorMsg = "";
+            string strFileName = "";
 
-            strErrorMsg = aPrint.ShowReport(printTable);
+            strFileName = aPrint.ShowReport(printTable);
 
             #endregion
-            string UploadPicName = GetUrlPath() + "PrintTemp/";
-            UploadPicName = UploadPicName + strErrorMsg;
-            strPrintData = PrintFunction.EnBase64(UploadPicName);
+            string strPrintUrl = GetUrlPath() + "PrintTemp/";
+            strPrintUrl = strPrintUrl + strFileName;
+            strPrintData = PrintFunction.EnBase64(strPrintUrl);
             var data = new { strPrintData = strPrintData, IsInstallPrintControl = bIsInstallPrintControl, strPrintControlCookie = strPrintControlCookie };
             return Content(data.ToJson());
         }
@@ -415,16 +407,14 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         {
             var strUserWorkpoint = @"'" + OperatorProvider.Provider.GetCurrent().Location.TrimEnd(',') + "'";
 
-            string strSql = "";
             JObject jd = keyValue.ToJObject();
             List<DbParameter> parameter = new List<DbParameter>();
 
-            string productSelect = jd["Sys_LablesID"].ToString();
-            List<PrintPara> printParaList = new List<PrintPara>();
+            string strLableID = jd["Sys_LablesID"].ToString();
             keyValue = keyValue.Substring(1, keyValue.Length - 2);
 
             string LableSelectSql = "select LableSourceID,FileAddress from Sys_Lables where ID=@ID";
-            DataRow LableSelectRow = LableSelectSql.GetDataRowBySql(new SqlParameter[] { new SqlParameter("@ID", productSelect) });
+            DataRow LableSelectRow = LableSelectSql.GetDataRowBySql(new SqlParameter[] { new SqlParameter("@ID", strLableID) });
             string LableSourceID = LableSelectRow["LableSourceID"].ToString();
             string FileAddress = LableSelectRow["FileAddress"].ToString();
             string TableSelectSql = @"SELECT ID,WorkPointCode,OtherDataBaseID,WorkPointDataFlag,
@@ -446,9 +436,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 aPrint.MasterOptions(1, strLinkCols ?? "", false);
             }
             SetCookieAndURL(aPrint);
-            #region 使用SQL 取值赋值
+            #region 使用页面传入的数据
 
-            string sql = strSql;
             DataTable printTable = JsonConvert.DeserializeObject<DataTable>(Parameter);
             DataTable dtPrintTable = printTable.Clone(); // 复制表结构
 
@@ -466,14 +455,14 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                     dtPrintTable.ImportRow(printTable.Rows[i]);
                 }
             }
-            object strErrorMsg = "";
+            string strFileName = "";
 
-            strErrorMsg = aPrint.ShowReport(dtPrintTable);
+            strFileName = aPrint.ShowReport(dtPrintTable);
 
             #endregion
-            string UploadPicName = GetUrlPath() + "PrintTemp/";
-            UploadPicName = UploadPicName + strErrorMsg;
-            strPrintData = PrintFunction.EnBase64(UploadPicName);
+            string strPrintUrl = GetUrlPath() + "PrintTemp/";
+            strPrintUrl = strPrintUrl + strFileName;
+            strPrintData = PrintFunction.EnBase64(strPrintUrl);
             var data = new { strPrintData = strPrintData, IsInstallPrintControl = bIsInstallPrintControl, strPrintControlCookie = strPrintControlCookie };
             return Content(data.ToJson());
         }
@@ -493,12 +482,11 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             JObject jd = keyValue.ToJObject();
             List<SqlParameter> parameter = new List<SqlParameter>();
 
-            string productSelect = jd["Sys_LablesID"].ToString();
-            List<PrintPara> printParaList = new List<PrintPara>();
+            string strLableID = jd["Sys_LablesID"].ToString();
             keyValue = keyValue.Substring(1, keyValue.Length - 2);
 
             string LableSelectSql = "select LableSourceID,FileAddress from Sys_Lables where ID=@ID";
-            DataRow LableSelectRow = LableSelectSql.GetDataRowBySql(new SqlParameter[] { new SqlParameter("@ID", productSelect) });
+            DataRow LableSelectRow = LableSelectSql.GetDataRowBySql(new SqlParameter[] { new SqlParameter("@ID", strLableID) });
             string LableSourceID = LableSelectRow["LableSourceID"].ToString();
             string FileAddress = LableSelectRow["FileAddress"].ToString();
             string TableSelectSql = @"SELECT ID,WorkPointCode,OtherDataBaseID,WorkPointDataFlag,
@@ -548,13 +536,12 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             DataTable dtMaster = null;
             DataTable dtChildren = null;
             DataTable dtAttach = null;
-            string strErrorMsg = "";
+            string strFileName = "";
 
             if (ds.Tables.Count > 0 && ds.Tables.Count <= 1)
             {
                 dtMaster = ds.Tables[0];
                 var dtMaster2 = new DataTable();
-                int TabelLen = dtMaster.Columns.Count * 2;
                 for (int i = 1; i < 3; i++)
                 {
                     int count = 0;
@@ -584,14 +571,14 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                         arrt.AddRange(arr);
                     dtMaster2.Rows.Add(arrt.ToArray());
                 }
-                strErrorMsg = aPrint.ShowReport(dtMaster2);
+                strFileName = aPrint.ShowReport(dtMaster2);
             }
             if (ds.Tables.Count > 1 && ds.Tables.Count <= 2)
             {
                 dtMaster = ds.Tables[0];
                 dtChildren = ds.Tables[1];
 
-                strErrorMsg = aPrint.ShowReport(dtMaster, dtChildren);
+                strFileName = aPrint.ShowReport(dtMaster, dtChildren);
             }
             if (ds.Tables.Count > 2)
             {
@@ -599,12 +586,12 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 dtChildren = ds.Tables[1];
                 dtAttach = ds.Tables[2];
 
-                strErrorMsg = aPrint.ShowReport(dtMaster, dtChildren, dtAttach);
+                strFileName = aPrint.ShowReport(dtMaster, dtChildren, dtAttach);
             }
             #endregion
-            string UploadPicName = GetUrlPath() + "PrintTemp/";
-            UploadPicName = UploadPicName + strErrorMsg;
-            strPrintData = PrintFunction.EnBase64(UploadPicName);
+            string strPrintUrl = GetUrlPath() + "PrintTemp/";
+            strPrintUrl = strPrintUrl + strFileName;
+            strPrintData = PrintFunction.EnBase64(strPrintUrl);
             var data = new { strPrintData = strPrintData, IsInstallPrintControl = bIsInstallPrintControl, strPrintControlCookie = strPrintControlCookie };
             return Content(data.ToJson());
         } 
@@ -644,8 +631,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 Response.Cookies.Add(aCookie);
             }
 
-            string strFilePath = GetUrlPath() + "IsCheckInstall";
-            pJson.SetCookieAndURL(strPrintControlCookie, strFilePath);
+            string strCheckInstallUrl = GetUrlPath() + "IsCheckInstall";
+            pJson.SetCookieAndURL(strPrintControlCookie, strCheckInstallUrl);
         }
 
         /// <summary>
@@ -689,7 +676,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [HttpGet]
         public ActionResult GetCnValue(string Code)
         {
-            String errorMsg = String.Empty;
             try
             {
                 string data = App.GetCnValue(Code);
@@ -755,12 +741,11 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             JObject jd = keyValue.ToJObject();
             List<SqlParameter> parameter = new List<SqlParameter>();
 
-            string productSelect = jd["Sys_LablesID"].ToString();
-            List<PrintPara> printParaList = new List<PrintPara>();
+            string strLableID = jd["Sys_LablesID"].ToString();
             keyValue = keyValue.Substring(1, keyValue.Length - 2);
 
             string LableSelectSql = "select LableSourceID,FileAddress from Sys_Lables where ID=@ID";
-            DataRow LableSelectRow = LableSelectSql.GetDataRowBySql(new SqlParameter[] { new SqlParameter("@ID", productSelect) });
+            DataRow LableSelectRow = LableSelectSql.GetDataRowBySql(new SqlParameter[] { new SqlParameter("@ID", strLableID) });
             string LableSourceID = LableSelectRow["LableSourceID"].ToString();
             string FileAddress = LableSelectRow["FileAddress"].ToString();
             string TableSelectSql = @"SELECT ID,WorkPointCode,OtherDataBaseID,WorkPointDataFlag,
@@ -808,13 +793,12 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             DataTable dtMaster = null;
             DataTable dtChildren = null;
             DataTable dtAttach = null;
-            string strErrorMsg = "";
+            string strFileName = "";
 
             if (ds.Tables.Count > 0 && ds.Tables.Count <= 1)
             {
                 dtMaster = ds.Tables[0];
                 var dtMaster2 = new DataTable();
-                int TabelLen = dtMaster.Columns.Count * 2;
                 for (int i = 1; i < 3; i++)
                 {
                     int count = 0;
@@ -844,14 +828,14 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                         arrt.AddRange(arr);
                     dtMaster2.Rows.Add(arrt.ToArray());
                 }
-                strErrorMsg = aPrint.ShowReport(dtMaster2);
+                strFileName = aPrint.ShowReport(dtMaster2);
             }
             if (ds.Tables.Count > 1 && ds.Tables.Count <= 2)
             {
                 dtMaster = ds.Tables[0];
                 dtChildren = ds.Tables[1];
 
-                strErrorMsg = aPrint.ShowReport(dtMaster, dtChildren);
+                strFileName = aPrint.ShowReport(dtMaster, dtChildren);
             }
             if (ds.Tables.Count > 2)
             {
@@ -859,12 +843,12 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 dtChildren = ds.Tables[1];
                 dtAttach = ds.Tables[2];
 
-                strErrorMsg = aPrint.ShowReport(dtMaster, dtChildren, dtAttach);
+                strFileName = aPrint.ShowReport(dtMaster, dtChildren, dtAttach);
             }
             #endregion
-            string UploadPicName = GetUrlPath() + "PrintTemp/";
-            UploadPicName = UploadPicName + strErrorMsg;
-            strPrintData = PrintFunction.EnBase64(UploadPicName);
+            string strPrintUrl = GetUrlPath() + "PrintTemp/";
+            strPrintUrl = strPrintUrl + strFileName;
+            strPrintData = PrintFunction.EnBase64(strPrintUrl);
             var data = new { strPrintData = strPrintData, IsInstallPrintControl = bIsInstallPrintControl, strPrintControlCookie = strPrintControlCookie };
             return Content(data.ToJson());
         }
@@ -881,12 +865,11 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             JObject jd = keyValue.ToJObject();
             List<SqlParameter> parameter = new List<SqlParameter>();
 
-            string productSelect = jd["Sys_LablesID"].ToString();
-            List<PrintPara> printParaList = new List<PrintPara>();
+            string strLableID = jd["Sys_LablesID"].ToString();
             keyValue = keyValue.Substring(1, keyValue.Length - 2);
 
             string LableSelectSql = "select LableSourceID,FileAddress,LableCode,LableName  from Sys_Lables where ID=@ID";
-            DataRow LableSelectRow = LableSelectSql.GetDataRowBySql(new SqlParameter[] { new SqlParameter("@ID", productSelect) });
+            DataRow LableSelectRow = LableSelectSql.GetDataRowBySql(new SqlParameter[] { new SqlParameter("@ID", strLableID) });
             string LableSourceID = LableSelectRow["LableSourceID"].ToString();
             string FileAddress = LableSelectRow["FileAddress"].ToString();
             var LableCode = LableSelectRow["LableCode"].ToString();
@@ -941,20 +924,20 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             DataTable dtMaster = null;
             DataTable dtChildren = null;
             DataTable dtAttach = null;
-            string strErrorMsg = "";
+            string strFileName = "";
 
             if (ds.Tables.Count > 0 && ds.Tables.Count <= 1)
             {
                 dtMaster = ds.Tables[0];
 
-                strErrorMsg = aPrint.ShowReport(dtMaster);
+                strFileName = aPrint.ShowReport(dtMaster);
             }
             if (ds.Tables.Count > 1 && ds.Tables.Count <= 2)
             {
                 dtMaster = ds.Tables[0];
                 dtChildren = ds.Tables[1];
 
-                strErrorMsg = aPrint.ShowReport(dtMaster, dtChildren);
+                strFileName = aPrint.ShowReport(dtMaster, dtChildren);
             }
             if (ds.Tables.Count > 2)
             {
@@ -962,14 +945,14 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 dtChildren = ds.Tables[1];
                 dtAttach = ds.Tables[2];
 
-                strErrorMsg = aPrint.ShowReport(dtMaster, dtChildren, dtAttach);
+                strFileName = aPrint.ShowReport(dtMaster, dtChildren, dtAttach);
             }
             #endregion
-            string UploadPicName = GetUrlPath() + "PrintTemp/";
-            UploadPicName = UploadPicName + strErrorMsg;
+            string strPrintUrl = GetUrlPath() + "PrintTemp/";
+            strPrintUrl = strPrintUrl + strFileName;
 
 
-            strPrintData = PrintFunction.EnBase64(UploadPicName);
+            strPrintData = PrintFunction.EnBase64(strPrintUrl);
             var data = new { strPrintData = strPrintData, IsInstallPrintControl = bIsInstallPrintControl, strPrintControlCookie = strPrintControlCookie };
 
             #region 增加打印任务
@@ -1007,12 +990,11 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             JObject jd = keyValue.ToJObject();
             List<SqlParameter> parameter = new List<SqlParameter>();
 
-            string productSelect = jd["Sys_LablesID"].ToString();
-            List<PrintPara> printParaList = new List<PrintPara>();
+            string strLableID = jd["Sys_LablesID"].ToString();
             keyValue = keyValue.Substring(1, keyValue.Length - 2);
 
             string LableSelectSql = "select LableSourceID,FileAddress,LableCode,LableName  from Sys_Lables where ID=@ID";
-            DataRow LableSelectRow = LableSelectSql.GetDataRowBySql(new SqlParameter[] { new SqlParameter("@ID", productSelect) });
+            DataRow LableSelectRow = LableSelectSql.GetDataRowBySql(new SqlParameter[] { new SqlParameter("@ID", strLableID) });
             string LableSourceID = LableSelectRow["LableSourceID"].ToString();
             string FileAddress = LableSelectRow["FileAddress"].ToString();
             var LableCode = LableSelectRow["LableCode"].ToString();
@@ -1067,20 +1049,20 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             DataTable dtMaster = null;
             DataTable dtChildren = null;
             DataTable dtAttach = null;
-            string strErrorMsg = "";
+            string strFileName = "";
 
             if (ds.Tables.Count > 0 && ds.Tables.Count <= 1)
             {
                 dtMaster = ds.Tables[0];
 
-                strErrorMsg = aPrint.ShowReport(dtMaster);
+                strFileName = aPrint.ShowReport(dtMaster);
             }
             if (ds.Tables.Count > 1 && ds.Tables.Count <= 2)
             {
                 dtMaster = ds.Tables[0];
                 dtChildren = ds.Tables[1];
 
-                strErrorMsg = aPrint.ShowReport(dtMaster, dtChildren);
+                strFileName = aPrint.ShowReport(dtMaster, dtChildren);
             }
             if (ds.Tables.Count > 2)
             {
@@ -1088,14 +1070,14 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 dtChildren = ds.Tables[1];
                 dtAttach = ds.Tables[2];
 
-                strErrorMsg = aPrint.ShowReport(dtMaster, dtChildren, dtAttach);
+                strFileName = aPrint.ShowReport(dtMaster, dtChildren, dtAttach);
             }
             #endregion
-            string UploadPicName = GetUrlPath() + "PrintTemp/";
-            UploadPicName = UploadPicName + strErrorMsg;
+            string strPrintUrl = GetUrlPath() + "PrintTemp/";
+            strPrintUrl = strPrintUrl + strFileName;
 
 
-            strPrintData = PrintFunction.EnBase64(UploadPicName);
+            strPrintData = PrintFunction.EnBase64(strPrintUrl);
             var data = new { strPrintData = strPrintData, IsInstallPrintControl = bIsInstallPrintControl, strPrintControlCookie = strPrintControlCookie };
 
             #region 增加打印任务
