@@ -188,7 +188,7 @@ namespace AlviZo.Tests
             string pn = Submitted(out site), ven2 = Site.Unique("V");
             site.Get(U + "CGTemporaryAuditingByPN", Q("TEMPVENDORCODE", pn, "VenCode", ven2));
             Assert.Equal(0, (int)Site.Sql("SELECT COUNT(*) FROM ICSVendor WHERE VenCode = @v", new SqlParameter("@v", ven2)));
-            Assert.Equal("审核通过", (string)site.Get(U + "CGTemporJLTemporaryAuditingByPNaryAuditingByPN", Q("TEMPVENDORCODE", pn, "VenCode", ven2))["message"]);
+            Assert.Equal("审核通过", (string)site.Get(U + "JLTemporaryAuditingByPN", Q("TEMPVENDORCODE", pn, "VenCode", ven2))["message"]);
             Assert.Equal(1, (int)Site.Sql("SELECT COUNT(*) FROM ICSVendor WHERE VenCode = @v", new SqlParameter("@v", ven2)));
 
             string no = Submitted(out site);

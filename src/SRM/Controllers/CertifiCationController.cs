@@ -319,7 +319,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             }
         }
         /// <summary>
-        /// 删除认证关系
+        /// 删除认证项目
         /// </summary>
         /// <param name="keyValue"></param>
         /// <returns></returns>
@@ -339,7 +339,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             }
         }
         /// <summary>
-        /// 删除认证项目
+        /// 删除认证关系
         /// </summary>
         /// <param name="keyValue"></param>
         /// <param name="CERTIFICATETPYECODE"></param>
@@ -452,11 +452,11 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [HandlerAjaxOnly]
         public ActionResult GetCertificateTypeAdd(string CERTIFICATETPYECODE, string WorkPoint)
         {
-            System.Data.DataRow dt = App.GetCertificateTypeAdd(CERTIFICATETPYECODE, WorkPoint);
+            System.Data.DataRow dr = App.GetCertificateTypeAdd(CERTIFICATETPYECODE, WorkPoint);
             var JsonData = new
             {
-                CERTIFICATETYPENAME = dt["CERTIFICATETYPENAME"].ToString(),
-                CERTIFICATETPYECODE = dt["CERTIFICATETPYECODE"].ToString(),
+                CERTIFICATETYPENAME = dr["CERTIFICATETYPENAME"].ToString(),
+                CERTIFICATETPYECODE = dr["CERTIFICATETPYECODE"].ToString(),
             };
             return Content(JsonData.ToJson());
         }
@@ -560,10 +560,10 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 {
                     return Error("不允许上传该类型的文件！");
                 }
-                string sFloder = Server.MapPath("~/File/VendorFile/" + CurrentAccount + "");
-                if (!Directory.Exists(sFloder))
+                string sFolder = Server.MapPath("~/File/VendorFile/" + CurrentAccount + "");
+                if (!Directory.Exists(sFolder))
                 {
-                    Directory.CreateDirectory(sFloder);
+                    Directory.CreateDirectory(sFolder);
                 }
                 string filepath = Server.MapPath("~/File/VendorFile/" + CurrentAccount + "/" + sFileNameF + "");
                 int iLen = hfc[i].ContentLength;
@@ -602,15 +602,15 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 {
                     return Error("不允许上传该类型的文件！");
                 }
-                string sFloder = Server.MapPath("~/File/VendorFile/" + WorkPoint + "");
+                string sFolder = Server.MapPath("~/File/VendorFile/" + WorkPoint + "");
                 string filepath = Server.MapPath("~/File/VendorFile/" + WorkPoint + "/" + sFileNameF + "");
                 if (!IsInsideFolder(Server.MapPath("~/File/VendorFile/"), filepath))
                 {
                     return Error("上传失败");
                 }
-                if (!Directory.Exists(sFloder))
+                if (!Directory.Exists(sFolder))
                 {
-                    Directory.CreateDirectory(sFloder);
+                    Directory.CreateDirectory(sFolder);
                 }
                 int iLen = hfc[i].ContentLength;
                 byte[] bytes = new byte[iLen];
@@ -1019,7 +1019,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                     FileStream fileStream = new FileStream(path, FileMode.OpenOrCreate);
                     fileStream.Write(bytes, 0, bytes.Length);
                     fileStream.Flush();
-                    int iLen = files[0].ContentLength;
 
                     fileStream.Close();
                     fileStream.Dispose();
@@ -1110,15 +1109,15 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                     {
                         return Error("不允许上传该类型的文件！");
                     }
-                    string sFloder = Server.MapPath("~/File/VendorFile/" + TEMPVENDORCODELS + "/");
+                    string sFolder = Server.MapPath("~/File/VendorFile/" + TEMPVENDORCODELS + "/");
                     string filepath = Server.MapPath("~/File/VendorFile/" + TEMPVENDORCODELS + "/" + sFileNameF + "");
                     if (!IsInsideFolder(Server.MapPath("~/File/VendorFile/"), filepath))
                     {
                         return Error("上传失败");
                     }
-                    if (!Directory.Exists(sFloder))
+                    if (!Directory.Exists(sFolder))
                     {
-                        Directory.CreateDirectory(sFloder);
+                        Directory.CreateDirectory(sFolder);
                     }
                     int iLen = hfc[i].ContentLength;
                     byte[] bytes = new byte[iLen];
@@ -1133,7 +1132,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                    
                 }
                 App.UpLoadFileBYVendor(TEMPVENDORCODELS, WorkPoint, sFileName);
-                return Success("上传成功！"); ;
+                return Success("上传成功！");
 
             }
             catch (Exception ex)
@@ -1194,9 +1193,9 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         public void ExportAll(string WorkPoint,string VenCode,string VenName,string CERTIFICATETPYECODE,string CERTIFICATETYPENAME,
             string CERTIFICATEITEMCODE, string CERTIFICATEITEMNAME, string status)
         {
-            var dr = App.ExportAll(WorkPoint, VenCode, VenName, CERTIFICATETPYECODE, CERTIFICATETYPENAME,
+            var dt = App.ExportAll(WorkPoint, VenCode, VenName, CERTIFICATETPYECODE, CERTIFICATETYPENAME,
                 CERTIFICATEITEMCODE, CERTIFICATEITEMNAME, status);
-            AsposeCell.Export(dr);
+            AsposeCell.Export(dt);
         }
 
 

@@ -10,17 +10,11 @@ using System.Web.Mvc;
 namespace AlviZo.Web.Areas.SRM.Controllers
 {
     /// <summary>
-    /// Controller for the supplier and procurement report pages; view actions only render views,
-    /// and every data action hands its filter strings straight to EcharsPerFormApp and returns the
-    /// result serialized with ToJson.
+    /// 供应商/采购报表页面
     /// </summary>
     public class EcharsPerFormController : ControllerBase
     {
        
-        /// <summary>
-        /// One app instance per controller instance, so per request under the default MVC
-        /// controller factory; it is not shared between requests.
-        /// </summary>
         EcharsPerFormApp app = new EcharsPerFormApp();
         public ActionResult PerFormChars()
         {
@@ -98,10 +92,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             return View();
         }
         #region 方法
-        /// <summary>
-        /// HandlerAjaxOnly(false) is applied to each GET data action here, so they are meant to be
-        /// callable by plain browser requests as well as by script calls.
-        /// </summary>
         [HttpGet]
         [HandlerAjaxOnly(false)]
         public ActionResult GetJQDC(string Year)
@@ -237,8 +227,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         public ActionResult GetGridJsonByLB(Pagination pagination, string queryJson)
         {
             System.Data.DataTable data = app.GetGridJsonByLB(queryJson, ref pagination);
-            // total, page, records and rows are the property names the grid reads; renaming any of
-            // them leaves the grid empty or with broken paging.
             var JsonData = new
             {
                 total = pagination.total,
@@ -407,7 +395,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         #endregion
         #region 总
         /// <summary>
-        /// Year-scoped summary data for the overview report page.
+        /// 质量得分率(按月)
         /// </summary>
         [HttpGet]
         [HandlerAjaxOnly(false)]
@@ -452,10 +440,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             };
             return Content(JsonData.ToJson());
         }
-        /// <summary>
-        /// Unlike the other data actions this one has no HttpGet or HandlerAjaxOnly attribute, so
-        /// it answers any HTTP verb.
-        /// </summary>
         public ActionResult GetInvCode()
         {
             var data = app.GetInvCode();

@@ -133,19 +133,19 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         {
             try
             {
-                bool jo;
+                bool exists;
                 DataTable dt = App.GetPreVendorPersonnelStatus(TEMPVENDORCODE);
                 if (dt.Rows.Count > 0)
                 {
-                    jo = true;
+                    exists = true;
                 }
                 else
                 {
-                    jo = false;
+                    exists = false;
                 }
                 var jsondata = new
                 {
-                    success = jo
+                    success = exists
                 };
                 return Content(jsondata.ToJson());
             }
@@ -252,7 +252,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             }
             else
             {
-                return Error(returnMsg ?? "");
+                return Error(returnMsg);
             }
         }
         /// <summary>
@@ -310,7 +310,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             }
             else
             {
-                return Error(returnMsg ?? "");
+                return Error(returnMsg);
             }
         }
 
@@ -323,11 +323,11 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         {
             string returnMsg = string.Empty;
             returnMsg = App.ISRegistr(VENDORCODE);
-            var errorInfo = new
+            var jsonData = new
             {
                 returnMsg = returnMsg
             };
-            return Content(errorInfo.ToJson());
+            return Content(jsonData.ToJson());
         }
 
         /// <summary>
@@ -343,7 +343,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             }
             else
             {
-                return Error(returnMsg ?? "");
+                return Error(returnMsg);
             }
         }
 
@@ -360,7 +360,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             }
             else
             {
-                return Error(returnMsg ?? "");
+                return Error(returnMsg);
             }
         }
         /// <summary>
@@ -490,7 +490,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         }
 
 
-        public ActionResult CGTemporJLTemporaryAuditingByPNaryAuditingByPN(string TEMPVENDORCODE, string VenCode)
+        public ActionResult JLTemporaryAuditingByPN(string TEMPVENDORCODE, string VenCode)
         {
             try
             {
@@ -569,10 +569,10 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [HandlerAjaxOnly]
         public ActionResult SeachVendorName(string TEMPVENDORNAME, string WorkPoint)
         {
-            bool jo = App.SeachVendorName(TEMPVENDORNAME, WorkPoint);
+            bool exists = App.SeachVendorName(TEMPVENDORNAME, WorkPoint);
             var jsondata = new
             {
-                success = jo
+                success = exists
             };
             return Content(jsondata.ToJson());
         }
@@ -583,10 +583,10 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [HandlerAjaxOnly]
         public ActionResult SeachVendorNameByOld(string TEMPVENDORNAME, string WorkPoint)
         { 
-            bool jo = App.SeachVendorNameByOld(TEMPVENDORNAME, WorkPoint);
+            bool exists = App.SeachVendorNameByOld(TEMPVENDORNAME, WorkPoint);
             var jsondata = new
             {
-                success = jo
+                success = exists
             };
             return Content(jsondata.ToJson());
         }
@@ -597,10 +597,10 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [HandlerAjaxOnly]
         public ActionResult GetCountC(string CONTACTEMAIL, string WorkPoint)
         {
-            bool jo = App.GetCountC(CONTACTEMAIL, WorkPoint);
+            bool exists = App.GetCountC(CONTACTEMAIL, WorkPoint);
             var jsondata = new
             {
-                success = jo
+                success = exists
             };
             return Content(jsondata.ToJson());
         }
@@ -622,10 +622,10 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [HandlerAjaxOnly]
         public ActionResult SeachVendorWorkprint(string TEMPVENDORCODE, string TEMPVENDORNAME)
         {
-            DataTable jo = App.SeachVendorWorkprint(TEMPVENDORCODE, TEMPVENDORNAME);
+            DataTable dt = App.SeachVendorWorkprint(TEMPVENDORCODE, TEMPVENDORNAME);
             var jsondata = new
             {
-                WorkPoint = jo.Rows[0]["WorkPoint"].ToString()
+                WorkPoint = dt.Rows[0]["WorkPoint"].ToString()
             };
             return Content(jsondata.ToJson());
         }
@@ -637,19 +637,19 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         {
             try
             {
-                bool jo;
+                bool exists;
                 DataTable dt = App.GetPREVENDORRelatedPersonStatus(TEMPVENDORCODE);
                 if (dt.Rows.Count > 0)
                 {
-                    jo = true;
+                    exists = true;
                 }
                 else
                 {
-                    jo = false;
+                    exists = false;
                 }
                 var jsondata = new
                 {
-                    success = jo
+                    success = exists
                 };
                 return Content(jsondata.ToJson());
             }
@@ -666,19 +666,19 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         {
             try
             {
-                bool jo;
+                bool pending;
                 DataTable dt = App.GetICSPREVENDORStatus(TEMPVENDORCODE);
                 if (dt.Rows.Count > 0 && dt.Rows[0]["RegistrationStatus"].ToString() == "待初审")
                 {
-                    jo = true;
+                    pending = true;
                 }
                 else
                 {
-                    jo = false;
+                    pending = false;
                 }
                 var jsondata = new
                 {
-                    success = jo
+                    success = pending
                 };
                 return Content(jsondata.ToJson());
             }
@@ -1006,7 +1006,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 if (ret > 0)
                 {
                     returnMsg = "上传成功!";
-                    var errorInfo = new
+                    var jsonData = new
                     {
                         sucess = true,
                         returnMsg = returnMsg,
@@ -1015,12 +1015,12 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                         type = Type
                     };
 
-                    return Content(errorInfo.ToJson());
+                    return Content(jsonData.ToJson());
                 }
                 else
                 {
                     returnMsg = "上传失败!";
-                    var errorInfo = new
+                    var jsonData = new
                     {
                         sucess = false,
                         returnMsg = returnMsg,
@@ -1029,7 +1029,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                         type = Type
                     };
 
-                    return Content(errorInfo.ToJson());
+                    return Content(jsonData.ToJson());
                 }
             }
             catch (Exception ex)

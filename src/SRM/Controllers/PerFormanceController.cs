@@ -251,8 +251,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult DeletePerFormanceType(string keyValue)
         {
-            string ex = App.DeletePerFormanceType(keyValue);
-            if (string.IsNullOrWhiteSpace(ex))
+            string err = App.DeletePerFormanceType(keyValue);
+            if (string.IsNullOrWhiteSpace(err))
             {
                 return Success("删除成功！");
             }
@@ -336,8 +336,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult DeletePerFormance(string keyValue)
         {
-            string ex = App.DeletePerFormance(keyValue);
-            if (string.IsNullOrWhiteSpace(ex))
+            string err = App.DeletePerFormance(keyValue);
+            if (string.IsNullOrWhiteSpace(err))
             {
                 return Success("删除成功！");
             }
@@ -353,10 +353,10 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         {
             try
             {
-                decimal row = App.GetScore(WorkPoint);
+                decimal score = App.GetScore(WorkPoint);
                 var data = new
                 {
-                   Score=row
+                   Score=score
                 };
 
                 return Content(data.ToJson());
@@ -371,10 +371,10 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         {
             try
             {
-                string row = App.GetScoreByTarget(EffDate,DisDate);
+                string score = App.GetScoreByTarget(EffDate,DisDate);
                 var data = new
                 {
-                    Score = row
+                    Score = score
                 };
 
                 return Content(data.ToJson());
@@ -411,14 +411,14 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult DeleteICSPERFCHECKRESULT(string keyValue)
         {
-            string ex = App.DeleteICSPERFCHECKRESULT(keyValue);
-            if (string.IsNullOrEmpty(ex))
+            string err = App.DeleteICSPERFCHECKRESULT(keyValue);
+            if (string.IsNullOrEmpty(err))
             {
                 return Success("删除成功！");
             }
             else
             {
-                return Error(ex);
+                return Error(err);
             }
         }
         //厂商对条款进行自评估
@@ -487,14 +487,14 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult PERFDELETE(string json)
         {
-            string ex = App.PERFdelete(json);
-            if (string.IsNullOrEmpty(ex))
+            string err = App.PERFdelete(json);
+            if (string.IsNullOrEmpty(err))
             {
                 return Success("删除成功！");
             }
             else
             {
-                return Error(ex);
+                return Error(err);
             }
         }
         //自评估及对展示：详情   考评时看自评分
@@ -592,7 +592,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                     FileStream impFile = new FileStream(filePath, FileMode.OpenOrCreate);
                     impFile.Write(imgByte, 0, imgByte.Length);
                     impFile.Flush();
-                    int len = files[0].ContentLength;
                     impFile.Close();
                     impFile.Dispose();
                     if (s == "") s = App.SetData_PR(filePath);
