@@ -2,7 +2,6 @@ using AlviZo.Application.SRM;
 using AlviZo.Code;
 using AlviZo.Domain._03_Entity.SRM;
 using System;
-using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Text;
@@ -156,7 +155,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         }
 
         /// <summary>
-        /// 投标页面提交按钮
+        /// 投标页面取消提交按钮
         /// </summary>
         /// <returns></returns>
         public ActionResult SaveFormQuX(string BidCode, string WorkPoint)
@@ -242,15 +241,10 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [HttpPost]
         public void DownloadFile(string BidCode)
         {
-            List<string> filePathList = new List<string>();
+            string zipName = DateTime.Now.Ticks.ToString();
 
-            string downloadFilePath = Server.MapPath("~\\File\\ZTBFile\\ddddXX二期开发计划.xlsx");
-            filePathList.Add(downloadFilePath);
-
-            string zipath = DateTime.Now.Ticks.ToString();
-
-            System.IO.Compression.ZipFile.CreateFromDirectory(Server.MapPath("~/File/ZTBFile/" + Path.GetFileName(BidCode).Replace(".", "")), Server.MapPath("~/File/ZTBFile/"+ zipath + ".zip"));
-            DownloadFile("文件.zip", Server.MapPath("~/File/ZTBFile/"+ zipath + ".zip"));
+            System.IO.Compression.ZipFile.CreateFromDirectory(Server.MapPath("~/File/ZTBFile/" + Path.GetFileName(BidCode).Replace(".", "")), Server.MapPath("~/File/ZTBFile/"+ zipName + ".zip"));
+            DownloadFile("文件.zip", Server.MapPath("~/File/ZTBFile/"+ zipName + ".zip"));
 
 
 

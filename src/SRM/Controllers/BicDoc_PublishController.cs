@@ -154,7 +154,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         }
 
         /// <summary>
-        /// 构建招标书详细bd信息列表
+        /// 构建招标书受邀供应商(GYS)信息列表
         /// </summary>
         /// <param name="pagination"></param>
         /// <param name="queryJson"></param>
@@ -288,9 +288,9 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         }
         #endregion 招标保存---------------------------------------------
 
-        #region 招标关闭
+        #region 招标发布
         /// <summary>
-        /// 推算方法，按一定的方式，把数据推算至OA邮件和招标书详细bd
+        /// 发布招标书: 开始新一轮报价
         /// </summary>
         /// <returns></returns>
         [HttpPost]
@@ -309,7 +309,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 return Error("操作失败！");
             }
         }
-        #endregion 招标关闭
+        #endregion 招标发布
 
         #region 删除招标书(自己添加的)
         /// <summary>
@@ -416,8 +416,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [HttpPost]
         public ActionResult UpLoadFileImport(string BidCode, string ID)
         {
-            string aa = "";
-            string bb = "";
+            string fileNames = "";
+            string filePaths = "";
             string baseDir = Path.GetFullPath(System.Web.HttpContext.Current.Server.MapPath("~/File/ZTBFile/"));
             string savePath = Path.GetFullPath(Path.Combine(baseDir, BidCode ?? ""));
             if (!IsInFolder(baseDir, savePath))
@@ -442,19 +442,19 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                     return Error("上传失败");
                 }
 
-                int intence = uploadFiles[i].ContentLength;
-                byte[] buffer = new byte[intence];
-                uploadFiles[i].InputStream.Read(buffer, 0, intence);
+                int length = uploadFiles[i].ContentLength;
+                byte[] buffer = new byte[length];
+                uploadFiles[i].InputStream.Read(buffer, 0, length);
                 FileStream fs = new FileStream(path, FileMode.Create);
                 fs.Write(buffer, 0, buffer.Length);
                 fs.Flush();
                 fs.Close();
                 fs.Dispose();
-                aa = aa + fileName + ";";
-                bb = bb + path + ";";
+                fileNames = fileNames + fileName + ";";
+                filePaths = filePaths + path + ";";
             }
 
-            var result = App.UpLoadFile(aa, bb, BidCode, ID);
+            var result = App.UpLoadFile(fileNames, filePaths, BidCode, ID);
             if (result > 0)
             {
                 return Success("上传成功！");
@@ -499,14 +499,14 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                     string vpath = DateTime.Now.ToString("yyyyMMddhhmmss") + Guid.NewGuid().ToString() + fileExtension;
                     string spPath = System.Web.HttpContext.Current.Server.MapPath("~/File/UPLoadFile/" + vpath);
 
-                    int intence = files[0].ContentLength;
+                    int length = files[0].ContentLength;
 
 
                     if (Directory.Exists(spPath))
                         result = "文件已存在";
 
-                    byte[] buffer = new byte[intence];
-                    files[0].InputStream.Read(buffer, 0, intence);
+                    byte[] buffer = new byte[length];
+                    files[0].InputStream.Read(buffer, 0, length);
 
                     FileStream fs = new FileStream(spPath, FileMode.OpenOrCreate);
                     fs.Write(buffer, 0, buffer.Length);
@@ -644,7 +644,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
         }
         /// <summary>
-        /// 2.拿着团队代码和子公司代码，来找示例号，示例号找员工账号，员工账号找员工邮箱地址
+        /// 下一个物料招标单号
         /// </summary>
         /// <returns></returns>
         [HttpGet]

@@ -155,30 +155,30 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             HttpFileCollection files = System.Web.HttpContext.Current.Request.Files;
             for (int i = 0; i < files.Count; i++)
             {
-                string linshiName = uname.Substring(0, Math.Min(4, uname.Length))+"_" + Path.GetFileNameWithoutExtension(files[i].FileName)+ Path.GetExtension(files[i].FileName);
-                if (IsScriptFile(linshiName))
+                string saveName = uname.Substring(0, Math.Min(4, uname.Length))+"_" + Path.GetFileNameWithoutExtension(files[i].FileName)+ Path.GetExtension(files[i].FileName);
+                if (IsScriptFile(saveName))
                 {
                     return Error("不允许上传该类型的文件！");
                 }
                 string baseDir = System.Web.HttpContext.Current.Server.MapPath("~/File/GYSZTBFile/");
-                string filePath = System.Web.HttpContext.Current.Server.MapPath("~/File/GYSZTBFile/" + BidCode);
-                string fileName = System.Web.HttpContext.Current.Server.MapPath("~/File/GYSZTBFile/" + BidCode + "/" + linshiName);
-                if (!IsUnderFolder(baseDir, filePath) || !IsUnderFolder(baseDir, fileName))
+                string folder = System.Web.HttpContext.Current.Server.MapPath("~/File/GYSZTBFile/" + BidCode);
+                string savePath = System.Web.HttpContext.Current.Server.MapPath("~/File/GYSZTBFile/" + BidCode + "/" + saveName);
+                if (!IsUnderFolder(baseDir, folder) || !IsUnderFolder(baseDir, savePath))
                 {
                     return Error("上传失败");
                 }
-                if (!Directory.Exists(filePath))
+                if (!Directory.Exists(folder))
                 {
-                    Directory.CreateDirectory(filePath);
+                    Directory.CreateDirectory(folder);
                 }
                 int size = files[i].ContentLength;
                 byte[] buffer = new byte[size];
                 files[i].InputStream.Read(buffer, 0, size);
-                FileStream fs = new System.IO.FileStream(fileName, System.IO.FileMode.Create);
+                FileStream fs = new System.IO.FileStream(savePath, System.IO.FileMode.Create);
                 fs.Write(buffer, 0, buffer.Length);
                 fs.Flush(); fs.Close(); fs.Dispose();
-                name += linshiName + ";";
-                path += fileName + ";";
+                name += saveName + ";";
+                path += savePath + ";";
             }
             int num = App.UpLoadFile(name, path, BidCode);
             if (num > 0)

@@ -184,7 +184,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             return Content(JsonData.ToJson());
         }
         /// <summary>
-        /// 删除ASN
+        /// 删除对账单
         /// </summary>
         /// <param name="keyValue"></param>
         /// <param name="WorkPoint"></param>
@@ -208,7 +208,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         }
 
         /// <summary>
-        /// 确认、退回、删除
+        /// 确认、退回
         /// </summary>
         /// <param name="keyValue"></param>
         /// <param name="Status"></param>
@@ -232,7 +232,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             }
         }
         /// <summary>
-        /// 判断ASN是否完全匹配，如完全匹配就是已确认状态
+        /// 判断对账单是否已确认
         /// </summary>
         /// <param name="STNO"></param>
         /// <returns></returns>
@@ -404,7 +404,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
 
             //返回生成的报表文件名
-            string strFileName = pJson.ShowReport(masterDataTable, detailDataTable, null, null, null, null);
+            string strFileName = pJson.ShowReport(masterDataTable, detailDataTable);
 
             // The browser receives this full report URL Base64-encoded in strPrintData.
             string strURLPath = GetUrlPath() + "PrintTemp/";
@@ -501,7 +501,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
         private DateTime GetLastAccessTime(string strCookie, ref bool bIsExist)
         {
-            DateTime dMinTime = DateTime.MinValue;
+            DateTime dLastAccessTime = DateTime.MinValue;
             // Reset first, so a missing row reports false with DateTime.MinValue.
             bIsExist = false;
             string strSql = "Select * From sys_SRM_CheckInstall Where Cookie = @Cookie";
@@ -513,15 +513,15 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             {
                 if (dr.Read())
                 {
-                    dMinTime = ToDateTime(dr["LastAccessTime"]);
+                    dLastAccessTime = ToDateTime(dr["LastAccessTime"]);
                     bIsExist = true;
                 }
                 dr.Close();
             }
-            return dMinTime;
+            return dLastAccessTime;
         }
         #endregion
-        #region mvc3 取app_data
+        #region 检测打印控件安装
         /// <summary>
         /// 查看是否安装控件
         /// </summary>

@@ -181,16 +181,16 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult DeleteDocNo(string keyValue, string WorkPoint)
         {
-            string isDelete = App.DeleteDocNo(keyValue, WorkPoint);
+            string msg = App.DeleteDocNo(keyValue, WorkPoint);
             // A null or empty result means the delete succeeded. Any other text is the error
             // message shown to the user.
-            if (string.IsNullOrEmpty(isDelete))
+            if (string.IsNullOrEmpty(msg))
             {
                 return Success("删除成功！");
             }
             else
             {
-                return Error(isDelete);
+                return Error(msg);
             }
         }
 
@@ -267,11 +267,11 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 #region 判断DB中是否存在该监测记录
                 const string sqlIsExist = @"Select * From sys_SRM_CheckInstall Where Cookie = @Cookie";
 
-                SqlParameter[] iParast ={
+                SqlParameter[] ps ={
                         new SqlParameter("Cookie",strPrintControlCookie)												
 				};
                 #region
-                using (var dr = DbHelper.ExecuteReader(DbHelper.ConnectionString, CommandType.Text, sqlIsExist, iParast))
+                using (var dr = DbHelper.ExecuteReader(DbHelper.ConnectionString, CommandType.Text, sqlIsExist, ps))
                 {
                     if (dr.Read())
                     {
@@ -352,7 +352,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             #region SQL脚本
             string sql = "";
 
-            SqlParameter[] iParast ={
+            SqlParameter[] ps ={
 										new SqlParameter("Cookie",strCookie)										
 								};
 
@@ -370,7 +370,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             }
 
 
-            DbHelper.ExecuteNonQuery(DbHelper.ConnectionString, CommandType.Text, sql, iParast);
+            DbHelper.ExecuteNonQuery(DbHelper.ConnectionString, CommandType.Text, sql, ps);
 
 
             #endregion
@@ -411,12 +411,12 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
             #region SQL脚本            
             string sql = @"Select * From sys_SRM_CheckInstall Where Cookie = @Cookie";
-            SqlParameter[] iParast ={
+            SqlParameter[] ps ={
                       new SqlParameter("Cookie",strCookie)								
 			};
 
             #region
-            using (var dr = DbHelper.ExecuteReader(DbHelper.ConnectionString, CommandType.Text, sql, iParast))
+            using (var dr = DbHelper.ExecuteReader(DbHelper.ConnectionString, CommandType.Text, sql, ps))
             {
                 if (dr.Read())
                 {
@@ -433,7 +433,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         }
 
         /// <summary>
-        /// 检测import.js文件是否已经安装
+        /// 查看是否安装控件
         /// </summary>      
         [HttpGet]
         [HandlerAjaxOnly(false)]
@@ -480,7 +480,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         }
 
         /// <summary>
-        /// 检测import.js文件是否已经安装
+        /// 查看是否安装控件
         /// </summary>
         [HttpPost]
         [HandlerAjaxOnly]
@@ -559,7 +559,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             keyValue = keyValue.Substring(1, keyValue.Length - 2);// 截取字符串,去掉开头的 ,和结尾的,
 
             // 打印控件相关设置
-            string strFastReport = @Server.MapPath("/ReportFile/") + "ASN - 对账单.fr3"; ;
+            string strFastReport = Server.MapPath("/ReportFile/") + "ASN - 对账单.fr3";
             var _printJson = new PrintJson(Server.MapPath("./PrintTemp"), strFastReport);
 
             //注册FastReport_密钥
@@ -586,11 +586,11 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                     , true
                     , selectParameters.ToArray());
             
-            strPrintData = _printJson.ShowReport(dt, null,null,null,null,null);
+            strPrintData = _printJson.ShowReport(dt);
             // The report file name from ShowReport is joined to the PrintTemp folder under the
             // current URL path. The full address is then Base64-encoded for the client.
-            string Server_strPrintTempDir = GetUrlPath() + "PrintTemp/";
-            string strDefaultFastReportPaper_Url = Server_strPrintTempDir + strPrintData;
+            string strURLPath = GetUrlPath() + "PrintTemp/";
+            string strDefaultFastReportPaper_Url = strURLPath + strPrintData;
             strPrintData = PrintFunction.EnBase64(strDefaultFastReportPaper_Url);
             var JsonData = new
             {

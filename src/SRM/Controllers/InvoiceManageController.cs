@@ -161,7 +161,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             return Content(JsonData.ToJson());
         }
         /// <summary>
-        /// 通过供应商带出供应商批次号
+        /// 下一个发票单号
         /// </summary>
         /// <param name="VenCode"></param>
         /// <param name="WorkPoint"></param>
@@ -169,7 +169,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [HttpGet]
         [HandlerAjaxOnly]
         public ActionResult GetVendorLotNo(string VenCode,string WorkPoint) {
-            // Expects at least one row; the vendor lot number is the first column of the first
+            // Expects at least one row; the next invoice number is the first column of the first
             // row. An empty result throws here.
             DataTable dt = App.GetVendorLotNo(VenCode, WorkPoint);
             var JsonData = new
@@ -179,7 +179,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             return Content(JsonData.ToJson()); 
         }
         /// <summary>
-        /// 删除ASN
+        /// 删除发票
         /// </summary>
         /// <param name="keyValue"></param>
         /// <param name="WorkPoint"></param>
@@ -203,7 +203,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         }
 
         /// <summary>
-        /// 确认、退回、删除
+        /// 确认、退回
         /// </summary>
         /// <param name="keyValue"></param>
         /// <param name="Status"></param>
@@ -463,7 +463,7 @@ left join dbo.icsstorage d on b.INVMACHINETYPE=d.StorageCode
             
 
             //返回生成的报表文件名
-            string strFileName = pJson.ShowReport(masterDataTable, detailDataTable, null, null, null, null);
+            string strFileName = pJson.ShowReport(masterDataTable, detailDataTable);
 
             string strURLPath = GetUrlPath() + "PrintTemp/";
             // The browser receives this full report URL Base64-encoded in strPrintData.
@@ -569,7 +569,7 @@ left join dbo.icsstorage d on b.INVMACHINETYPE=d.StorageCode
 
         private DateTime GetLastAccessTime(string strCookie, ref bool bIsExist)
         {
-            DateTime dMinTime = DateTime.MinValue;
+            DateTime dLastAccessTime = DateTime.MinValue;
             // Reset first, so a missing row reports false with DateTime.MinValue.
             bIsExist = false;
             string strSql = "Select * From sys_SRM_CheckInstall Where Cookie = @Cookie";
@@ -581,15 +581,15 @@ left join dbo.icsstorage d on b.INVMACHINETYPE=d.StorageCode
             {
                 if (dr.Read())
                 {
-                    dMinTime = ToDateTime(dr["LastAccessTime"]);
+                    dLastAccessTime = ToDateTime(dr["LastAccessTime"]);
                     bIsExist = true;
                 }
                 dr.Close();
             }
-            return dMinTime;
+            return dLastAccessTime;
         }
         #endregion
-        #region mvc3 取app_data
+        #region 检测打印控件安装
         /// <summary>
         /// 查看是否安装控件
         /// </summary>
