@@ -1,3 +1,2 @@
 // Namespaces that the controllers import and that hold nothing yet.
 namespace AlviZo.Data { }
-namespace AlviZo.Data.Extension { }

@@ -135,8 +135,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         #region 获取数据
         public ActionResult GetWarehouse()
         {
-            DataTable RoleLst = App.GetWarehouse();
-            return Content(RoleLst.ToJson());
+            DataTable dt = App.GetWarehouse();
+            return Content(dt.ToJson());
         }
         #endregion
 
@@ -263,7 +263,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                               where  1=1
                              and a.ID IN (" + string.Join(",", parameterNames) + ")";
             DataTable dt = DbHelper.ExecuteTable(DbHelper.ConnectionString, CommandType.Text, sql, true, parameters.ToArray());
-            string strPrintFileName = pJson.ShowReport(dt, null, null, null, null, null);
+            string strPrintFileName = pJson.ShowReport(dt);
             string strPrintTempPath = GetUrlPath() + "PrintTemp/";
             string strPrintTempFile = strPrintTempPath + strPrintFileName;
             strPrintData = PrintFunction.EnBase64(strPrintTempFile);
@@ -436,8 +436,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
         public ActionResult GetInvCode()
         {
-            DataTable RoleLst = App.GetInvCode();
-            return Content(RoleLst.ToJson());
+            DataTable dt = App.GetInvCode();
+            return Content(dt.ToJson());
 
         }
         #endregion
@@ -810,8 +810,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         #region  获取数据
         public ActionResult GetBCGroup()
         {
-            DataTable RoleLst = App.GetBCGroup();
-            return Content(RoleLst.ToJson());
+            DataTable dt = App.GetBCGroup();
+            return Content(dt.ToJson());
 
         }
 
@@ -919,13 +919,13 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
         #region 得到数据
         /// <summary>
-        /// 获取BCGroup
+        /// 获取报废原因组
         /// </summary>
         /// <returns></returns>
         public ActionResult BRGroupID()
         {
-            DataTable RoleLst = App.BRGroupID();
-            return Content(RoleLst.ToJson());
+            DataTable dt = App.BRGroupID();
+            return Content(dt.ToJson());
 
         }
         /// <summary>
@@ -1292,8 +1292,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [HandlerAjaxOnly(false)]
         public ActionResult GetContainerID()
         {
-            DataTable RoleLst = App.GetContainerID();
-            return Content(RoleLst.ToJson());
+            DataTable dt = App.GetContainerID();
+            return Content(dt.ToJson());
 
         }
         //获得类型
@@ -1301,8 +1301,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [HandlerAjaxOnly(false)]
         public ActionResult GetContainerType()
         {
-            DataTable RoleLst = App.GetContainerType();
-            return Content(RoleLst.ToJson());
+            DataTable dt = App.GetContainerType();
+            return Content(dt.ToJson());
 
         }
         #endregion
@@ -1413,8 +1413,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [HandlerAjaxOnly(false)]
         public ActionResult GetContainerInfo(string Code)
         {
-            DataTable RoleLst = App.GetContainerInfo(Code);
-            return Content(new { rows = RoleLst }.ToJson());
+            DataTable dt = App.GetContainerInfo(Code);
+            return Content(new { rows = dt }.ToJson());
         }
 
         //获取容器批次编号
@@ -1422,8 +1422,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [HandlerAjaxOnly(false)]
         public ActionResult GetBindContainerID(string SireCode)
         {
-            DataTable RoleLst = App.GetBindContainerID(SireCode);
-            return Content(new { rows = RoleLst }.ToJson());
+            DataTable dt = App.GetBindContainerID(SireCode);
+            return Content(new { rows = dt }.ToJson());
         }
         public ActionResult GetSendContainerLot(Pagination pagination, string queryJson)
         {
@@ -1440,8 +1440,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [HandlerAjaxOnly(false)]
         public ActionResult GetContainerLotInfo(string LotNo)
         {
-            DataTable RoleLst = App.GetContainerLotInfo(LotNo);
-            return Content(new { rows = RoleLst }.ToJson());
+            DataTable dt = App.GetContainerLotInfo(LotNo);
+            return Content(new { rows = dt }.ToJson());
         }
         #endregion
         #endregion
@@ -1489,15 +1489,15 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [HandlerAjaxOnly(false)]
         public ActionResult GetLableType()
         {
-            DataTable RoleLst = App.GetLableType();
-            return Content(RoleLst.ToJson());
+            DataTable dt = App.GetLableType();
+            return Content(dt.ToJson());
         }
         [HttpGet]
         [HandlerAjaxOnly(false)]
         public ActionResult GetSys_LablesID()
         {
-            DataTable RoleLst = App.GetSys_LablesID();
-            return Content(RoleLst.ToJson());
+            DataTable dt = App.GetSys_LablesID();
+            return Content(dt.ToJson());
         }
         [HttpGet]
         [HandlerAjaxOnly(false)]
@@ -2122,8 +2122,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [HandlerAjaxOnly(false)]
         public ActionResult GetGroupCode()
         {
-            DataTable RoleLst = App.GetGroupCode();
-            return Content(RoleLst.ToJson());
+            DataTable dt = App.GetGroupCode();
+            return Content(dt.ToJson());
         }
         #endregion 
         #endregion
@@ -2258,14 +2258,14 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 HttpFileCollection files = System.Web.HttpContext.Current.Request.Files;
                 if (files != null && files.Count > 0)
                 {
-                    string FileName = Path.GetExtension(files[0].FileName).ToString().ToLower();
-                    if (FileName != ".xls" && FileName != ".xlsx")
+                    string fileExtension = Path.GetExtension(files[0].FileName).ToString().ToLower();
+                    if (fileExtension != ".xls" && fileExtension != ".xlsx")
                     {
                         return "只可以选择Excel(.xls .xlsx)文件";
                     }
                     //名称说明：在后面加上一个年月日时分秒防止取到重复的文件名
-                    string strURL = DateTime.Now.ToString("yyyyMMddhhmmss") + Guid.NewGuid().ToString() + FileName;
-                    string physicalPath = System.Web.HttpContext.Current.Server.MapPath("~/File/UPLoadFile/" + strURL);
+                    string strNewFileName = DateTime.Now.ToString("yyyyMMddhhmmss") + Guid.NewGuid().ToString() + fileExtension;
+                    string physicalPath = System.Web.HttpContext.Current.Server.MapPath("~/File/UPLoadFile/" + strNewFileName);
 
                     //计算文件长度
                     int 文件长度 = files[0].ContentLength;
@@ -2278,12 +2278,10 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                     FileStream fileStream = new FileStream(physicalPath, FileMode.OpenOrCreate);
                     fileStream.Write(fileBytes, 0, fileBytes.Length);
                     fileStream.Flush();
-                    int size = files[0].ContentLength;
                     fileStream.Close();
                     fileStream.Dispose();
 
-                    string result = "";
-                    result = App.UploadFileInvBadGroup(physicalPath);
+                    string result = App.UploadFileInvBadGroup(physicalPath);
 
                     //删除文件，释放控件
                     if (System.IO.File.Exists(physicalPath))
@@ -2371,8 +2369,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [HandlerAjaxOnly(false)]
         public ActionResult GetLoadShowForColumn()
         {
-            DataTable RoleLst = App.GetLoadShowForColumn();
-            return Content(new { rows = RoleLst }.ToJson());
+            DataTable dt = App.GetLoadShowForColumn();
+            return Content(new { rows = dt }.ToJson());
         }
 
         [HttpGet]
@@ -2387,8 +2385,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         /// <returns></returns>
         public ActionResult GetWorkPointNotInID(string WorkPointCode)
         {
-            DataTable RoleLst = App.GetWorkPointNotInID(WorkPointCode);
-            return Content(RoleLst.ToJson());
+            DataTable dt = App.GetWorkPointNotInID(WorkPointCode);
+            return Content(dt.ToJson());
         }
         #endregion
 
@@ -2778,14 +2776,14 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 HttpFileCollection files = System.Web.HttpContext.Current.Request.Files;
                 if (files != null && files.Count > 0)
                 {
-                    string FileName = Path.GetExtension(files[0].FileName).ToString().ToLower();
-                    if (FileName != ".xls" && FileName != ".xlsx")
+                    string fileExtension = Path.GetExtension(files[0].FileName).ToString().ToLower();
+                    if (fileExtension != ".xls" && fileExtension != ".xlsx")
                     {
                         return "只可以选择Excel(.xls .xlsx)文件";
                     }
                     //名称说明：在后面加上一个年月日时分秒防止取到重复的文件名
-                    string strURL = DateTime.Now.ToString("yyyyMMddhhmmss") + Guid.NewGuid().ToString() + FileName;
-                    string physicalPath = System.Web.HttpContext.Current.Server.MapPath("~/File/UPLoadFile/" + strURL);
+                    string strNewFileName = DateTime.Now.ToString("yyyyMMddhhmmss") + Guid.NewGuid().ToString() + fileExtension;
+                    string physicalPath = System.Web.HttpContext.Current.Server.MapPath("~/File/UPLoadFile/" + strNewFileName);
 
                     //计算文件长度
                     int 文件长度 = files[0].ContentLength;
@@ -2798,12 +2796,10 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                     FileStream fileStream = new FileStream(physicalPath, FileMode.OpenOrCreate);
                     fileStream.Write(fileBytes, 0, fileBytes.Length);
                     fileStream.Flush();
-                    int size = files[0].ContentLength;
                     fileStream.Close();
                     fileStream.Dispose();
 
-                    string result = "";
-                    result = App.UploadFileInspectionRulesList(physicalPath);
+                    string result = App.UploadFileInspectionRulesList(physicalPath);
 
                     //删除文件，释放控件
                     if (System.IO.File.Exists(physicalPath))
@@ -2877,8 +2873,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [HandlerAjaxOnly(false)]
         public ActionResult GetRulesName()
         {
-            DataTable RoleLst = App.GetRulesName();
-            return Content(RoleLst.ToJson());
+            DataTable dt = App.GetRulesName();
+            return Content(dt.ToJson());
 
         }
         /// <summary>

@@ -42,7 +42,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         /// <summary>
         /// 导出
         /// </summary>
-        /// <param name="PURCHANDAUTHORIZACODE"></param>
         /// <returns></returns>
         [HttpPost]
         public void ExportRcvLineAll(string cPOID, string cCode, string PurOper, string Code, string BeginDate, string EndDate, string IsReceive, string VenName )

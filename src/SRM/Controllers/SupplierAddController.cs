@@ -41,7 +41,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
 
         /// <summary>
-        /// Returns void, so the caller gets an empty body whatever AddSuptoTemp does.
+        /// 不返回内容。
         /// </summary>
         public void AddSuptoTemp(string json)
         {

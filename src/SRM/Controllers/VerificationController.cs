@@ -2,7 +2,7 @@ using System;
 using System.Web;
 using System.Web.Mvc;
 using AlviZo.Web;
-using AlviZo.Data.Extension;
+using AlviZo.Data.Extensions;
 using System.Data;
 using AlviZo.Application.SRM;
 using AlviZo.Code;
@@ -11,10 +11,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 {
     public class VerificationController: ControllerBase
     {
-        /// <summary>
-        /// ASP.NET MVC creates a new controller for each request, so this App instance is never
-        /// shared between requests.
-        /// </summary>
         VerificationApp App = new  VerificationApp();
         public ActionResult Verification()
         {
@@ -50,7 +46,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             }
             else
             {
-                return Error(result ?? "");
+                return Error(result);
             }
         }
         [HttpPost]
@@ -65,7 +61,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             }
             else
             {
-                return Error(result ?? "");
+                return Error(result);
             }
         }
         [HttpPost]
@@ -80,7 +76,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             }
             else
             {
-                return Error(result ?? "");
+                return Error(result);
             }
         }
         [HttpPost]
@@ -88,8 +84,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         {
             DataTable data = App.ExportAll(CERTIFICATETYPENAME, CERTIFICATEITEMNAME, VENDORCODE, VENDORCODEName, TimeFrom, TimeTo, status);
             // The action returns void, so AsposeCell.Export is the only thing that produces the
-            // response. The spreadsheet holds exactly the rows that App.ExportAll returned for
-            // these filters.
+            // response.
             AsposeCell.Export(data);
         }
     }
