@@ -46,7 +46,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 records = pagination.records,
                 rows = dtData
             };
-            return Content(AlviZo.Code.Json.ToJson(jsonData));
+            return Content(jsonData.ToJson());
         }
 
 
@@ -62,10 +62,10 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 records = pagination.records,
                 rows = dtData
             };
-            return Content(AlviZo.Code.Json.ToJson(jsonData));
+            return Content(jsonData.ToJson());
         }
 
-        //送货单选中}物料（新增页面下面物料列表）
+        //送货单选中的物料（新增页面下面物料列表）
         [HttpGet]
         [HandlerAjaxOnly(false)]
         public ActionResult GetSubGridJson_Add(string queryJson, Pagination pagination)
@@ -78,7 +78,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 records = pagination.records,
                 rows = dtData
             };
-            return Content(AlviZo.Code.Json.ToJson(jsonData));
+            return Content(jsonData.ToJson());
         }
 
         public ActionResult Index()
@@ -99,7 +99,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
         [HttpPost]
         [HandlerAjaxOnly(false)]
-        [ValidateAntiForgeryTokenAttribute]
+        [ValidateAntiForgeryToken]
         public ActionResult SubmitForm(string POCode, string PORow, string keyValue)
         {
             int iResult = App.CreateItemLotNo(POCode, PORow, keyValue);
@@ -121,7 +121,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             {
                 rows = dt
             };
-            return Content(AlviZo.Code.Json.ToJson(jsonData));
+            return Content(jsonData.ToJson());
         }
 
         [HttpGet]
@@ -133,13 +133,13 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             {
                 records = dt.Rows[0][0].ToString(),
             };
-            return Content(AlviZo.Code.Json.ToJson(jsonData));
+            return Content(jsonData.ToJson());
         }
 
 
         [HttpPost]
         [HandlerAjaxOnly(false)]
-        [ValidateAntiForgeryTokenAttribute]
+        [ValidateAntiForgeryToken]
         public ActionResult UpDateBySTNOAdmin(string keyValue, string Status, string WorkPoint)
         {
             // Any count above zero is success; zero rows affected reports failure.
@@ -162,12 +162,12 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [HandlerAjaxOnly(false)]
         public ActionResult CheckIsAll(string STNO, string WorkPoint)
         {
-            string iResult = App.CheckIsAll(STNO, WorkPoint);
+            string strResult = App.CheckIsAll(STNO, WorkPoint);
             var jsonData = new
             {
-                result = iResult,
+                result = strResult,
             };
-            return Content(AlviZo.Code.Json.ToJson(jsonData));
+            return Content(jsonData.ToJson());
         }
 
 
@@ -175,7 +175,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         /// 修改退回备注
         /// </summary>
         [HttpPost]
-        [ValidateAntiForgeryTokenAttribute]
+        [ValidateAntiForgeryToken]
         public ActionResult UpdateBackRemark(string STNO, string ReturnRemark, string WorkPoint)
         {
             // Any count above zero is success; zero rows affected reports failure.
@@ -281,7 +281,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             //PrintJson:授权设置，重要：必须设置，否则引用的第三方库无法使用
             pJson.CheckRegister("Example Company", "PRINT_LICENSE_KEY_PLACEHOLDER");
 
-            //报表运行参数设置2
+            //报表运行参数设置
             pJson.MasterOptions(1, "STNO",false);
             //把相关参数写入打印Cookie
             SetCookieAndURL(pJson);
@@ -290,8 +290,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             // The trailing comma is trimmed first so it does not yield an empty STNO. An empty key
             // still yields one empty value and so one parameter.
             string[] stnoList = keyValue.TrimEnd(',').Split(',');
-            // Every query below filters on the operator's Location read above, not on any value
-            // from the request.
             string strInClause = "";
             // For three notes this yields "@STNO0,@STNO1,@STNO2", matching the names
             // GetPrintParameters creates. Only parameter names go into the SQL text.
@@ -323,12 +321,12 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             DataTable dtSubGridROW = DbHelper.ExecuteTable(DbHelper.ConnectionString, System.Data.CommandType.Text, SQLMasterROW, true, GetPrintParameters(stnoList, WorkPoint));
 
             //注意一定要调用ShowReport方法
-            string SS = pJson.ShowReport(dtMasterROW, dtSubGridROW, null, null, null, null);
-            string vImage = GetUrlPath() + "PrintTemp/";
-            string strTypeURL = vImage + SS;
+            string strFileName = pJson.ShowReport(dtMasterROW, dtSubGridROW);
+            string strURLPath = GetUrlPath() + "PrintTemp/";
+            string strURLFileName = strURLPath + strFileName;
 
             // The report URL is Base64-encoded before it goes to the browser print control.
-            strPrintData = PrintFunction.EnBase64(strTypeURL);
+            strPrintData = PrintFunction.EnBase64(strURLFileName);
             //返回的json对象
             var jsonData = new
             {
@@ -345,34 +343,34 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             // ShowReport leaves the print count unchanged. ISNULL makes the first print set
             // ADDITION1 to 1. ADDITION2 gets the time in style 21, yyyy-mm-dd hh:mi:ss.mmm.
             SqlHelper.ExecuteNonQuery(SQLUPDATE, GetPrintParameters(stnoList, WorkPoint));
-            return Content(AlviZo.Code.Json.ToJson(jsonData));
+            return Content(jsonData.ToJson());
         }
 
         //写日志
         private void WriteLog(string strMessage)
         {
             string LogPath =  Server.MapPath("./Cookie_Log.txt");
-            StreamWriter sr = null;
+            StreamWriter sw = null;
             // Every error is swallowed so logging never fails the request; the writer is closed in
             // finally whichever way the file was opened.
             try
             {
                 if (!System.IO.File.Exists(LogPath))
                 {
-                    sr = System.IO.File.CreateText(LogPath);
+                    sw = System.IO.File.CreateText(LogPath);
                 }
                 else
                 {
-                    sr = System.IO.File.AppendText(LogPath);
+                    sw = System.IO.File.AppendText(LogPath);
                 }
-                sr.WriteLine(strMessage);
+                sw.WriteLine(strMessage);
             }
             catch
             { 
             }
             finally
             {
-                if (sr != null) sr.Close();
+                if (sw != null) sw.Close();
             }
         }
 

@@ -36,7 +36,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 records = pagination.records,
                 rows = dtData,
             };
-            return Content(AlviZo.Code.Json.ToJson(jsonData));
+            return Content(jsonData.ToJson());
         }
 
         [HttpGet]
@@ -48,7 +48,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
         [HttpPost]
         [HandlerAjaxOnly(false)]
-        [ValidateAntiForgeryTokenAttribute]
+        [ValidateAntiForgeryToken]
         public ActionResult SubmitForm(string POCode, string PORow, string keyValue)
         {
             int iResult = App.CreateItemLotNo(POCode, PORow, keyValue);
@@ -70,7 +70,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             {
                 rows = dt
             };
-            return Content(AlviZo.Code.Json.ToJson(jsonData));
+            return Content(jsonData.ToJson());
         }
 
         [HttpGet]
@@ -82,7 +82,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             {
                 records = dt.Rows[0][0].ToString(),
             };
-            return Content(AlviZo.Code.Json.ToJson(jsonData));
+            return Content(jsonData.ToJson());
         }
 
        
@@ -98,7 +98,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 records = DocNo,
                 VenCode = OperatorProvider.Provider.GetCurrent().VenCode
             };
-            return Content(AlviZo.Code.Json.ToJson(jsonData));
+            return Content(jsonData.ToJson());
         }
         [HttpGet]
         [HandlerAjaxOnly]
@@ -110,7 +110,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 records = DocNo,
                 VenCode = SupplierCode
             };
-            return Content(AlviZo.Code.Json.ToJson(jsonData));
+            return Content(jsonData.ToJson());
         }
 
         //保存送货明细（撤回待送货单底下）
@@ -133,7 +133,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         //删除 送货单明细
         [HttpPost]
         [HandlerAjaxOnly(false)]
-        [ValidateAntiForgeryTokenAttribute]
+        [ValidateAntiForgeryToken]
         public ActionResult DeleteInfo(string keyValue, string WorkPoint)
         {
             // Both values arrive with one wrapping character on each side, which is cut off before
@@ -154,7 +154,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         //退回送货单撤回
         [HttpPost]
         [HandlerAjaxOnly(false)]
-        [ValidateAntiForgeryTokenAttribute]
+        [ValidateAntiForgeryToken]
         public ActionResult DeleteDocNoSuit(string keyValue, string DeleteFlag, string WorkPoint, string Tax)
         {
             try
@@ -163,12 +163,12 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 // null, changes the note's status instead, and only that path uses Tax.
                 if (DeleteFlag == "1")
                 {
-                    string result = App.DeleteDocNoSuit(keyValue, WorkPoint);//直接删除送货单
+                    App.DeleteDocNoSuit(keyValue, WorkPoint);//直接删除送货单
 
                 }
                 else
                 {
-                    string result = App.UpdateSTNO(keyValue, WorkPoint, Tax);//修改送货单状态
+                    App.UpdateSTNO(keyValue, WorkPoint, Tax);//修改送货单状态
                 }
                 // The returned strings are not inspected, so success here means only that neither
                 // call threw.
@@ -184,19 +184,19 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         }
 
         [HttpPost]
-        [ValidateAntiForgeryTokenAttribute]
+        [ValidateAntiForgeryToken]
         public ActionResult DeleteDocNoSuitBYX(string keyValue, string DeleteFlag, string WorkPoint)
         {
             // Deletes the whole note whatever DeleteFlag holds, and unlike DeleteDocNoSuit this
             // action has no HandlerAjaxOnly attribute.
-            string result = App.DeleteDocNoSuit(keyValue, WorkPoint);
+            App.DeleteDocNoSuit(keyValue, WorkPoint);
             return Success("操作成功！");
         }
    
         //删组送货单底下物料
         [HttpPost]
         [HandlerAjaxOnly(false)]
-        [ValidateAntiForgeryTokenAttribute]
+        [ValidateAntiForgeryToken]
         public ActionResult DeleteDocNo(string keyValue, string DeleteFlag, string WorkPoint)
         {
             // Values other than "1" do nothing, yet the action still reports success.
@@ -214,7 +214,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
         //发送送货单
         [HttpPost]
-        [ValidateAntiForgeryTokenAttribute]
+        [ValidateAntiForgeryToken]
         public ActionResult ISCA(string queryJson, string WorkPoint)
         {
             try

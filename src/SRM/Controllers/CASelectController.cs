@@ -28,8 +28,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [HandlerAjaxOnly(false)]
         public ActionResult GetInfoBySelectItemCode(Pagination pagination, string queryJson, string WorkPoint)
         {
-            // App fills total, page and records of pagination through ref, so the reply can only
-            // read them after this call.
             DataTable dtData = App.GetInfoBySelectItemCode(queryJson, ref pagination, WorkPoint);
             var jsonData = new
             {
@@ -48,7 +46,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
         [HttpPost]
         [HandlerAjaxOnly(false)]
-        [ValidateAntiForgeryTokenAttribute]
+        [ValidateAntiForgeryToken]
         public ActionResult SubmitForm(string POCode, string PORow, string keyValue)
         {
             // Any count above zero counts as published; zero or less is reported as failure.
@@ -91,7 +89,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
         [HttpPost]
         [HandlerAjaxOnly(false)]
-        [ValidateAntiForgeryTokenAttribute]
+        [ValidateAntiForgeryToken]
         public ActionResult DeleteCartonNo(string keyValue)
         {
             string result = App.DeleteCartonNo(keyValue);

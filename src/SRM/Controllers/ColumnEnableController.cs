@@ -67,10 +67,10 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [HandlerAjaxOnly]
         public ActionResult UpdateICSColumnEnable(string keyValue)
         {
-            var Yon = App.UpdateICSColumnEnable(keyValue);
-            if (!string.IsNullOrEmpty(Yon))
+            var err = App.UpdateICSColumnEnable(keyValue);
+            if (!string.IsNullOrEmpty(err))
             {
-                return Error(Yon);
+                return Error(err);
             }
             else
             {
@@ -86,10 +86,10 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [HandlerAjaxOnly]
         public ActionResult InsertICSColumnEnable(string keyValue)
         {
-            var Yon = App.InsertICSColumnEnable(keyValue);
-            if (!string.IsNullOrEmpty(Yon))
+            var err = App.InsertICSColumnEnable(keyValue);
+            if (!string.IsNullOrEmpty(err))
             {
-                return Error(Yon);
+                return Error(err);
             }
             else
             {
@@ -106,14 +106,14 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult DeleteICSColumnEnable(string keyValue)
         {
-            var Yon = App.DeleteICSColumnEnable(keyValue);
-            if (string.IsNullOrEmpty(Yon))
+            var err = App.DeleteICSColumnEnable(keyValue);
+            if (string.IsNullOrEmpty(err))
             {
                 return Success("删除成功！");
             }
             else
             {
-                return Error(Yon);
+                return Error(err);
             }
         }
 

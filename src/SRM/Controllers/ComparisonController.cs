@@ -51,8 +51,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             // reach App. The total, page and records below are whatever App assigns.
             var data = App.GetGridJson(queryJson,out pagination);
            
-            // The grid reads total, page, records and rows by these exact names, so renaming any
-            // of them breaks its paging.
             var JsonData = new
             {
                 total = pagination.total,
@@ -122,10 +120,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             };
             return Content(JsonData.ToJson());
         }
-        /// <summary>
-        /// The page must send its anti-forgery token. Without it MVC rejects the POST before App is
-        /// called.
-        /// </summary>
         [HttpPost]
         [HandlerAjaxOnly(false)]
         [ValidateAntiForgeryToken]

@@ -44,8 +44,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             // pagination is an out argument, so the paging values bound from the request never
             // reach App. The response carries only what App assigns.
             var data = App.GetGridJson(queryJson, out pagination);
-            // The grid expects exactly total, page, records and rows. Renaming a field breaks
-            // paging.
             var JsonData = new
             {
                 total = pagination.total,
@@ -139,12 +137,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 return Success("添加成功！");
         }
 
-        /// <summary>
-        /// This action has no verb attribute, so it answers GET and POST alike.
-        /// </summary>
         public ActionResult GetSendContainer(Pagination pagination, string queryJson)
         {
-            // Here the out pagination comes before queryJson, the reverse of GetGridJson.
             var data = App.GetSendContainer(out pagination, queryJson);
             var JsonData = new
             {
@@ -182,10 +176,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             return Content(JsonData.ToJson());
         }
         
-        /// <summary>
-        /// Binding changes data, so the token check applies. A POST without the page's anti-forgery
-        /// token is rejected before App runs.
-        /// </summary>
         [HttpPost]
         [HandlerAjaxOnly(false)]
         [ValidateAntiForgeryToken]
@@ -211,9 +201,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         }
 
         #region
-        /// <summary>
-        /// This action has no verb attribute, so GET and POST both reach it.
-        /// </summary>
         public ActionResult GetSendContainerLot(Pagination pagination, string queryJson)
         {
             var data = App.GetSendContainerLot(out pagination, queryJson);

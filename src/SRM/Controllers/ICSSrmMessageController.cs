@@ -11,8 +11,7 @@ using System.Web.Mvc;
 namespace AlviZo.Web.Areas.SRM.Controllers
 {
     /// <summary>
-    /// Paging, saving and deleting of internal messages; the write actions require an anti-forgery
-    /// token.
+    /// Paging, saving and deleting of internal messages.
     /// </summary>
     public class ICSSrmMessageController : ControllerBase
     {

@@ -114,7 +114,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
  #endregion
 
         /// <summary>
-        /// Starts an import on a POST from the page, with its anti-forgery token.
+        /// 从U8导入采购订单与委外订单
         /// </summary>
         [HttpPost]
         [ValidateAntiForgeryToken]

@@ -13,9 +13,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
     /// </summary>
     public class POListController : ControllerBase
     {
-        /// <summary>
-        /// MVC creates one controller per request, so each request gets its own POReleaseApp.
-        /// </summary>
         private POReleaseApp App = new POReleaseApp();
         [HttpGet]
         [HandlerAjaxOnly]

@@ -175,8 +175,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult SubmitFormByYL(string keyValue)
         {
-            int IsInset = App.SubmitPoMaintenanceByYL(keyValue);
-            if (IsInset > 0)
+            int iResult = App.SubmitPoMaintenanceByYL(keyValue);
+            if (iResult > 0)
             {
                 return Success("维护成功！");
             }
@@ -191,8 +191,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult SubmitFormByBatch(string POCodeRow, string ArriveDate)
         {
-            int IsInset = App.SubmitFormByBatch(POCodeRow, ArriveDate);
-            if (IsInset > 0)
+            int iResult = App.SubmitFormByBatch(POCodeRow, ArriveDate);
+            if (iResult > 0)
             {
                 return Success("维护成功！");
             }
@@ -239,8 +239,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult SubmitFormByBatchWeiWai(string POCodeRow, string ArriveDate)
         {
-            int IsInset = App.SubmitFormByBatchWeiWai(POCodeRow, ArriveDate);
-            if (IsInset > 0)
+            int iResult = App.SubmitFormByBatchWeiWai(POCodeRow, ArriveDate);
+            if (iResult > 0)
             {
                 return Success("维护成功！");
             }
@@ -255,7 +255,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         {
             string strUserCode = OperatorProvider.Provider.GetCurrent().UserCode;
             string FileName = string.Empty;
-            string FileLocation = string.Empty;
             try
             {
                 HttpFileCollection uploadFiles = System.Web.HttpContext.Current.Request.Files;
@@ -287,7 +286,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                     fs.Close();
                     fs.Dispose();
                     FileName += file + ";";
-                    FileLocation += filePath + ";";
                 }
                 App.UpLoadFile(pocode, sequence, FileName);
 
@@ -302,8 +300,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [HttpGet]
         public ActionResult GetFileInfo(string POCode,string Sequence,string Type, Pagination pagination)
         {
-            DataTable dataTable= new DataTable();
-            dataTable = App.GetFileInfo(POCode,Sequence,ref pagination);
+            DataTable dataTable = App.GetFileInfo(POCode,Sequence,ref pagination);
             var jsonData = new
             {
                 rows = dataTable,
@@ -320,8 +317,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         {
             string ErrorInfo = string.Empty;
             keyValue = keyValue.Substring(1, keyValue.Length - 3);
-            string filePath = string.Empty;
-            filePath = System.Web.HttpContext.Current.Server.MapPath("~/File/CSFile/" + POCode);
+            string filePath = System.Web.HttpContext.Current.Server.MapPath("~/File/CSFile/" + POCode);
             if (!IsWithinFolder(System.Web.HttpContext.Current.Server.MapPath("~/File/CSFile/"), filePath))
             {
                 return Error("文件路径无效！");

@@ -13,15 +13,12 @@ namespace AlviZo.Web.Areas.SRM.Controllers
     /// </summary>
     public class POReleaseController : ControllerBase
     {
-        /// <summary>
-        /// MVC creates one controller per request, so each request gets its own POReleaseApp.
-        /// </summary>
         private POReleaseApp App = new POReleaseApp();
         /// <summary>
         /// 采购版获取列表数据
         /// </summary>
-        /// <parparam name="pagination"></parparam>
-        /// <parparam name="queryJson"></parparam>
+        /// <param name="pagination"></param>
+        /// <param name="queryJson"></param>
         /// <returns></returns>
         [HttpGet]
         [HandlerAjaxOnly]
@@ -42,8 +39,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         /// <summary>
         /// 全量查询版获取列表数据
         /// </summary>
-        /// <parparam name="pagination"></parparam>
-        /// <parparam name="queryJson"></parparam>
+        /// <param name="pagination"></param>
+        /// <param name="queryJson"></param>
         /// <returns></returns>
         [HttpGet]
         [HandlerAjaxOnly]
@@ -80,7 +77,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         }
 
         /// <summary>
-        /// 采购版获取委外列表数据
+        /// 全量查询版获取委外列表数据
         /// </summary>
         /// <param name="pagination"></param>
         /// <param name="queryJson"></param>
@@ -159,8 +156,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult SubmitForm(string keyValue,string WorkPoint)
         {
-            // This is the same release call as POListController.SubmitForm, so both screens share
-            // one release path.
             var result = App.SubmitPoRelease(keyValue, WorkPoint);
             // Any count above zero is success; zero or a negative value is failure.
             if (result > 0)
@@ -183,8 +178,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult CeanlSubmitForm(string keyValue, string WorkPoint)
         {
-            // The same rule applies: only a count above zero is reported as a successful
-            // withdrawal.
             var result = App.CeanlSubmitForm(keyValue, WorkPoint);
             if (result > 0)
             {

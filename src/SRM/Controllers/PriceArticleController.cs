@@ -127,7 +127,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         }
 
         /// <summary>
-        /// 调用Aspose.Cells.dll组件导出到excel
+        /// 导出到excel
         /// </summary>
         [HttpPost]
         public void Export(string keyValue)

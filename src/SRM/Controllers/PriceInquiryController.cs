@@ -431,8 +431,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                     file.InputStream.CopyTo(fs);
                 }
 
-                var uFname_PR = APP.SetData_PR(filePath,ID, BidCode, WorkPoint);
-                return Content(uFname_PR.ToJson());
+                var result = APP.SetData_PR(filePath,ID, BidCode, WorkPoint);
+                return Content(result.ToJson());
             }
             catch (Exception ex)
             {
@@ -489,8 +489,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [HandlerAjaxOnly]
         public ActionResult SaveQuotationByPN(string keyValue)
         {
-            string data = "";
-            data = APP.SaveQuotationByPN(keyValue);
+            string data = APP.SaveQuotationByPN(keyValue);
 
             if (string.IsNullOrWhiteSpace(data))
             {

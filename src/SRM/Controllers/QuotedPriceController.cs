@@ -212,11 +212,11 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         public ActionResult GetQuotationNo(string RFQCODE, string WorkPoint)
         {
             string tmp = App.GetQuotationNo(RFQCODE, WorkPoint);
-            var Json = new
+            var jsonData = new
             {
                 QuotationNo = tmp,
             };
-            return Content(Json.ToJson());
+            return Content(jsonData.ToJson());
         }
 
         /// <summary>
@@ -233,7 +233,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                 string fileNameList = "";//显示在页面的文件名称
                 string fullFileNameList = "";//文件保存路径
                 string Location = OperatorProvider.Provider.GetCurrent().Location.TrimEnd(',');
-                string thisFileNames = "";//保存在服务器的当前修改文件
                 HttpFileCollection files = System.Web.HttpContext.Current.Request.Files;
 
                 for (int i = 0; i < files.Count; i++)
@@ -266,7 +265,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                     fs.Flush();
                     fs.Close();
                     fs.Dispose();
-                    thisFileNames = thisFileNames + fileNameList + ";";
                 }
             }
             catch (Exception ex)
@@ -320,8 +318,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [HandlerAjaxOnly]
         public ActionResult SaveQuotation(string keyValue)
         {
-            string err = "";
-            err = App.SaveQuotation(keyValue);
+            string err = App.SaveQuotation(keyValue);
             if (string.IsNullOrWhiteSpace(err))
             {
                 return Success("信息保存成功！");
@@ -337,8 +334,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [HandlerAjaxOnly]
         public ActionResult SaveQuotationByYL(string keyValue)
         {
-            string err = "";
-            err = App.SaveQuotationByYL(keyValue);
+            string err = App.SaveQuotationByYL(keyValue);
             if (string.IsNullOrWhiteSpace(err))
             {
                 return Success("信息保存成功！");
@@ -401,7 +397,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         }
 
         /// <summary>
-        /// 1.	小单重量级材料报价单获取明细
+        /// 询价单下各供应商报价的附件
         /// </summary>
         /// <param name="rfqno"></param>
         /// <returns></returns>
@@ -458,7 +454,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                     FileStream fs = new FileStream(filePathName, FileMode.OpenOrCreate);
                     fs.Write(imgContent, 0, imgContent.Length);
                     fs.Flush();
-                    int Length = files[0].ContentLength;                        //获取上传文件的大小单位为字节byte  　
                     fs.Close();
                     fs.Dispose();
                     table = App.GetICSImport(filePathName);

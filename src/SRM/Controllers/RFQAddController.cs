@@ -48,8 +48,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
         public ActionResult GetSercode(string workpoint)
         {
-            string dt = APP.GetSercode(workpoint);
-            return Content(dt);
+            string code = APP.GetSercode(workpoint);
+            return Content(code);
         }
 
         [HttpPost]
@@ -86,7 +86,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             string userCode = AlviZo.Code.OperatorProvider.Provider.GetCurrent().UserCode;//获取当前操作人
             string Location = AlviZo.Code.OperatorProvider.Provider.GetCurrent().Location.TrimEnd(',');
             string fileNameList = "";//显示在页面的文件名称
-            string fileNames = "";//文件名称，不包含后缀
             string fullFileNameList = "";//文件保存路径
 
             HttpFileCollection files = System.Web.HttpContext.Current.Request.Files;
@@ -122,7 +121,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                     fs.Flush();
                     fs.Close();
                     fs.Dispose();
-                    fileNames = fileNameList + ";";
                 }
 
             }
@@ -158,7 +156,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         }
 
         /// <summary>
-        /// 1.	采购物料需求列表，根据采购单号获取采购单明细，估计不会超过1000行，因此不采用分页。
+        /// 采购物料需求列表，根据采购单号获取采购单明细，估计不会超过1000行，因此不采用分页。
         /// </summary>
         /// <param name="pagination"></param>
         /// <param name="queryJson"></param>
@@ -178,7 +176,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         }
 
         /// <summary>
-        /// 1.	采购物料需求列表，根据采购单号获取采购单明细，估计不会超过1000行，因此不采用分页。
+        /// 请购物料需求列表，根据请购单号获取请购单明细，估计不会超过1000行，因此不采用分页。
         /// </summary>
         /// <param name="pagination"></param>
         /// <param name="queryJson"></param>

@@ -40,18 +40,18 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
 
         /// <summary>
-        /// 单据审批通过列表
+        /// 询价单表头
         /// </summary>
         /// <param name="pagination"></param>
         /// <param name="queryJson"></param>
         /// <returns></returns>
         public ActionResult GetRfqrow(string rfqcode)
         {
-            return Content(AlviZo.Code.Json.ToJson(app.GetRFQ(rfqcode)));
+            return Content(app.GetRFQ(rfqcode).ToJson());
         }
 
         /// <summary>
-        /// 单据审批通过列表
+        /// 询价单明细及最低报价
         /// </summary>
         /// <param name="pagination"></param>
         /// <param name="queryJson"></param>
@@ -69,7 +69,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             return Content(JsonData.ToJson());
         }
         /// <summary>
-        /// 单据审批通过列表
+        /// 询价单的供应商
         /// </summary>
         /// <param name="pagination"></param>
         /// <param name="queryJson"></param>
@@ -181,8 +181,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [HandlerAjaxOnly]
         public ActionResult CloseRFQPrice(string VenCode, string RFQNO,string ReturnRemark)
         {
-            int err = app.CloseRFQPrice(VenCode, RFQNO,ReturnRemark);
-            if (err > 0)
+            int iResult = app.CloseRFQPrice(VenCode, RFQNO,ReturnRemark);
+            if (iResult > 0)
             {
                 return Success("操作成功！");
             }
@@ -293,7 +293,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
                 try
                 {
-               int result = app.WatchBJByDJBack(rfqno, Vendor, workpoint); ;
+               int result = app.WatchBJByDJBack(rfqno, Vendor, workpoint);
                     if(result >0 )
                     {
                         return Success("退回成功！");

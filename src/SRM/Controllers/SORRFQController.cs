@@ -47,8 +47,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             // GetGridJson fills pagination through ref, so it must run before the anonymous object
             // below reads total, page and records.
             var data = app.GetGridJson(JSON, ref pagination);
-            // Same four-field envelope as the other grid actions; renaming a field breaks the
-            // client grid.
             var jsonData = new
             {
                 total = pagination.total,
@@ -60,10 +58,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         }
 
         #endregion
-        /// <summary>
-        /// The app's reply string goes back unchanged; Publish, Close and DELETE take only a POST
-        /// from the page, with its anti-forgery token.
-        /// </summary>
         [HttpPost]
         [ValidateAntiForgeryToken]
         public ActionResult Publish(string json)
@@ -87,7 +81,7 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         #region RFQ询价单
 
         /// <summary>
-        /// 查询费率列
+        /// 比价表的供应商列
         /// </summary>
         public ActionResult SelectSORRFQColumnName(string rfqcode,string workpoint)
         {
@@ -98,38 +92,38 @@ namespace AlviZo.Web.Areas.SRM.Controllers
 
 
         /// <summary>
-        /// 在相应AS/400采购订单
+        /// 询价单明细汇总(含最低报价)
         /// </summary>
         [HttpGet]
         public ActionResult GetListSORRFQGridJsonTOZSUM(Pagination pagination, string rfqcode, string workpoint)
         {
-            DataTable dtStock = app.GetListSORRFQGridJsonTOZSUM(rfqcode, workpoint, ref pagination);
+            DataTable dt = app.GetListSORRFQGridJsonTOZSUM(rfqcode, workpoint, ref pagination);
             var jsonData = new
             {
                 total = pagination.total,
                 page = pagination.page,
                 records = pagination.records,
-                rows = dtStock
+                rows = dt
             };
             return Content(jsonData.ToJson());
         }
 
 
         ///  <summary>
-        /// 采购订单物料的历史价图形
+        /// 询价单物料的各供应商报价
         /// </summary>
         [HttpGet]
         [HandlerAjaxOnly(false)]
         public ActionResult GetSubGridJsonCourseInfoSORRFQ(Pagination pagination, string rfqcode, string workpoint, string ITEMCODE)
         {
 
-            DataTable dtStock = app.GetSubGridJsonCourseInfoSORRFQ(rfqcode, workpoint, ITEMCODE, ref pagination);
+            DataTable dt = app.GetSubGridJsonCourseInfoSORRFQ(rfqcode, workpoint, ITEMCODE, ref pagination);
             var jsonData = new
             {
                 total = pagination.total,
                 page = pagination.page,
                 records = pagination.records,
-                rows = dtStock
+                rows = dt
             };
             return Content(jsonData.ToJson());
         }
@@ -144,13 +138,13 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         public ActionResult SORRFQHistoryInfo(Pagination pagination, string rfqcode, string workpoint, string ITEMCODE, string VENDORCODE)
         {
 
-            DataTable dtStock = app.SORRFQHistoryInfo(rfqcode, workpoint, ITEMCODE, VENDORCODE, ref pagination);
+            DataTable dt = app.SORRFQHistoryInfo(rfqcode, workpoint, ITEMCODE, VENDORCODE, ref pagination);
             var jsonData = new
             {
                 total = pagination.total,
                 page = pagination.page,
                 records = pagination.records,
-                rows = dtStock
+                rows = dt
             };
             return Content(jsonData.ToJson());
         }
@@ -166,8 +160,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         {
 
             // No pagination here: the chart gets every row as a bare array, not the grid envelope.
-            DataTable dtStock = app.SORRFQCourseHistoryInfoCahrs(rfqcode, workpoint, ITEMCODE);
-            return Content(dtStock.ToJson());
+            DataTable dt = app.SORRFQCourseHistoryInfoCahrs(rfqcode, workpoint, ITEMCODE);
+            return Content(dt.ToJson());
         }
 
 
@@ -195,7 +189,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [HandlerAjaxOnly(false)]
         public ActionResult GettPerson(string rfqno, string workpoint)
         {
-            // The request code arrives here as rfqno, not rfqcode as in the other actions.
             DataTable dt = app.GettPerson(rfqno, workpoint);
             return Content(dt.ToJson());
         }
@@ -210,15 +203,13 @@ namespace AlviZo.Web.Areas.SRM.Controllers
         [HandlerAjaxOnly(false)]
         public ActionResult GetSubGridJson(string RFQCODE, Pagination pagination, string WorkPoint)
         {
-            // Binding ignores case, so RFQCODE and WorkPoint match rfqcode and workpoint in the
-            // query string; the app takes pagination between the two.
-            DataTable dtStock = app.GetSubGridJson(RFQCODE, ref pagination, WorkPoint);
+            DataTable dt = app.GetSubGridJson(RFQCODE, ref pagination, WorkPoint);
             var jsonData = new
             {
                 total = pagination.total,
                 page = pagination.page,
                 records = pagination.records,
-                rows = dtStock
+                rows = dt
             };
             return Content(jsonData.ToJson());
         }

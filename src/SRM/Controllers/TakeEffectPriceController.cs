@@ -14,9 +14,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
     public class TakeEffectPriceController : ControllerBase
     {
 
-        /// <summary>
-        /// MVC builds a controller per request, so each request gets its own TakeEffApp.
-        /// </summary>
         private TakeEffApp App = new TakeEffApp();
       
         public ActionResult Index()
