@@ -298,7 +298,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             var strUserWorkpoint = @"'" + OperatorProvider.Provider.GetCurrent().Location.TrimEnd(',') + "'";
 
             JObject jd = keyValue.ToJObject();
-            List<DbParameter> parameter = new List<DbParameter>();
 
             string strLableID = jd["Sys_LablesID"].ToString();
             keyValue = keyValue.Substring(1, keyValue.Length - 2);
@@ -329,9 +328,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             #region 使用页面传入的数据
 
             DataTable printTable = JsonConvert.DeserializeObject<DataTable>(Parameter);
-            string strFileName = "";
            
-            strFileName = aPrint.ShowReport(printTable);
+            string strFileName = aPrint.ShowReport(printTable);
 
             #endregion
             string strPrintUrl = GetUrlPath() + "PrintTemp/";
@@ -352,7 +350,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             var strUserWorkpoint = @"'" + OperatorProvider.Provider.GetCurrent().Location.TrimEnd(',') + "'";
 
             JObject jd = keyValue.ToJObject();
-            List<DbParameter> parameter = new List<DbParameter>();
 
             string strLableID = jd["Sys_LablesID"].ToString();
             keyValue = keyValue.Substring(1, keyValue.Length - 2);
@@ -383,9 +380,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             #region 使用页面传入的数据
 
             DataTable printTable = JsonConvert.DeserializeObject<DataTable>(Parameter);
-            string strFileName = "";
 
-            strFileName = aPrint.ShowReport(printTable);
+            string strFileName = aPrint.ShowReport(printTable);
 
             #endregion
             string strPrintUrl = GetUrlPath() + "PrintTemp/";
@@ -408,7 +404,6 @@ namespace AlviZo.Web.Areas.SRM.Controllers
             var strUserWorkpoint = @"'" + OperatorProvider.Provider.GetCurrent().Location.TrimEnd(',') + "'";
 
             JObject jd = keyValue.ToJObject();
-            List<DbParameter> parameter = new List<DbParameter>();
 
             string strLableID = jd["Sys_LablesID"].ToString();
             keyValue = keyValue.Substring(1, keyValue.Length - 2);
@@ -455,9 +450,8 @@ namespace AlviZo.Web.Areas.SRM.Controllers
                     dtPrintTable.ImportRow(printTable.Rows[i]);
                 }
             }
-            string strFileName = "";
 
-            strFileName = aPrint.ShowReport(dtPrintTable);
+            string strFileName = aPrint.ShowReport(dtPrintTable);
 
             #endregion
             string strPrintUrl = GetUrlPath() + "PrintTemp/";
