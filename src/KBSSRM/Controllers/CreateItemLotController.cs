@@ -16,10 +16,6 @@ namespace AlviZo.Web.Areas.KBSSRM.Controllers
         
         // GET: KBSSRM/CreateItemLot
         private ZENNEDEXCreateItemLotApp App = new ZENNEDEXCreateItemLotApp();
-        /// <summary>
-        /// MVC creates a controller per request, so these fields hold only the current request's
-        /// print state.
-        /// </summary>
         protected string strPrintData;
         protected bool bIsInstallPrintControl = true;
         protected string strPrintControlCookie = "";
@@ -342,7 +338,7 @@ namespace AlviZo.Web.Areas.KBSSRM.Controllers
             // in any part makes the whole erweima NULL.
             DataTable dtMain = DbHelper.ExecuteTable(DbHelper.ConnectionString, CommandType.Text, strSQL, true, parameters.ToArray());
             // Only the main table is supplied for lot labels; the other dataset slots stay null.
-            string fileName = pJson.ShowReport(dtMain, null, null,null,null,null);
+            string fileName = pJson.ShowReport(dtMain);
 
             // GetUrlPath ends with the current action's folder, so the temp file's URL is that
             // folder plus "PrintTemp/".
@@ -439,7 +435,7 @@ namespace AlviZo.Web.Areas.KBSSRM.Controllers
 
             DataTable dt = DbHelper.ExecuteTable(DbHelper.ConnectionString, CommandType.Text, strSql, true, detailParameters.ToArray());
 
-            string fileName = pJson.ShowReport(dtMain, dt, null, null,null,null);
+            string fileName = pJson.ShowReport(dtMain, dt);
 
             string urlPath = GetUrlPath() + "PrintTemp/";
 
@@ -638,23 +634,23 @@ namespace AlviZo.Web.Areas.KBSSRM.Controllers
 		[HttpGet]
         public ActionResult SelectICSExtensionEnable(string BeginTime,string EndTime)
         {
-            DataTable IctTable = App.SelectICSExtensionEnable(BeginTime,EndTime);
-		     return Content(AlviZo.Code.Json.ToJson(IctTable));
+            DataTable dt = App.SelectICSExtensionEnable(BeginTime,EndTime);
+		     return Content(dt.ToJson());
         }
 
         [HttpGet]
         public ActionResult SelectICSInventoryEnable(string BeginTime)
         {
-            DataTable IctTable = App.SelectICSInventoryEnable(BeginTime);
-		     return Content(AlviZo.Code.Json.ToJson(IctTable));
+            DataTable dt = App.SelectICSInventoryEnable(BeginTime);
+		     return Content(dt.ToJson());
 
         }
 
 		[HttpGet]
         public ActionResult SelectICSColumnEnableForLotEnable(string WorkPoint)
         {
-            DataTable IctTable = App.SelectICSColumnEnableForLotEnable(WorkPoint);
-		     return Content(AlviZo.Code.Json.ToJson(IctTable));
+            DataTable dt = App.SelectICSColumnEnableForLotEnable(WorkPoint);
+		     return Content(dt.ToJson());
             
         }
 
@@ -682,7 +678,7 @@ namespace AlviZo.Web.Areas.KBSSRM.Controllers
         public ActionResult GetInvBatchEnable(string InvCode)
         {
             DataTable dt = App.GetInvBatchEnable(InvCode);
-			 return Content(AlviZo.Code.Json.ToJson(dt));
+			 return Content(dt.ToJson());
         }
 
         [HttpGet]
@@ -693,14 +689,14 @@ namespace AlviZo.Web.Areas.KBSSRM.Controllers
             {
                 isOut = flag
             };
-			 return Content(AlviZo.Code.Json.ToJson(obj));
+			 return Content(obj.ToJson());
             
         }
 
         public ActionResult GetWWComplete(string BeginTime, string EndTime)
         {
             DataTable dt = App.GetWWComplete(BeginTime, EndTime);
-            return Content(AlviZo.Code.Json.ToJson(dt));
+            return Content(dt.ToJson());
              
         }
 
@@ -739,14 +735,14 @@ namespace AlviZo.Web.Areas.KBSSRM.Controllers
         public ActionResult SeachCreateLotOrderByPO()
         {
             DataTable dt = App.SeachCreateLotOrderByPO();
-			 return Content(AlviZo.Code.Json.ToJson(dt));
+			 return Content(dt.ToJson());
         }
 
         [HttpGet]
         public ActionResult SeachCreateLotOrderByOO()
         {
             DataTable dt = App.SeachCreateLotOrderByOO();
-			 return Content(AlviZo.Code.Json.ToJson(dt));
+			 return Content(dt.ToJson());
             
         }
 

@@ -72,15 +72,15 @@ namespace AlviZo.Web.Areas.KBSSRM.Controllers
                 HttpFileCollection files = System.Web.HttpContext.Current.Request.Files;
                 if (files != null && files.Count > 0)
                 {
-                    String FileEextension = Path.GetExtension(files[0].FileName).ToString().ToLower();
-                    if (FileEextension != ".xls" && FileEextension != ".xlsx")
+                    String fileExtension = Path.GetExtension(files[0].FileName).ToString().ToLower();
+                    if (fileExtension != ".xls" && fileExtension != ".xlsx")
                     {
                         msg = "只可以选择Excel(.xls .xlsx)文件";
                         return Content(new { rows = msg }.ToJson());
                     }
                     // Timestamp plus a new GUID keeps stored names unique even when two uploads
                     // arrive within the same second.
-                    string fileName = DateTime.Now.ToString("yyyyMMddhhmmss") + Guid.NewGuid().ToString() + FileEextension;
+                    string fileName = DateTime.Now.ToString("yyyyMMddhhmmss") + Guid.NewGuid().ToString() + fileExtension;
                     string path = System.Web.HttpContext.Current.Server.MapPath("~/File/UPLoadFile");
                     if (!System.IO.Directory.Exists(path))
                     {
@@ -99,7 +99,6 @@ namespace AlviZo.Web.Areas.KBSSRM.Controllers
                     System.IO.FileStream fs = new System.IO.FileStream(physicalPath, System.IO.FileMode.OpenOrCreate);
                     fs.Write(fileContent, 0, fileContent.Length);
                     fs.Flush();
-                    int Length = files[0].ContentLength;
                     // The stream must be closed before SetData_PR opens the file, or the import
                     // could find it locked.
                     fs.Close();

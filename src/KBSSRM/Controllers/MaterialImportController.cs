@@ -53,13 +53,13 @@ namespace AlviZo.Web.Areas.KBSSRM.Controllers
                 HttpFileCollection files = System.Web.HttpContext.Current.Request.Files;
                 if (files != null && files.Count > 0)
                 {
-                    String FileEextension = Path.GetExtension(files[0].FileName).ToString().ToLower();
-                    if (FileEextension != ".xls" && FileEextension != ".xlsx")
+                    String fileExtension = Path.GetExtension(files[0].FileName).ToString().ToLower();
+                    if (fileExtension != ".xls" && fileExtension != ".xlsx")
                     {
                         msg = "只可以选择Excel(.xls .xlsx)文件";
                         return Content(new { rows = msg }.ToJson());
                     }
-                    string fileName = DateTime.Now.ToString("yyyyMMddhhmmss") + Guid.NewGuid().ToString() + FileEextension;
+                    string fileName = DateTime.Now.ToString("yyyyMMddhhmmss") + Guid.NewGuid().ToString() + fileExtension;
                     string path = System.Web.HttpContext.Current.Server.MapPath("~/File/UPLoadFile");
                     if (!System.IO.Directory.Exists(path))
                     {
@@ -79,7 +79,6 @@ namespace AlviZo.Web.Areas.KBSSRM.Controllers
                     System.IO.FileStream fs = new System.IO.FileStream(physicalPath, System.IO.FileMode.OpenOrCreate);
                     fs.Write(fileContent, 0, fileContent.Length);
                     fs.Flush();
-                    int Length = files[0].ContentLength;
                     // The file handle must be released before SetData_PR reads the file.
                     fs.Close();
                     fs.Dispose();
@@ -127,7 +126,7 @@ namespace AlviZo.Web.Areas.KBSSRM.Controllers
             {
                 // Only exceptions are reported; the return value of EmailNotice is ignored, so an
                 // empty rows value means no exception was thrown.
-                var mat = App.EmailNotice(data);
+                App.EmailNotice(data);
             }
             catch(Exception err)
             {
