@@ -200,11 +200,8 @@ namespace AlviZo.Web.Areas.ProductManage.Controllers
         {
             byte[] HexTable;
             String[] HexStr = new String[256 + 1];
-            String FileBody;
             try
             {
-                HexTable = new byte[256 + 1];
-
                 for (int i = 0; i <= 256 - 1; i++)
                 {
                     if (i == 0)
@@ -228,10 +225,7 @@ namespace AlviZo.Web.Areas.ProductManage.Controllers
                 {
                     sb.Append(HexStr[HexTable[i]]);
                 }
-                HexTable = null;
-                FileBody = sb.ToString();
-
-                return FileBody;
+                return sb.ToString();
             }
             catch (Exception ex)
             {

@@ -9,7 +9,7 @@ namespace AlviZo.Web.Areas.ProductManage.Controllers
 {
     public class MaintainController : ControllerBase
     {
-        private MaintainApp maintainAppApp = new MaintainApp();
+        private MaintainApp maintainApp = new MaintainApp();
 
         [HttpGet]
         [HandlerAjaxOnly]
@@ -17,7 +17,7 @@ namespace AlviZo.Web.Areas.ProductManage.Controllers
         {
             var data = new
             {
-                rows = maintainAppApp.GetList(pagination, queryJson).ToList(),
+                rows = maintainApp.GetList(pagination, queryJson).ToList(),
                 total = pagination.total,
                 page = pagination.page,
                 records = pagination.records,
@@ -28,7 +28,7 @@ namespace AlviZo.Web.Areas.ProductManage.Controllers
         [HandlerAjaxOnly]
         public ActionResult GetFormJson(string keyValue)
         {
-            var data = maintainAppApp.GetForm(keyValue);
+            var data = maintainApp.GetForm(keyValue);
             return Content(data.ToJson());
         }
 
@@ -37,7 +37,7 @@ namespace AlviZo.Web.Areas.ProductManage.Controllers
         [HandlerAjaxOnly]
         public ActionResult SubmitForm(ICSProductEntity productEntity,string keyValue)
         {
-            maintainAppApp.SubmitForm(productEntity, keyValue);
+            maintainApp.SubmitForm(productEntity, keyValue);
 
             return Success("Successful operation.");
         }
@@ -48,7 +48,7 @@ namespace AlviZo.Web.Areas.ProductManage.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult DeleteForm(string keyValue)
         {
-            maintainAppApp.DeleteForm(keyValue);
+            maintainApp.DeleteForm(keyValue);
             return Success("Delete success.");
         }
     }

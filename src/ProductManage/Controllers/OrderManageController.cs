@@ -52,9 +52,8 @@ namespace AlviZo.Web.Areas.ProductManage.Controllers
         [HttpPost]
         public void Export(string keyValue, string keyword)
         {
-            DataTable gridDt = preselldetailApp.GetList2(keyValue,keyword);
+            DataTable export = preselldetailApp.GetList2(keyValue,keyword);
 
-            DataTable export = gridDt;
             if (export != null && export.Rows.Count > 0)
             {
                 string fileName = presellApp.GetPreSellNo(export.Rows[0]["F_Id"].ToString());    //表名
@@ -72,23 +71,22 @@ namespace AlviZo.Web.Areas.ProductManage.Controllers
             string[] ids = keyValue.Split(',');
             List<ICSProductPreSellEntity> pre = new List<ICSProductPreSellEntity>();
             List<ICSProductEntity> products = new List<ICSProductEntity>();
-            ICSProductPreSellEntity presells = null;
+            ICSProductPreSellEntity presell = null;
             foreach (var id in ids)
             {
-                presells = new ICSProductPreSellEntity();
-                presells.F_Id = id;
-                presells.IsConfirm = true;
-                presells.ConfirmUserId = UserId;
-                presells.ConfirmTime = DateTime.Now;
-                pre.Add(presells);
+                presell = new ICSProductPreSellEntity();
+                presell.F_Id = id;
+                presell.IsConfirm = true;
+                presell.ConfirmUserId = UserId;
+                presell.ConfirmTime = DateTime.Now;
+                pre.Add(presell);
 
                 List<string> productids = presellApp.GetProductID(id);
                 if (productids != null)
                 {
                     foreach (string productid in productids)
                     {
-                        ICSProductEntity productEntity = new ICSProductEntity();
-                        productEntity = maintainApp.GetForm(productid);
+                        ICSProductEntity productEntity = maintainApp.GetForm(productid);
                         if (productEntity != null)
                         {
                             productEntity.F_Id = productid;
@@ -116,7 +114,7 @@ namespace AlviZo.Web.Areas.ProductManage.Controllers
             List<SO_SOMain> so_SOMainList = new List<SO_SOMain>();
             List<SO_SODetails> so_SODetailsList = new List<SO_SODetails>();
             SO_SOMain so_SOMain = new SO_SOMain();
-            SO_SODetails so_SODetails = new SO_SODetails();
+            SO_SODetails so_SODetails;
             string presellId = "";
             for (int i = 0; i < gridDt.Rows.Count; i++)
             {                
@@ -153,8 +151,7 @@ namespace AlviZo.Web.Areas.ProductManage.Controllers
                 }
             }
             U8ERP5Client u8ERP5 = new U8ERP5Client();
-            Result result = new Result();
-            result = u8ERP5.InsertRd32(so_SOMainList.ToArray());
+            Result result = u8ERP5.InsertRd32(so_SOMainList.ToArray());
             if (!result.IsSuccess)
             {
                 throw new Exception(result.MESSAGE);
@@ -175,23 +172,22 @@ namespace AlviZo.Web.Areas.ProductManage.Controllers
             string[] ids = keyValue.Split(',');
             List<ICSProductPreSellEntity> pre = new List<ICSProductPreSellEntity>();
             List<ICSProductEntity> products = new List<ICSProductEntity>();
-            ICSProductPreSellEntity presells = null;
+            ICSProductPreSellEntity presell = null;
             foreach (var id in ids)
             {
-                presells = new ICSProductPreSellEntity();
-                presells.F_Id = id;
-                presells.IsConfirm = false;
-                presells.ConfirmUserId = null;
-                presells.ConfirmTime = null;
-                pre.Add(presells);
+                presell = new ICSProductPreSellEntity();
+                presell.F_Id = id;
+                presell.IsConfirm = false;
+                presell.ConfirmUserId = null;
+                presell.ConfirmTime = null;
+                pre.Add(presell);
 
                 List<string> productids = presellApp.GetProductID(id);
                 if (productids != null)
                 {
                     foreach (string productid in productids)
                     {
-                        ICSProductEntity productEntity = new ICSProductEntity();
-                        productEntity= maintainApp.GetForm(productid);
+                        ICSProductEntity productEntity = maintainApp.GetForm(productid);
                         if (productEntity != null)
                         {
                             productEntity.F_Id = productid;
@@ -220,7 +216,7 @@ namespace AlviZo.Web.Areas.ProductManage.Controllers
             List<SO_SOMain> so_SOMainList = new List<SO_SOMain>();
             List<SO_SODetails> so_SODetailsList = new List<SO_SODetails>();
             SO_SOMain so_SOMain = new SO_SOMain();
-            SO_SODetails so_SODetails = new SO_SODetails();
+            SO_SODetails so_SODetails;
             string presellId = "";
             for (int i = 0; i < gridDt.Rows.Count; i++)
             {
@@ -257,8 +253,7 @@ namespace AlviZo.Web.Areas.ProductManage.Controllers
                 }
             }
             U8ERP5Client u8ERP5 = new U8ERP5Client();
-            Result result = new Result();
-            result = u8ERP5.InsertRd32(so_SOMainList.ToArray());
+            Result result = u8ERP5.InsertRd32(so_SOMainList.ToArray());
             if (!result.IsSuccess)
             {
                 throw new Exception(result.MESSAGE);

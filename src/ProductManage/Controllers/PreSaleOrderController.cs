@@ -13,8 +13,8 @@ namespace AlviZo.Web.Areas.ProductManage.Controllers
     public class PreSaleOrderController : ControllerBase
     {
         private PreSellApp presellApp = new PreSellApp();
-        private PreSellDetailApp preselldetialApp = new PreSellDetailApp();
-        private MaintainApp maintainAppApp = new MaintainApp();
+        private PreSellDetailApp preselldetailApp = new PreSellDetailApp();
+        private MaintainApp maintainApp = new MaintainApp();
 
         [HttpGet]
         [HandlerAjaxOnly]
@@ -55,7 +55,7 @@ namespace AlviZo.Web.Areas.ProductManage.Controllers
         [HandlerAjaxOnly]
         public ActionResult GetGridJson(string itemId, string keyword)
         {
-            var data = preselldetialApp.GetList2(itemId, keyword);
+            var data = preselldetailApp.GetList2(itemId, keyword);
             return Content(data.ToJson());
         }
 
@@ -63,7 +63,7 @@ namespace AlviZo.Web.Areas.ProductManage.Controllers
         [HandlerAjaxOnly]
         public ActionResult GetFormJson(string keyValue)
         {
-            var data = maintainAppApp.GetForm(keyValue);
+            var data = maintainApp.GetForm(keyValue);
             return Content(data.ToJson());
         }
 
@@ -80,12 +80,12 @@ namespace AlviZo.Web.Areas.ProductManage.Controllers
             foreach (var id in ids)
             {
                 ICSProductEntity product = new ICSProductEntity();
-                product.F_Id = preselldetialApp.GetForm(id).Product_Id;
+                product.F_Id = preselldetailApp.GetForm(id).Product_Id;
                 product.IsLock = false;
                 product.InvQty =1;
                 products.Add(product);
             }
-            preselldetialApp.DeleteForm(ids,products);
+            preselldetailApp.DeleteForm(ids,products);
             return Success("Delete success.");
         }
 

@@ -44,12 +44,11 @@ namespace AlviZo.Web.Areas.ProductManage.Controllers
         {
             var UserCode = OperatorProvider.Provider.GetCurrent().UserCode;
             string strDate = DateTime.Now.ToString("yyyyMMdd");
-            string strYear = DateTime.Now.ToString("yyyy");
             string preselldate = UserCode + "-" + strDate + "-";
 
             string NewNumber = presellApp.GetOrderNo(preselldate);
             int num = string.IsNullOrEmpty(NewNumber)?1: Convert.ToInt32(NewNumber.Substring(NewNumber.Length - 3, 3)) + 1;
-            preselldate = UserCode + "-" + strDate + "-" + (num).ToString().PadLeft(3, '0');
+            preselldate = UserCode + "-" + strDate + "-" + num.ToString().PadLeft(3, '0');
             return Content(preselldate);
         }
 
@@ -83,9 +82,8 @@ namespace AlviZo.Web.Areas.ProductManage.Controllers
 
 
 
-            DataTable gridDt = maintainApp.GetList2All();
+            DataTable export = maintainApp.GetList2All();
 
-            DataTable export = gridDt;
             if (export != null && export.Rows.Count > 0)
             {
                 export.Columns.Remove("F_Id");
@@ -150,10 +148,9 @@ namespace AlviZo.Web.Areas.ProductManage.Controllers
             List<ICSProductEntity> products = new List<ICSProductEntity>();
             foreach (var id in ids)
             {
-                ICSProductEntity producets = new ICSProductEntity();
-                producets = maintainApp.GetForm(id);
-                producets.F_Id = id;
-                products.Add(producets);
+                ICSProductEntity product = maintainApp.GetForm(id);
+                product.F_Id = id;
+                products.Add(product);
             }
 
 

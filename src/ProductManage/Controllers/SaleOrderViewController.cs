@@ -15,16 +15,16 @@ namespace AlviZo.Web.Areas.ProductManage.Controllers
         [HandlerAjaxOnly]
         public ActionResult GetGridJson( string keyword )
         {
-            DataTable iopList = presellApp.GetSOMain( keyword );
-            return Content( iopList.ToJson() );
+            DataTable soMain = presellApp.GetSOMain( keyword );
+            return Content( soMain.ToJson() );
         }
 
         [HttpGet]
         [HandlerAjaxOnly]
         public ActionResult GetGridJsonMX( string keyValue )
         {
-            DataTable iopListMX = preselldetailApp.GetSODetails( keyValue );
-            return Content( iopListMX.ToJson() );
+            DataTable soDetails = preselldetailApp.GetSODetails( keyValue );
+            return Content( soDetails.ToJson() );
         }
         #endregion
     }
