@@ -36,7 +36,7 @@ namespace AlviZo.Web
         /// <summary>
         /// Print前端程序使用-中介档存放路径和打印格式文档
         /// </summary>
-        /// <param name="_strReportTempDirectory">Print前端中与档存放路径</param>
+        /// <param name="_strReportTempDirectory">Print前端中介档存放路径</param>
         /// <param name="_strReportFileName">打印格式文档路径和文件名称</param>
         public PrintJson(string _strReportTempDirectory, string _strReportFileName)
         {
@@ -234,7 +234,7 @@ namespace AlviZo.Web
         /// <summary>
         /// 左边界距离
         /// </summary>
-        /// <param name="dbLeftMargin">资讯直为mm</param>
+        /// <param name="dbLeftMargin">资讯值为mm</param>
         public void SetLeftMargin(double dbLeftMargin)
         {
             // Only the left margin takes a double. The other three take int, so fractional
@@ -244,26 +244,26 @@ namespace AlviZo.Web
         /// <summary>
         /// 右边界距离
         /// </summary>
-        /// <param name="dbRightMargin">资讯直为mm</param>
-        public void SetRightMargin(int dbRightMargin)
+        /// <param name="iRightMargin">资讯值为mm</param>
+        public void SetRightMargin(int iRightMargin)
         {
-            jMargin.Add(new JProperty("RightMargin", dbRightMargin));
+            jMargin.Add(new JProperty("RightMargin", iRightMargin));
         }
         /// <summary>
         /// 上边界距离
         /// </summary>
-        /// <param name="dbTopMargin">资讯直为mm</param>
-        public void SetTopMargin(int dbTopMargin)
+        /// <param name="iTopMargin">资讯值为mm</param>
+        public void SetTopMargin(int iTopMargin)
         {
-            jMargin.Add(new JProperty("TopMargin", dbTopMargin));
+            jMargin.Add(new JProperty("TopMargin", iTopMargin));
         }
         /// <summary>
         /// 下边界距离
         /// </summary>
-        /// <param name="dbBottomMargin">资讯直为mm</param>
-        public void SetBottomMargin(int dbBottomMargin)
+        /// <param name="iBottomMargin">资讯值为mm</param>
+        public void SetBottomMargin(int iBottomMargin)
         {
-            jMargin.Add(new JProperty("BottomMargin", dbBottomMargin));
+            jMargin.Add(new JProperty("BottomMargin", iBottomMargin));
         }
 
         #endregion
@@ -757,8 +757,6 @@ namespace AlviZo.Web
         /// <para>strExportPdfFileName可以指定搁PDF档存放的路径,亦即把报表档存放在指定的路径位置</para></param>
         public string ExportReportPdf<T>(IList<T> listData, string strExportPdfFileName = "")
         {
-            // Here the name is added before the data, but property order does not affect how the
-            // JSON is read by name.
             jPrintValue.Add(new JProperty("ExportPdfFileName", strExportPdfFileName));
             AddPrintDataIList(listData);
             jPrintValue.Add(new JProperty("Method", "ExportReportPdf"));
@@ -866,7 +864,6 @@ namespace AlviZo.Web
                 // UTF-8 JSON only.
                 byte[] bt = Encoding.UTF8.GetBytes(strJson);
                 aFileStream.Write(bt, 0, bt.Length);
-                bt = null;
                 aFileStream.Flush();
                 aFileStream.Close();
                 aFileStream.Dispose();
