@@ -74,7 +74,7 @@ namespace AlviZo.Web.Areas.SystemManage.Controllers
         [HandlerAjaxOnly(false)]
         public ActionResult GetGridJson(Pagination pagination, string sqlTxt, string DBName, string TempName)
         {
-            DataTable dt = new DataTable();
+            DataTable dt;
             object objData;
             try 
             {
@@ -82,7 +82,6 @@ namespace AlviZo.Web.Areas.SystemManage.Controllers
             }
             catch (Exception ex)
             {
-                dt = null;
                 return Error(ex.ToString());
             }
             objData = new
@@ -99,7 +98,7 @@ namespace AlviZo.Web.Areas.SystemManage.Controllers
         [HandlerAjaxOnly(false)]
         public ActionResult GetGridJsonNew(Pagination pagination, string MenuID,string sqlTxt_Condition, string DBName, string TempName)
         {
-            DataTable dt = new DataTable();
+            DataTable dt;
             object objData;
             try
             {
@@ -107,7 +106,6 @@ namespace AlviZo.Web.Areas.SystemManage.Controllers
             }
             catch (Exception ex)
             {
-                dt = null;
                 return Error(ex.ToString());
             }
             objData = new
@@ -188,13 +186,13 @@ namespace AlviZo.Web.Areas.SystemManage.Controllers
                     string[] Mergercols = new string[] { };
                     if (!string.IsNullOrEmpty(dtSQL.Rows[0]["Mergercols"].ToString()))
                     {
-                        Mergercols = dtSQL.Rows[0]["Mergercols"].ToString().Split(',').ToArray();
+                        Mergercols = dtSQL.Rows[0]["Mergercols"].ToString().Split(',');
                     }
 
                     string[] footercols = new string[] { };
                     if (!string.IsNullOrEmpty(dtSQL.Rows[0]["footercols"].ToString()))
                     {
-                        footercols = dtSQL.Rows[0]["footercols"].ToString().Split(',').ToArray();
+                        footercols = dtSQL.Rows[0]["footercols"].ToString().Split(',');
                     }
 
                     var data = new
